@@ -1,0 +1,113 @@
+using System;
+using Android.App;
+using Android.OS;
+using Android.Widget;
+using DevExpress.XamarinForms.Editors;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using ZXing;
+using ZXing.Mobile;
+using FFImageLoading.Forms;
+using Xamarin.Essentials;
+using Plugin.Geolocator;
+using DevExpress.XamarinForms.Grid;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using System.Web.Services.Description;
+
+namespace eClinic
+{
+    // Learn more about making custom code visible in the Xamarin.Forms previewer
+    // by visiting https://aka.ms/xamarinforms-previewer
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class frm_ThemChiDan : ContentPage
+    {
+        List<Lookup_Model> lstTrangThai;
+        public static int var_DieuKien = 0;
+        public string var_FileName = "";
+        public string var_strSQL = "";
+        public string var_PathFileNameLocal = "";
+        public string var_PathFileNameServer = "";
+        public string strJSON = "";
+        public frm_ThemChiDan(int pDieuKien, string pMaChiDan)
+        {
+            InitializeComponent();
+            if (pDieuKien == 0)
+            {
+                this.Title = eClinic.Droid.AppResources.ThemMoi;
+            }
+            else
+            {
+                this.Title = eClinic.Droid.AppResources.ChinhSua;
+            }
+            edtMaChiDan.LabelText = eClinic.Droid.AppResources.MaChiDan;
+            edtMaChiDan.PlaceholderText = eClinic.Droid.AppResources.NhapMaChiDan;
+            edtTenChiDan.LabelText = eClinic.Droid.AppResources.NoiDungChiDan;
+            edtTenChiDan.PlaceholderText = eClinic.Droid.AppResources.NhapNoiDungChiDan;
+            edtGhiChu.LabelText = eClinic.Droid.AppResources.GhiChu;
+            edtGhiChu.PlaceholderText = eClinic.Droid.AppResources.NhapGhiChu;
+
+            cboTrangThai.LabelText = eClinic.Droid.AppResources.TrangThai;
+            cboTrangThai.PlaceholderText = eClinic.Droid.AppResources.ChonTrangThai;
+            btnLuu.Text = eClinic.Droid.AppResources.Luu;
+
+            var_strSQL = "EXECUTE GetThongSo @DieuKien=3, @MaThongSo='MaTrangThaiKhoa', @NgonNgu='" + ChuanHoaSQL(PublicValue.var_NgonNgu) + "'";
+            strJSON = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
+            lstTrangThai = JsonConvert.DeserializeObject<List<Lookup_Model>>(strJSON);
+            cboTrangThai.ItemsSource = lstTrangThai;
+            var_DieuKien = pDieuKien;
+            if (pDieuKien == 1)
+            {
+                var_strSQL = "EXECUTE GetChiDan @DieuKien=0, @MaDV='" + ChuanHoaSQL(PublicValue.var_MaDonVi) + "', @MaChiDan='" + ChuanHoaSQL(pMaChiDan) + "'";
+                strJSON = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
+                var lstDSThe = JsonConvert.DeserializeObject<List<ChiDan_Model>>(strJSON);
+                edtMaChiDan.Text = lstDSThe[0].MaChiDan;
+                edtTenChiDan.Text = lstDSThe[0].TenChiDan;
+                edtGhiChu.Text = lstDSThe[0].GhiChu;
+                cboTrangThai.SelectedValue = lstDSThe[0].Khoa == true ? "1" : "0";
+            }
+            else
+            {
+                edtMaChiDan.Text = PublicValue.var_MaDonVi + "_CDA_" + DateTime.Now.ToOADate().ToString().Replace(',', '.');
+                cboTrangThai.SelectedValue = "0";
+                cboTrangThai.IsVisible = false;
+            }
+        }
+
+        private static string ChuanHoaSQL(string pGiaTri)
+        {
+            return pGiaTri?.Replace("'", "''");
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            PublicFunction.LayQuangCaoGoogle(DongQuangCao);
+        }
+
+        private void btnLuu_Clicked(object sender, EventArgs e)
+        {
+            try
+            {
+                var lstData = new ChiDan_Model();
+                lstData.MaChiDan = edtMaChiDan.Text;
+                lstData.TenChiDan = edtTenChiDan.Text;
+                lstData.GhiChu = edtGhiChu.Text;
+                lstData.Khoa = cboTrangThai.SelectedValue.ToString() == "0" ? false : true;
+                var strJSON = JsonConvert.SerializeObject(lstData);
+
+                var_strSQL = "EXECUTE GetChiDan " + "@DieuKien=" + 1 + ", @JSON=N'" + ChuanHoaSQL(strJSON) + "'," + "  @MaDV='" + ChuanHoaSQL(PublicValue.var_MaDonVi) + "', @MaChiNhanh='" + ChuanHoaSQL(PublicValue.var_MaChiNhanh) + "'";
+                ExecuteDB.ExecuteSQLServer(var_strSQL);
+                frm_ChiDan.var_ReLoad = true;
+                Navigation.PopAsync();
+                Acr.UserDialogs.UserDialogs.Instance.AlertAsync(eClinic.Droid.AppResources.XuLyThanhCong, eClinic.Droid.AppResources.ThongBao, "OK");
+
+            }
+            catch (Exception ex)
+            {
+                Acr.UserDialogs.UserDialogs.Instance.AlertAsync(ex.Message, eClinic.Droid.AppResources.Loi, "OK");
+            }
+        }
+    }
+}
