@@ -4,7 +4,6 @@ using System.Linq;
 using Xamarin.Forms.Xaml;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration.WindowsSpecific;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.PlatformConfiguration;
 using Newtonsoft.Json;

@@ -16,7 +16,6 @@ using DevExpress.XamarinForms;
 using DevExpress.XamarinForms.CollectionView;
 using DevExpress.XamarinForms.Editors;
 using DevExpress.XamarinForms.Charts;
-using DevExpress.XamarinForms.Grid;
 using Plugin.Geolocator;
 using FFImageLoading.Forms;
 using Java.Interop;

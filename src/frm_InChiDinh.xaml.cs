@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using eClinic.Models;
 using Newtonsoft.Json;
 using eClinic.Droid;
 
@@ -26,7 +25,7 @@ namespace eClinic
             // The query result is read as JSON text listing order lines; a null or malformed
             // result throws before the try block and is not caught here.
             var item = ExecuteDB.SelectSQLServer(SQL).ToString();
-            List<eClinic.Models.ChiDinh_Model> postList = JsonConvert.DeserializeObject<List<eClinic.Models.ChiDinh_Model>>(item);
+            List<eClinic.ChiDinh_Model> postList = JsonConvert.DeserializeObject<List<eClinic.ChiDinh_Model>>(item);
             // The total is summed on the device from the line amounts, so it always matches the
             // printed lines, while the amount in words is taken as-is from the first row.
             var topways = postList.Sum(x => x.ThanhTien);

@@ -132,7 +132,7 @@ namespace eClinic
 
         private void BtnThem_Clicked(object sender, EventArgs e)
         {
-            Navigation.PushAsync(new frm_ThemKhachHang(pControlling: 0));
+            Navigation.PushAsync(new frm_ThemKhachHang(pDieuKien: 0));
         }
 
         private void BtnChinh_Clicked(object sender, EventArgs e)
@@ -143,7 +143,7 @@ namespace eClinic
                 UserDialogs.Instance.Alert(AppResources.ChuaChonDongDuLieu, AppResources.ThongBao, "OK");
                 return;
             }
-            Navigation.PushAsync(new frm_ThemKhachHang(pControlling: 1, pMaKH:var_MaKH));
+            Navigation.PushAsync(new frm_ThemKhachHang(pDieuKien: 1, pMaKH:var_MaKH));
         }
 
         static string SqlText(object value)

@@ -49,6 +49,7 @@ namespace eClinic
             lblBaoCaoChiDinh.Text = AppResources.CanLamSang;
             lblBaoCaoBenh.Text = AppResources.ThongKeBenh;
             lblBaoCaoThuChi.Text = AppResources.ThuChi;
+            lblBieuDo.Text = AppResources.BieuDo;
 
             ToolbarItem tbrUpdate = new ToolbarItem();
             tbrUpdate.IconImageSource = "Unlock24x.png";
@@ -97,7 +98,7 @@ namespace eClinic
             // any following step.
             await grd.ScaleTo(1.2, 100);
             await grd.ScaleTo(1, 100);
-            string ChucNang = ((Xamarin.Forms.BindableObject)grd).ClassId;
+            string ChucNang = ((Xamarin.Forms.Element)grd).ClassId;
         }
         async void BtnDangXuat_Clicked(object sender, EventArgs e)
         {
@@ -137,7 +138,7 @@ namespace eClinic
             // The tap feedback is awaited, so it takes about 200 ms in total.
             await lbl.ScaleTo(1.2, 100, Easing.CubicIn);
             await lbl.ScaleTo(1, 100, Easing.CubicOut);
-            string ChucNang = ((Xamarin.Forms.BindableObject)lbl).ClassId;
+            string ChucNang = ((Xamarin.Forms.Element)lbl).ClassId;
         }
         async void OnTapGestureRecognizerTapped(object sender, EventArgs e)
         {
@@ -146,7 +147,7 @@ namespace eClinic
             await lbl.ScaleTo(1, 100, Easing.CubicOut);
             // ClassId is upper-cased, so the ids set in XAML can use any casing. A label without a
             // ClassId throws here. An id with no matching case does nothing.
-            string ChucNang = ((Xamarin.Forms.BindableObject)lbl).ClassId.ToUpper();
+            string ChucNang = ((Xamarin.Forms.Element)lbl).ClassId.ToUpper();
             switch (ChucNang)
             {
                 case "DANGKY":
@@ -222,6 +223,9 @@ namespace eClinic
                 case "BAOCAOTHUCHI":
                     await Application.Current.MainPage.Navigation.PushAsync(new frm_BaoCaoThuChi());
                     break;
+                case "BIEUDO":
+                    await Application.Current.MainPage.Navigation.PushAsync(new frm_BieuDo());
+                    break;
                 case "TOATHUOCMAU":
                     await Application.Current.MainPage.Navigation.PushAsync(new frm_ToaThuocMau(0));
                     break;
@@ -232,7 +236,7 @@ namespace eClinic
             var img = (CachedImage)sender;
             // ClassId is read before the animation, and the switch upper-cases it, so icon ids are
             // case-insensitive too. A null ClassId throws at the switch.
-            string ChucNang = ((Xamarin.Forms.BindableObject)img).ClassId;
+            string ChucNang = ((Xamarin.Forms.Element)img).ClassId;
             // Icons grow to 1.5 times their size, more than the 1.2 used for labels, before
             // returning to normal.
             await img.ScaleTo(1.5, 100, Easing.CubicIn);
@@ -289,6 +293,9 @@ namespace eClinic
                     break;
                 case "BAOCAOTHUCHI":
                     await Application.Current.MainPage.Navigation.PushAsync(new frm_BaoCaoThuChi());
+                    break;
+                case "BIEUDO":
+                    await Application.Current.MainPage.Navigation.PushAsync(new frm_BieuDo());
                     break;
             }
         }

@@ -10,10 +10,8 @@ using ZXing.Mobile;
 using FFImageLoading.Forms;
 using Xamarin.Essentials;
 using Plugin.Geolocator;
-using DevExpress.XamarinForms.Grid;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using System.Web.Services.Description;
 
 namespace eClinic
 {

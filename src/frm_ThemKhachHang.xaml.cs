@@ -26,7 +26,7 @@ namespace eClinic
 
         public static int var_DieuKien;
 
-        public frm_ThemKhachHang(int pDieuKien, string pMaKH)
+        public frm_ThemKhachHang(int pDieuKien, string pMaKH = "")
         {
             InitializeComponent();
 

@@ -2,7 +2,7 @@ using Android.Views;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
-using static eClinicWeb.Class.ExecuteDB;
+using static eClinic.ExecuteDB;
 using static eClinic.PublicValue;
 using static eClinic.PublicFunction;
 using Xamarin.Forms.Xaml;

@@ -6,6 +6,8 @@ using FFImageLoading.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(eClinic.AdBanner), typeof(eClinic.Droid.AdBanner_Droid))]
+
 namespace eClinic.Droid
 {
     public class AdBanner_Droid : ViewRenderer

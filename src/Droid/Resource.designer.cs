@@ -12,6 +12,16 @@ namespace eClinic.Droid
 		{
 			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 		}
+
+		public partial class Style {
+			
+			static Style() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Style() {
+			}
+		}
 	}
 }
 #pragma warning restore 1591

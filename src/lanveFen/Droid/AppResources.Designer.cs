@@ -1,4 +1,4 @@
-namespace lanveFen.Droid {
+namespace eClinic.Droid {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>
