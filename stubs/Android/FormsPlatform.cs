@@ -94,10 +94,46 @@ namespace Xamarin.Forms.Platform.Android
     public class FormsAppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
     {
         Application application;
+        Page shown;
 
-        protected void LoadApplication(Application application) => this.application = application;
+        protected void LoadApplication(Application application)
+        {
+            this.application = application;
+            application.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage)) Show(application.MainPage);
+            };
+        }
 
-        protected override void OnStart() => application?.SendStart();
+        protected override void OnStart()
+        {
+            application?.SendStart();
+            Show(application?.MainPage);
+        }
+
+        /// <summary>As the screen does: the page shown disappears and the new one appears, also on navigation.</summary>
+        void Show(Page page)
+        {
+            if (page == shown) return;
+            shown?.SendDisappearing();
+            shown = page;
+            if (page is NavigationPage navigation)
+            {
+                navigation.Pushed += (sender, e) =>
+                {
+                    var stack = navigation.Navigation.NavigationStack;
+                    if (stack.Count > 1) stack[stack.Count - 2].SendDisappearing();
+                    e.Page.SendAppearing();
+                };
+                navigation.Popped += (sender, e) => { e.Page.SendDisappearing(); navigation.CurrentPage.SendAppearing(); };
+                navigation.PoppedToRoot += (sender, e) =>
+                {
+                    foreach (var popped in ((PoppedToRootEventArgs)e).PoppedPages) popped.SendDisappearing();
+                    navigation.CurrentPage.SendAppearing();
+                };
+            }
+            page?.SendAppearing();
+        }
         protected override void OnResume() => application?.SendResume();
 
         /// <summary>What Android does to a running activity: create it, start it, bring it back to the foreground.</summary>

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Mono.Data.Sqlite;
 using Xamarin.Forms;
 using Xunit;
 
@@ -28,12 +30,21 @@ namespace eClinic.Tests
             Answer();
         }
 
-        /// <summary>The app's static state as a new process has it.</summary>
-        static void ResetStatics()
+        static Dictionary<FieldInfo, object> pristine;
+
+        /// <summary>The app's static state as a new process has it, its folders in this session's documents.</summary>
+        void ResetStatics()
         {
+            var fields = typeof(App).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition)
+                .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                .Where(f => !f.IsLiteral && !f.IsInitOnly);
+            pristine ??= fields.ToDictionary(f => f, f => f.GetValue(null));
             ExecuteDB.connection_Local?.Close();
-            foreach (var type in typeof(App).Assembly.GetTypes().Where(t => t.TypeInitializer != null && !t.IsGenericTypeDefinition))
-                type.TypeInitializer.Invoke(null, null);
+            string documents = Path.Combine(Dir, "Documents");
+            string first = (string)pristine[typeof(PublicValue).GetField(nameof(PublicValue.var_PathClient_Folder))];
+            foreach (var (field, value) in pristine)
+                field.SetValue(null, value is string text && first != "" && text.StartsWith(first) ? documents + text.Substring(first.Length) : value);
+            ExecuteDB.connection_Local = new SqliteConnection("Data Source=" + PublicValue.var_PathClientDB + ";");
         }
 
         /// <summary>A new start of the app: MainActivity is created, then started.</summary>
@@ -56,6 +67,21 @@ namespace eClinic.Tests
         public Page Shown => Application.Current.MainPage.Navigation.NavigationStack.Last();
         public T Page<T>() where T : Page => Assert.IsType<T>(Shown);
         public string Text => Output.ToString();
+
+        /// <summary>A named view of the page shown.</summary>
+        public T Find<T>(string name) where T : Element => Assert.IsAssignableFrom<T>(Shown.FindByName(name));
+
+        /// <summary>A tap on a view, delivered to its tap recognizers.</summary>
+        public static void Tap(View view)
+        {
+            foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                tap.SendTapped(view);
+        }
+
+        public void Tap(string name) => Tap(Find<View>(name));
+
+        /// <summary>A tap on the page's toolbar item at that place.</summary>
+        public void Toolbar(int index) => ((IMenuItemController)Shown.ToolbarItems[index]).Activate();
 
         public void Dispose()
         {

@@ -1,0 +1,101 @@
+-- The procedures of the database service stand-in. Each "-- @proc Name DieuKien" (or "-- @proc Name") section is
+-- the SQL that "EXECUTE Name @DieuKien=..." runs; values arrive as parameters, a value not sent is NULL.
+-- The rows of its last SELECT are the result.
+
+-- @proc GetThongSo 3
+SELECT t.Ma, COALESCE((SELECT x.Ten FROM ThongSo x WHERE x.MaThongSo = t.MaThongSo AND x.Ma = t.Ma AND x.NgonNgu = @NgonNgu), t.Ten) AS Ten
+FROM ThongSo t WHERE t.MaThongSo = @MaThongSo AND t.NgonNgu = 'vi' ORDER BY t.Stt;
+
+-- @proc GetThongSo 7
+SELECT Ma, Ten FROM (
+    SELECT '' AS Ma, CASE WHEN @NgonNgu = 'en' THEN 'All' ELSE 'Tất cả' END AS Ten, -1 AS Stt
+    UNION ALL
+    SELECT t.Ma, COALESCE((SELECT x.Ten FROM ThongSo x WHERE x.MaThongSo = t.MaThongSo AND x.Ma = t.Ma AND x.NgonNgu = @NgonNgu), t.Ten), t.Stt
+    FROM ThongSo t WHERE t.MaThongSo = @MaThongSo AND t.NgonNgu = 'vi')
+ORDER BY Stt;
+
+-- @proc GetPhanMem 0
+SELECT PhienBan, PhienBanMoi, LienKetBanner, LienKetUpdateAndroid, LienKetUpdateIOS, YeuCauCapNhat, NoiDungCapNhat, QuangCao, ThongTinBanQuyen
+FROM PhanMem WHERE TenPhanMem = COALESCE(@TenPhanMem, 'eClinicAndroid');
+
+-- @proc GetThongTinSuDung 1
+INSERT INTO ThongTinSuDung (MaDV, MaDangNhap, ThoiGian) VALUES (@MaDV, @MaDangNhap, datetime('now', 'localtime'));
+
+-- @proc GetHeThongGhiSo
+INSERT INTO HeThongGhiSo (MaChucNang, KyHieu, SoHienTai) VALUES (@MaChucNang, @KyHieu, 1)
+    ON CONFLICT (MaChucNang, KyHieu) DO UPDATE SET SoHienTai = SoHienTai + 1;
+SELECT KyHieu || printf('%06d', SoHienTai) AS KetQua FROM HeThongGhiSo WHERE MaChucNang = @MaChucNang AND KyHieu = @KyHieu;
+
+-- @proc GetDonVi 0
+SELECT MaDV, TenDV, DiaChi, SoDienThoai, Email, HinhDaiDien, MaTrangThai FROM DonVi WHERE MaDV = @MaDV;
+
+-- @proc GetDonVi 1
+-- A unit that does not exist yet is registered with its owner as a staff member with every right.
+INSERT INTO NhanVien (MaNV, MaDV, TenNV, MatKhau, Email, MaChucVu, XemBaoCao, QuanLyDon, QuanLyNhanVien)
+    SELECT json_extract(@JSON, '$.MaDangNhap'), json_extract(@JSON, '$.MaDV'), COALESCE(json_extract(@JSON, '$.TenDangNhap'), ''),
+           COALESCE(json_extract(@JSON, '$.MatKhau'), ''), COALESCE(json_extract(@JSON, '$.Email'), ''), '0', 1, 1, 1
+    WHERE json_extract(@JSON, '$.MaDangNhap') IS NOT NULL AND NOT EXISTS (SELECT 1 FROM DonVi WHERE MaDV = json_extract(@JSON, '$.MaDV'));
+UPDATE DonVi SET TenDV = COALESCE(json_extract(@JSON, '$.TenDV'), ''), DiaChi = COALESCE(json_extract(@JSON, '$.DiaChi'), ''),
+    SoDienThoai = COALESCE(json_extract(@JSON, '$.SoDienThoai'), ''), Email = COALESCE(json_extract(@JSON, '$.Email'), Email)
+    WHERE MaDV = json_extract(@JSON, '$.MaDV');
+INSERT OR IGNORE INTO DonVi (MaDV, TenDV, DiaChi, SoDienThoai, Email)
+    VALUES (json_extract(@JSON, '$.MaDV'), COALESCE(json_extract(@JSON, '$.TenDV'), ''), COALESCE(json_extract(@JSON, '$.DiaChi'), ''),
+            COALESCE(json_extract(@JSON, '$.SoDienThoai'), ''), COALESCE(json_extract(@JSON, '$.Email'), ''));
+
+-- @proc GetDonVi 2
+DELETE FROM ToaThuocMauChanDoan WHERE MaToaThuocMau IN (SELECT MaToaThuocMau FROM ToaThuocMau WHERE MaDV = @MaDV);
+DELETE FROM ToaThuocMauChiTiet WHERE MaToaThuocMau IN (SELECT MaToaThuocMau FROM ToaThuocMau WHERE MaDV = @MaDV);
+DELETE FROM ChiDinhChanDoan WHERE MaChiDinh IN (SELECT MaChiDinh FROM ChiDinh WHERE MaDV = @MaDV);
+DELETE FROM ChiDinhDichVu WHERE MaChiDinh IN (SELECT MaChiDinh FROM ChiDinh WHERE MaDV = @MaDV);
+DELETE FROM DonHangChanDoan WHERE MaDonHang IN (SELECT MaDonHang FROM DonHang WHERE MaDV = @MaDV);
+DELETE FROM DonHangChiTiet WHERE MaDonHang IN (SELECT MaDonHang FROM DonHang WHERE MaDV = @MaDV);
+DELETE FROM ToaThuocMau WHERE MaDV = @MaDV;
+DELETE FROM ChiDinh WHERE MaDV = @MaDV;
+DELETE FROM DonHang WHERE MaDV = @MaDV;
+DELETE FROM ThuChi WHERE MaDV = @MaDV;
+DELETE FROM KhachHang WHERE MaDV = @MaDV;
+DELETE FROM HangHoa WHERE MaDV = @MaDV;
+DELETE FROM DichVu WHERE MaDV = @MaDV;
+DELETE FROM ChanDoan WHERE MaDV = @MaDV;
+DELETE FROM ChiDan WHERE MaDV = @MaDV;
+DELETE FROM NhanVien WHERE MaDV = @MaDV;
+DELETE FROM DonVi WHERE MaDV = @MaDV;
+
+-- @proc GetNhanVien 0
+SELECT n.MaNV, n.TenNV, n.DiaChi, n.SoDienThoai, n.MaChucVu, n.MatKhau, n.MaDV, n.MaChiNhanh, n.HinhDaiDien,
+       CASE WHEN n.HinhDaiDien = '' THEN '' ELSE replace(n.HinhDaiDien, rtrim(n.HinhDaiDien, replace(n.HinhDaiDien, '/', '')), '') END AS HinhDaiDienLocal,
+       n.TenNV || ' - ' || n.SoDienThoai AS ThongTinNhanVien,
+       COALESCE((SELECT x.Ten FROM ThongSo x WHERE x.MaThongSo = 'MaChucVu' AND x.Ma = n.MaChucVu AND x.NgonNgu = @NgonNgu),
+                (SELECT x.Ten FROM ThongSo x WHERE x.MaThongSo = 'MaChucVu' AND x.Ma = n.MaChucVu AND x.NgonNgu = 'vi'), '') AS TenChucVu,
+       n.Email, n.XemBaoCao, n.QuanLyDon, n.QuanLyNhanVien, n.Khoa, n.SoNgayKiemTraChungTu
+FROM NhanVien n WHERE n.MaDV = @MaDV AND (@MaNV IS NULL OR n.MaNV = @MaNV) ORDER BY n.TenNV;
+
+-- @proc GetNhanVien 1
+-- Adds or updates a staff member of @MaDV; an update keeps what the form does not send (DiaChi, SoNgayKiemTraChungTu).
+INSERT INTO NhanVien (MaNV, MaDV, TenNV, DiaChi, SoDienThoai, MaChucVu, MatKhau, MaChiNhanh, HinhDaiDien, Email, XemBaoCao, QuanLyDon, QuanLyNhanVien, Khoa)
+VALUES (json_extract(@JSON, '$.MaNV'), @MaDV, COALESCE(json_extract(@JSON, '$.TenNV'), ''), COALESCE(json_extract(@JSON, '$.DiaChi'), ''),
+        COALESCE(json_extract(@JSON, '$.SoDienThoai'), ''), COALESCE(json_extract(@JSON, '$.MaChucVu'), ''), COALESCE(json_extract(@JSON, '$.MatKhau'), ''),
+        COALESCE(@MaChiNhanh, ''), COALESCE(json_extract(@JSON, '$.HinhDaiDien'), ''), COALESCE(json_extract(@JSON, '$.Email'), ''),
+        COALESCE(json_extract(@JSON, '$.XemBaoCao'), 0), COALESCE(json_extract(@JSON, '$.QuanLyDon'), 0),
+        COALESCE(json_extract(@JSON, '$.QuanLyNhanVien'), 0), COALESCE(json_extract(@JSON, '$.Khoa'), 0))
+ON CONFLICT (MaNV) DO UPDATE SET TenNV = excluded.TenNV, DiaChi = COALESCE(json_extract(@JSON, '$.DiaChi'), NhanVien.DiaChi),
+    SoDienThoai = excluded.SoDienThoai, MaChucVu = excluded.MaChucVu, MatKhau = excluded.MatKhau, HinhDaiDien = excluded.HinhDaiDien,
+    Email = excluded.Email, XemBaoCao = excluded.XemBaoCao, QuanLyDon = excluded.QuanLyDon, QuanLyNhanVien = excluded.QuanLyNhanVien,
+    Khoa = excluded.Khoa
+WHERE NhanVien.MaDV = excluded.MaDV;
+
+-- @proc GetNhanVien 2
+SELECT MaNV, TenNV, MaChucVu, MaDV, MaChiNhanh, Email, XemBaoCao, QuanLyDon, QuanLyNhanVien, Khoa, SoNgayKiemTraChungTu
+FROM NhanVien WHERE MaNV = @MaNV AND MatKhau = @MatKhau AND Khoa = 0 AND MaDV IN (SELECT MaDV FROM DonVi);
+
+-- @proc GetNhanVien 3
+UPDATE NhanVien SET MatKhau = @MatKhau WHERE MaDV = @MaDV AND MaNV = @MaNV;
+
+-- @proc GetNhanVien 4
+SELECT MaNV, MaDV FROM NhanVien WHERE MaNV = @MaNV;
+
+-- @proc GetNhanVien 5
+SELECT MaDV, MaNV, Email FROM NhanVien WHERE MaNV = @MaNV;
+
+-- @proc GetNhanVien 6
+UPDATE NhanVien SET MatKhau = @MatKhau WHERE MaNV = @MaNV;
