@@ -1,5 +1,7 @@
+using System.IO;
 using System.Linq;
 using DevExpress.XamarinForms.Editors;
+using Xamarin.Forms;
 using Xunit;
 
 namespace eClinic.Tests
@@ -29,6 +31,16 @@ namespace eClinic.Tests
             app.Find<SimpleButton>("btnDangNhap").SendClicked();
         }
 
+        /// <summary>A new clinic, its owner logged in on the main page.</summary>
+        internal static AppSession LoggedIn(string login = "an", string password = "matkhau1")
+        {
+            var app = new AppSession().Start();
+            Register(app, login, password);
+            LogIn(app, login, password);
+            app.Page<frm_ManHinhChinh>();
+            return app;
+        }
+
         [Fact]
         public void RegisterAClinicThenLogInWithItsAccount()
         {
@@ -44,6 +56,192 @@ namespace eClinic.Tests
             app.Page<frm_ManHinhChinh>();
             Assert.Equal("an", PublicValue.var_MaDangNhap);
             Assert.Equal("Nguyễn Văn An", PublicValue.var_TenDangNhap);
+        }
+    
+        [Fact]
+        public void RegistrationRefusesAnExistingLoginCodeAndAMissingName()
+        {
+            using var app = new AppSession().Start();
+            Register(app, "an", "matkhau1");
+            app.Tap("lblDangKy");
+            var code = app.Find<TextEdit>("edtMaDangNhap");
+            code.Text = "AN";
+            code.SendUnfocused();
+            Assert.True(code.HasError);
+            Assert.Equal("Mã Đăng Nhập Đã Tồn Tại", code.ErrorText);
+            Assert.Equal("", code.Text);
+
+            var email = app.Find<TextEdit>("edtEmail");
+            email.Text = "khong-hop-le";
+            email.SendUnfocused();
+            Assert.True(email.HasError);
+
+            app.Find<SimpleButton>("btnLuu").SendClicked();
+            Assert.Contains("Chưa Nhập Tên Đơn Vị", app.Text);
+            app.Page<frm_ThongTinDonVi>();
+        }
+
+        [Fact]
+        public void LoginAlertsAndTheSavedLogin()
+        {
+            using (var app = new AppSession().Start())
+            {
+                Register(app, "an", "matkhau1");
+                LogIn(app, "", "x");
+                Assert.Contains("Chưa Nhập Mã Đăng Nhập", app.Text);
+                LogIn(app, "an", "");
+                Assert.Contains("Chưa Nhập Mật Khẩu", app.Text);
+                LogIn(app, "an", "matkhau1", remember: true);
+                app.Page<frm_ManHinhChinh>();
+
+                using var again = new AppSession(app.Dir).Start();
+                again.Page<frm_ManHinhChinh>();
+                Assert.Equal("an", PublicValue.var_MaDangNhap);
+
+                // Log out from the toolbar, confirming: the next start shows the login page.
+                again.Answer("y").Toolbar(1);
+                again.Page<frm_DangNhap>();
+                LogIn(again, "an", "matkhau1", remember: false);
+                again.Page<frm_ManHinhChinh>();
+            }
+            using var third = new AppSession(Directory.GetParent(PublicValue.var_PathClient_Folder).FullName).Start();
+            third.Page<frm_DangNhap>();
+        }
+
+        [Fact]
+        public void ChangePasswordThenOnlyTheNewOneLogsIn()
+        {
+            using var app = LoggedIn();
+            app.Toolbar(0);
+            var form = app.Page<frm_DoiMatKhau>();
+            Assert.Equal("an", app.Find<TextEdit>("edtMaNV").Text);
+            app.Find<SimpleButton>("btnLuu").SendClicked();
+            Assert.Contains("Mật Khẩu Mới Không Được Rỗng", app.Text);
+            app.Find<PasswordEdit>("edtMatKhauMoi").Text = "moi123";
+            app.Find<SimpleButton>("btnLuu").SendClicked();
+            app.Page<frm_ManHinhChinh>();
+            Assert.False(PublicFunction.LayThongTinDangNhap("an", PublicFunction.GetMd5Hash("MATKHAU1")));
+            Assert.True(PublicFunction.LayThongTinDangNhap("an", PublicFunction.GetMd5Hash("MOI123")));
+        }
+
+        [Fact]
+        public void ClinicSettingsAreSavedAndTheTestClinicCanBeDeleted()
+        {
+            using var app = LoggedIn("TEST");
+            app.Toolbar(2);
+            app.Page<frm_ThongTinDonVi>();
+            Assert.Equal("Phòng khám An Bình", app.Find<TextEdit>("edtTenDV").Text);
+            app.Find<TextEdit>("edtDiaChi").Text = "34 Trần Phú";
+            app.Find<SimpleButton>("btnLuu").SendClicked();
+            app.Page<frm_ManHinhChinh>();
+            app.Toolbar(2);
+            Assert.Equal("34 Trần Phú", app.Find<TextEdit>("edtDiaChi").Text);
+
+            var delete = app.Find<SimpleButton>("btnXoaThongTin");
+            Assert.True(delete.IsVisible);
+            app.Answer("y");
+            delete.SendClicked();
+            app.Page<frm_DangNhap>();
+            Assert.False(PublicFunction.LayThongTinDangNhap("TEST", PublicFunction.GetMd5Hash("MATKHAU1")));
+        }
+
+        [Fact]
+        public void StaffAreAddedEditedAndLockedAndThePickerListsDoctors()
+        {
+            using var app = LoggedIn();
+            app.Tap("lblNhanVien");
+            app.Page<frm_NhanVien>();
+            app.Toolbar(0);
+            Assert.Contains("Chưa Chọn Nhân Viên", app.Text);
+
+            app.Toolbar(1);
+            app.Page<frm_ThemNhanVien>();
+            var code = app.Find<TextEdit>("edtMaNV");
+            code.Text = "bình";
+            code.SendUnfocused();
+            Assert.True(code.HasError);
+            code.Text = "binh";
+            code.SendUnfocused();
+            Assert.False(code.HasError);
+            app.Find<TextEdit>("edtTenNV").Text = "Trần Bình";
+            app.Find<PasswordEdit>("edtMatKhau").Text = "123";
+            app.Find<TextEdit>("edtEmail").Text = "binh@example.com";
+            app.Find<SimpleButton>("btnLuu").SendClicked();
+            Assert.Contains("Chưa Chọn Chức Vụ", app.Text);
+            app.Find<ComboBoxEdit>("cboChucVu").SelectedValue = "1";
+            app.Find<SimpleButton>("btnLuu").SendClicked();
+
+            var list = app.Page<frm_NhanVien>();
+            var view = app.Find<DevExpress.XamarinForms.CollectionView.DXCollectionView>("clView");
+            var staff = view.ItemsSource.Cast<NhanVien_Model>().ToList();
+            Assert.Equal(new[] { "Nguyễn Văn An", "Trần Bình" }, staff.Select(x => x.TenNV));
+            Assert.Equal("Nhân viên", staff[1].TenChucVu);
+            Assert.True(PublicFunction.LayThongTinDangNhap("binh", PublicFunction.GetMd5Hash("123")));
+
+            app.Find<Xamarin.Forms.SearchBar>("sbrTimKiem").Text = "bình";
+            Assert.Single(view.ItemsSource.Cast<NhanVien_Model>());
+
+            view.SendTap(staff[1]);
+            app.Toolbar(0);
+            app.Page<frm_ThemNhanVien>();
+            Assert.False(app.Find<TextEdit>("edtMaNV").IsEnabled);
+            app.Find<ComboBoxEdit>("cboTrangThai").SelectedValue = "1";
+            app.Find<SimpleButton>("btnLuu").SendClicked();
+            app.Page<frm_NhanVien>();
+            Assert.False(PublicFunction.LayThongTinDangNhap("binh", PublicFunction.GetMd5Hash("123")));
+
+            var picker = new frm_NhanVien(1);
+            Assert.Equal(new[] { "an" }, picker.FindByName<DevExpress.XamarinForms.CollectionView.DXCollectionView>("clView")
+                .ItemsSource.Cast<NhanVien_Model>().Select(x => x.MaNV));
+        }
+
+        [Fact]
+        public void ForgotPasswordChecksTheCodeAndTheEmail()
+        {
+            using var app = new AppSession().Start();
+            Register(app, "an", "matkhau1");
+            app.Tap("lblQuenMatKhau");
+            app.Page<frm_QuenMatKhau>();
+            void Ask(string code, string email)
+            {
+                app.Find<TextEdit>("edtMaNV").Text = code;
+                app.Find<TextEdit>("edtEmail").Text = email;
+                app.Find<SimpleButton>("btnXacNhan").SendClicked();
+            }
+            Ask("khongco", "an@example.com");
+            Assert.Contains("Mã Đăng Nhập Không Tồn Tại", app.Text);
+            Ask("an", "khac@example.com");
+            Assert.Contains("Email không trùng khớp !", app.Text);
+        }
+
+        [Fact]
+        public void TheEnglishFlagSwitchesTextsAndLookups()
+        {
+            using var app = new AppSession().Start();
+            var flags = (Xamarin.Forms.StackLayout)Xamarin.Forms.NavigationPage.GetTitleView(app.Shown);
+            AppSession.Tap(flags.Children.First(x => x.ClassId == "English"));
+            Assert.Equal("en", PublicValue.var_NgonNgu);
+            Assert.Equal("Login", app.Find<SimpleButton>("btnDangNhap").Text);
+            Register(app, "an", "matkhau1");
+            LogIn(app, "an", "matkhau1");
+            app.Tap("lblNhanVien");
+            Assert.Equal("Doctor", app.Find<DevExpress.XamarinForms.CollectionView.DXCollectionView>("clView")
+                .ItemsSource.Cast<NhanVien_Model>().Single().TenChucVu);
+        }
+
+        [Theory]
+        [InlineData("Japan", "ログイン", "ja")]
+        [InlineData("China", "登录", "cn")]
+        [InlineData("VietNam", "Đăng Nhập", "vi")]
+        public void EachFlagRebuildsTheLoginPageInItsLanguage(string flag, string login, string language)
+        {
+            using var app = new AppSession().Start();
+            var flags = (StackLayout)NavigationPage.GetTitleView(app.Shown);
+            AppSession.Tap(flags.Children.First(x => x.ClassId == flag));
+            Assert.Equal(login, app.Find<SimpleButton>("btnDangNhap").Text);
+            Assert.Equal(language, PublicValue.var_NgonNgu);
+            // Lookups in a language the server has no rows for come back in Vietnamese.
+            Assert.Contains("Bác sĩ", ExecuteDB.SelectSQLServer("EXECUTE GetThongSo @DieuKien=3, @MaThongSo='MaChucVu', @NgonNgu='" + language + "'").ToString());
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Xunit;
 using Xamarin.Forms;
 
@@ -13,6 +14,20 @@ namespace eClinic.Tests
             var login = app.Page<frm_DangNhap>();
             Assert.True(File.Exists(Path.Combine(app.Dir, "Documents", "eClinic.db")));
             Assert.Equal("Đăng Nhập", login.FindByName<DevExpress.XamarinForms.Editors.SimpleButton>("btnDangNhap").Text);
+        }
+    
+        [Fact]
+        public void TheGuideAndTheZaloIconOpenTheirAddresses()
+        {
+            using var app = new AppSession().Start();
+            var flags = (StackLayout)NavigationPage.GetTitleView(app.Shown);
+            AppSession.Tap(flags.Children.First(x => x.ClassId == "VietNam"));
+            app.Tap("lblHuongDan");
+            Assert.Contains("Open: https://clinic-vendor.example/eClinic/huongdan.pdf", app.Text);
+            var zalo = app.Shown.Descendants().OfType<FFImageLoading.Forms.CachedImage>().First(x => x.ClassId == "ZALO");
+            AppSession.Tap(zalo);
+            Assert.Contains("Open: https://zalo.me/0900000000", app.Text);
+            app.Page<frm_DangNhap>();
         }
     }
 }
