@@ -99,3 +99,114 @@ SELECT MaDV, MaNV, Email FROM NhanVien WHERE MaNV = @MaNV;
 
 -- @proc GetNhanVien 6
 UPDATE NhanVien SET MatKhau = @MatKhau WHERE MaNV = @MaNV;
+
+-- @proc GetHangHoa 0
+SELECT MaHH, TenHH, MaDvt, TenDvt, HinhDaiDien, HoatChat, CongDung, GiaGoc, GiaBan, 0 AS SoLuong, Khoa
+FROM HangHoa WHERE MaDV = @MaDV AND (COALESCE(@MaHH, '') = '' OR MaHH = @MaHH) ORDER BY TenHH;
+
+-- @proc GetHangHoa 1
+-- The unit the user types arrives as MaDvt; it is also the unit's name.
+INSERT INTO HangHoa (MaDV, MaHH, TenHH, MaDvt, TenDvt, HoatChat, CongDung, GiaGoc, GiaBan, Khoa, NgayTao)
+VALUES (@MaDV, json_extract(@JSON, '$.MaHH'), COALESCE(json_extract(@JSON, '$.TenHH'), ''), COALESCE(json_extract(@JSON, '$.MaDvt'), ''),
+        COALESCE(json_extract(@JSON, '$.TenDvt'), json_extract(@JSON, '$.MaDvt'), ''), COALESCE(json_extract(@JSON, '$.HoatChat'), ''),
+        COALESCE(json_extract(@JSON, '$.CongDung'), ''), COALESCE(json_extract(@JSON, '$.GiaGoc'), 0), COALESCE(json_extract(@JSON, '$.GiaBan'), 0),
+        COALESCE(json_extract(@JSON, '$.Khoa'), 0), datetime('now', 'localtime'))
+ON CONFLICT (MaDV, MaHH) DO UPDATE SET TenHH = excluded.TenHH, MaDvt = excluded.MaDvt, TenDvt = excluded.TenDvt, HoatChat = excluded.HoatChat,
+    CongDung = excluded.CongDung, GiaGoc = excluded.GiaGoc, GiaBan = excluded.GiaBan, Khoa = excluded.Khoa;
+
+-- @proc GetHangHoa 2
+-- Every open drug of the unit, with the lines of prescription @MaDonHang ticked.
+SELECT h.MaHH, h.TenHH, h.MaDvt, h.TenDvt, h.HoatChat, h.GiaGoc, h.GiaBan,
+       h.TenHH || CASE WHEN h.HoatChat <> '' THEN ' (' || h.HoatChat || ')' ELSE '' END || ' - ' || h.TenDvt AS ThongTinHangHoa,
+       CASE WHEN d.MaHH IS NULL THEN 0 ELSE 1 END AS Chon, COALESCE(d.SoLuong, 0) AS SoLuong, COALESCE(d.MaChiDan, '') AS MaChiDan,
+       COALESCE(d.SoLuong, 0) * h.GiaBan AS ThanhTien
+FROM HangHoa h LEFT JOIN DonHangChiTiet d ON d.MaDonHang = @MaDonHang AND d.MaHH = h.MaHH
+WHERE h.MaDV = @MaDV AND (h.Khoa = 0 OR d.MaHH IS NOT NULL) ORDER BY Chon DESC, h.TenHH;
+
+-- @proc GetHangHoa 3
+-- Every open drug of the unit, with the lines of template @MaToaThuocMau ticked.
+SELECT h.MaHH, h.TenHH, h.MaDvt, h.TenDvt, h.HoatChat, h.GiaGoc, h.GiaBan,
+       h.TenHH || CASE WHEN h.HoatChat <> '' THEN ' (' || h.HoatChat || ')' ELSE '' END || ' - ' || h.TenDvt AS ThongTinHangHoa,
+       CASE WHEN d.MaHH IS NULL THEN 0 ELSE 1 END AS Chon, COALESCE(d.SoLuong, 0) AS SoLuong, COALESCE(d.MaChiDan, '') AS MaChiDan
+FROM HangHoa h LEFT JOIN ToaThuocMauChiTiet d ON d.MaToaThuocMau = @MaToaThuocMau AND d.MaHH = h.MaHH
+WHERE h.MaDV = @MaDV AND (h.Khoa = 0 OR d.MaHH IS NOT NULL) ORDER BY Chon DESC, h.TenHH;
+
+-- @proc GetHangHoa 4
+-- A prescription's drugs filled from template @MaToaThuocMau.
+SELECT h.MaHH, h.TenHH, h.MaDvt, h.TenDvt, h.HoatChat, h.GiaGoc, h.GiaBan,
+       h.TenHH || CASE WHEN h.HoatChat <> '' THEN ' (' || h.HoatChat || ')' ELSE '' END || ' - ' || h.TenDvt AS ThongTinHangHoa,
+       CASE WHEN d.MaHH IS NULL THEN 0 ELSE 1 END AS Chon, COALESCE(d.SoLuong, 0) AS SoLuong, COALESCE(d.MaChiDan, '') AS MaChiDan,
+       COALESCE(d.SoLuong, 0) * h.GiaBan AS ThanhTien
+FROM HangHoa h LEFT JOIN ToaThuocMauChiTiet d ON d.MaToaThuocMau = @MaToaThuocMau AND d.MaHH = h.MaHH
+WHERE h.MaDV = @MaDV AND (h.Khoa = 0 OR d.MaHH IS NOT NULL) ORDER BY Chon DESC, h.TenHH;
+
+-- @proc GetDichVu 0
+SELECT v.MaDichVu, v.MaNhomDichVu,
+       COALESCE((SELECT x.Ten FROM ThongSo x WHERE x.MaThongSo = 'MaNhomDichVu' AND x.Ma = v.MaNhomDichVu AND x.NgonNgu = @NgonNgu),
+                (SELECT x.Ten FROM ThongSo x WHERE x.MaThongSo = 'MaNhomDichVu' AND x.Ma = v.MaNhomDichVu AND x.NgonNgu = 'vi'), '') AS "Group",
+       v.TenDichVu, v.GhiChu, v.HinhDaiDien, v.ChiPhi, v.Khoa, 0 AS Chon
+FROM DichVu v WHERE v.MaDV = @MaDV AND (COALESCE(@MaDichVu, '') = '' OR v.MaDichVu = @MaDichVu) ORDER BY "Group", v.TenDichVu;
+
+-- @proc GetDichVu 1
+INSERT INTO DichVu (MaDV, MaDichVu, MaNhomDichVu, TenDichVu, GhiChu, ChiPhi, Khoa)
+VALUES (@MaDV, json_extract(@JSON, '$.MaDichVu'), COALESCE(json_extract(@JSON, '$.MaNhomDichVu'), ''), COALESCE(json_extract(@JSON, '$.TenDichVu'), ''),
+        COALESCE(json_extract(@JSON, '$.GhiChu'), ''), COALESCE(json_extract(@JSON, '$.ChiPhi'), 0), COALESCE(json_extract(@JSON, '$.Khoa'), 0))
+ON CONFLICT (MaDV, MaDichVu) DO UPDATE SET MaNhomDichVu = excluded.MaNhomDichVu, TenDichVu = excluded.TenDichVu, GhiChu = excluded.GhiChu,
+    ChiPhi = excluded.ChiPhi, Khoa = excluded.Khoa;
+
+-- @proc GetDichVu 2
+-- The unit's open services, with those of lab order @MaChiDinh ticked.
+SELECT v.MaDichVu, v.MaNhomDichVu,
+       COALESCE((SELECT x.Ten FROM ThongSo x WHERE x.MaThongSo = 'MaNhomDichVu' AND x.Ma = v.MaNhomDichVu AND x.NgonNgu = @NgonNgu),
+                (SELECT x.Ten FROM ThongSo x WHERE x.MaThongSo = 'MaNhomDichVu' AND x.Ma = v.MaNhomDichVu AND x.NgonNgu = 'vi'), '') AS "Group",
+       v.TenDichVu, v.GhiChu, v.ChiPhi, v.Khoa,
+       EXISTS (SELECT 1 FROM ChiDinhDichVu c WHERE c.MaChiDinh = @MaChiDinh AND c.MaDichVu = v.MaDichVu) AS Chon
+FROM DichVu v WHERE v.MaDV = @MaDV AND (v.Khoa = 0 OR EXISTS (SELECT 1 FROM ChiDinhDichVu c WHERE c.MaChiDinh = @MaChiDinh AND c.MaDichVu = v.MaDichVu))
+ORDER BY Chon DESC, "Group", v.TenDichVu;
+
+-- @proc GetChanDoan 0
+SELECT c.MaChanDoan, c.TenChanDoan, c.PhatDoDieuTri, c.MaNhomBenh, c.GhiChu, c.Khoa,
+       COALESCE((SELECT x.Ten FROM ThongSo x WHERE x.MaThongSo = 'MaNhomBenh' AND x.Ma = c.MaNhomBenh AND x.NgonNgu = @NgonNgu),
+                (SELECT x.Ten FROM ThongSo x WHERE x.MaThongSo = 'MaNhomBenh' AND x.Ma = c.MaNhomBenh AND x.NgonNgu = 'vi'), '') AS "Group",
+       0 AS Chon, 0 AS TuoiBD, 0 AS TuoiKT, COALESCE(c.NgayTao, '') AS NgayTao
+FROM ChanDoan c WHERE c.MaDV = @MaDV AND (COALESCE(@MaChanDoan, '') = '' OR c.MaChanDoan = @MaChanDoan) ORDER BY "Group", c.TenChanDoan;
+
+-- @proc GetChanDoan 1
+INSERT INTO ChanDoan (MaDV, MaChanDoan, TenChanDoan, PhatDoDieuTri, MaNhomBenh, GhiChu, Khoa, NgayTao)
+VALUES (@MaDV, json_extract(@JSON, '$.MaChanDoan'), COALESCE(json_extract(@JSON, '$.TenChanDoan'), ''), COALESCE(json_extract(@JSON, '$.PhatDoDieuTri'), ''),
+        COALESCE(json_extract(@JSON, '$.MaNhomBenh'), ''), COALESCE(json_extract(@JSON, '$.GhiChu'), ''), COALESCE(json_extract(@JSON, '$.Khoa'), 0),
+        datetime('now', 'localtime'))
+ON CONFLICT (MaDV, MaChanDoan) DO UPDATE SET TenChanDoan = excluded.TenChanDoan, PhatDoDieuTri = excluded.PhatDoDieuTri,
+    MaNhomBenh = excluded.MaNhomBenh, GhiChu = excluded.GhiChu, Khoa = excluded.Khoa;
+
+-- @proc GetChanDoan 2
+-- The unit's open diagnoses, with those of lab order @MaChiDinh ticked.
+SELECT c.MaChanDoan, c.TenChanDoan, c.PhatDoDieuTri, c.MaNhomBenh, c.GhiChu, c.Khoa,
+       COALESCE((SELECT x.Ten FROM ThongSo x WHERE x.MaThongSo = 'MaNhomBenh' AND x.Ma = c.MaNhomBenh AND x.NgonNgu = @NgonNgu),
+                (SELECT x.Ten FROM ThongSo x WHERE x.MaThongSo = 'MaNhomBenh' AND x.Ma = c.MaNhomBenh AND x.NgonNgu = 'vi'), '') AS "Group",
+       EXISTS (SELECT 1 FROM ChiDinhChanDoan d WHERE d.MaChiDinh = @MaChiDinh AND d.MaChanDoan = c.MaChanDoan) AS Chon,
+       0 AS TuoiBD, 0 AS TuoiKT, COALESCE(c.NgayTao, '') AS NgayTao
+FROM ChanDoan c WHERE c.MaDV = @MaDV AND (c.Khoa = 0 OR EXISTS (SELECT 1 FROM ChiDinhChanDoan d WHERE d.MaChiDinh = @MaChiDinh AND d.MaChanDoan = c.MaChanDoan))
+ORDER BY Chon DESC, "Group", c.TenChanDoan;
+
+-- @proc GetChanDoan 3
+-- The unit's open diagnoses, with those of prescription @MaDonHang ticked.
+SELECT c.MaChanDoan, c.TenChanDoan, c.PhatDoDieuTri, c.MaNhomBenh, c.GhiChu, c.Khoa,
+       COALESCE((SELECT x.Ten FROM ThongSo x WHERE x.MaThongSo = 'MaNhomBenh' AND x.Ma = c.MaNhomBenh AND x.NgonNgu = @NgonNgu),
+                (SELECT x.Ten FROM ThongSo x WHERE x.MaThongSo = 'MaNhomBenh' AND x.Ma = c.MaNhomBenh AND x.NgonNgu = 'vi'), '') AS "Group",
+       EXISTS (SELECT 1 FROM DonHangChanDoan d WHERE d.MaDonHang = @MaDonHang AND d.MaChanDoan = c.MaChanDoan) AS Chon,
+       0 AS TuoiBD, 0 AS TuoiKT, COALESCE(c.NgayTao, '') AS NgayTao
+FROM ChanDoan c WHERE c.MaDV = @MaDV AND (c.Khoa = 0 OR EXISTS (SELECT 1 FROM DonHangChanDoan d WHERE d.MaDonHang = @MaDonHang AND d.MaChanDoan = c.MaChanDoan))
+ORDER BY Chon DESC, "Group", c.TenChanDoan;
+
+-- @proc GetChiDan 0
+-- Read both as instructions and as a lookup (Ma, Ten).
+SELECT MaChiDan, TenChiDan, GhiChu, Khoa, COALESCE(ThoiGianCapNhat, '') AS ThoiGianCapNhat, MaChiDan AS Ma, TenChiDan AS Ten
+FROM ChiDan WHERE MaDV = @MaDV AND (COALESCE(@MaChiDan, '') = '' OR MaChiDan = @MaChiDan) ORDER BY TenChiDan;
+
+-- @proc GetChiDan 1
+INSERT INTO ChiDan (MaDV, MaChiDan, TenChiDan, GhiChu, Khoa, ThoiGianCapNhat)
+VALUES (@MaDV, json_extract(@JSON, '$.MaChiDan'), COALESCE(json_extract(@JSON, '$.TenChiDan'), ''), COALESCE(json_extract(@JSON, '$.GhiChu'), ''),
+        COALESCE(json_extract(@JSON, '$.Khoa'), 0), datetime('now', 'localtime'))
+ON CONFLICT (MaDV, MaChiDan) DO UPDATE SET TenChiDan = excluded.TenChiDan, GhiChu = excluded.GhiChu, Khoa = excluded.Khoa,
+    ThoiGianCapNhat = excluded.ThoiGianCapNhat;

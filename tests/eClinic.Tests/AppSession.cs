@@ -83,6 +83,12 @@ namespace eClinic.Tests
         /// <summary>A tap on the page's toolbar item at that place.</summary>
         public void Toolbar(int index) => ((IMenuItemController)Shown.ToolbarItems[index]).Activate();
 
+        /// <summary>A tap on the page's toolbar item with that text.</summary>
+        public void Toolbar(string text) => ((IMenuItemController)Shown.ToolbarItems.Single(x => x.Text == text)).Activate();
+
+        /// <summary>The rows a grid of the page shows.</summary>
+        public List<T> Rows<T>(string grid = "grdView") => Find<DevExpress.XamarinForms.DataGrid.DataGridView>(grid).Rows.Cast<T>().ToList();
+
         public void Dispose()
         {
             Console.SetOut(originalOut);
