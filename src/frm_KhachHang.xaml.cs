@@ -162,7 +162,7 @@ namespace eClinic
 
             // Every local path is first prefixed with the image folder; the loop below may then
             // replace it with a bundled placeholder name.
-            lstSource = lstSource.Select(x => { x.HinhDaiDienLocal = PublicValue.var_PathImageNhanVien + "/" + x.HinhDaiDienLocal; return x; }).ToList();
+            lstSource = lstSource.Select(x => { x.HinhDaiDienLocal = PublicValue.var_PathImageKhachHang + "/" + x.HinhDaiDienLocal; return x; }).ToList();
 
             for (int i = 0; i < lstSource.Count; i++)
             {

@@ -288,6 +288,8 @@ namespace eClinic
                 lstHangHoa = JsonConvert.DeserializeObject<List<DonHang_Model>>(var_strResult);
 
                 grdViewHangHoa.ItemsSource = lstHangHoa;
+                // Loaded once: later appearances keep the user's lines.
+                var_MaToaThuocMau = "";
             }
 
             PublicFunction.LayQuangCaoGoogle(DongQuangCao);

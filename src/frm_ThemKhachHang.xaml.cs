@@ -107,7 +107,7 @@ namespace eClinic
                 // Hình đại diện
                 if (PublicFunction.CheckNullValue(lst[0].HinhDaiDienLocal) != "")
                 {
-                    var_PathFileNameLocal = PublicValue.var_PathImageNhanVien + "/" + lst[0].HinhDaiDienLocal;
+                    var_PathFileNameLocal = PublicValue.var_PathImageKhachHang + "/" + lst[0].HinhDaiDienLocal;
                     imgHienThi.Source = var_PathFileNameLocal;
 
                     var_PathFileNameServer = lst[0].HinhDaiDien;

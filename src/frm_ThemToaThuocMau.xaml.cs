@@ -145,6 +145,8 @@ namespace eClinic
                 var_strSQL = "EXECUTE GetToaThuocMau @DieuKien=2, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "',  @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "', @MaToaThuocMau='" + SqlText(var_MaToaThuocMau) + "'";
                 var_strJSON = ExecuteDB.SelectSQLServer(var_strSQL, null).ToString();
                 lstChanDoan = JsonConvert.DeserializeObject<List<ChanDoan_Model>>(var_strJSON);                
+                // The call returns a row per drug line, so each diagnosis is kept once.
+                lstChanDoan = lstChanDoan.GroupBy(x => x.MaChanDoan).Select(x => x.First()).ToList();
             }
 
             //Lấy hàng hóa

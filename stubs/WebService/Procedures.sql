@@ -210,3 +210,77 @@ VALUES (@MaDV, json_extract(@JSON, '$.MaChiDan'), COALESCE(json_extract(@JSON, '
         COALESCE(json_extract(@JSON, '$.Khoa'), 0), datetime('now', 'localtime'))
 ON CONFLICT (MaDV, MaChiDan) DO UPDATE SET TenChiDan = excluded.TenChiDan, GhiChu = excluded.GhiChu, Khoa = excluded.Khoa,
     ThoiGianCapNhat = excluded.ThoiGianCapNhat;
+
+-- @proc GetKhachHang 0
+SELECT k.MaKH, k.TenKH, k.DiaChi, k.SoDienThoai, k.MaDV, k.MaChiNhanh, k.HinhDaiDien,
+       CASE WHEN k.HinhDaiDien = '' THEN '' ELSE replace(k.HinhDaiDien, rtrim(k.HinhDaiDien, replace(k.HinhDaiDien, '/', '')), '') END AS HinhDaiDienLocal,
+       k.TenKH || ' - ' || k.SoDienThoai AS ThongTinKhachHang, COALESCE(k.NgaySinh, '1900-01-01 00:00:00') AS NgaySinh, k.MaGioiTinh,
+       COALESCE((SELECT x.Ten FROM ThongSo x WHERE x.MaThongSo = 'MaGioiTinh' AND x.Ma = k.MaGioiTinh AND x.NgonNgu = @NgonNgu),
+                (SELECT x.Ten FROM ThongSo x WHERE x.MaThongSo = 'MaGioiTinh' AND x.Ma = k.MaGioiTinh AND x.NgonNgu = 'vi'), '') AS TenGioiTinh,
+       k.Email, k.Khoa
+FROM KhachHang k WHERE k.MaDV = @MaDV AND (COALESCE(@MaKH, '') = '' OR k.MaKH = @MaKH) ORDER BY k.TenKH;
+
+-- @proc GetKhachHang 1
+INSERT INTO KhachHang (MaDV, MaKH, TenKH, DiaChi, SoDienThoai, HinhDaiDien, NgaySinh, MaGioiTinh, Email, Khoa, MaChiNhanh)
+VALUES (@MaDV, json_extract(@JSON, '$.MaKH'), COALESCE(json_extract(@JSON, '$.TenKH'), ''), COALESCE(json_extract(@JSON, '$.DiaChi'), ''),
+        COALESCE(json_extract(@JSON, '$.SoDienThoai'), ''), COALESCE(json_extract(@JSON, '$.HinhDaiDien'), ''), datetime(json_extract(@JSON, '$.NgaySinh')),
+        COALESCE(json_extract(@JSON, '$.MaGioiTinh'), ''), COALESCE(json_extract(@JSON, '$.Email'), ''), COALESCE(json_extract(@JSON, '$.Khoa'), 0),
+        COALESCE(@MaChiNhanh, ''))
+ON CONFLICT (MaDV, MaKH) DO UPDATE SET TenKH = excluded.TenKH, DiaChi = excluded.DiaChi, SoDienThoai = excluded.SoDienThoai,
+    HinhDaiDien = excluded.HinhDaiDien, NgaySinh = excluded.NgaySinh, MaGioiTinh = excluded.MaGioiTinh, Khoa = excluded.Khoa;
+
+-- @proc GetToaThuocMau 0
+SELECT t.MaToaThuocMau, t.TenToaThuocMau, t.NgayTao, t.TuoiBD, t.TuoiKT, t.GhiChu,
+       COALESCE((SELECT group_concat(c.TenChanDoan, '; ') FROM ToaThuocMauChanDoan d JOIN ChanDoan c ON c.MaDV = t.MaDV AND c.MaChanDoan = d.MaChanDoan
+                 WHERE d.MaToaThuocMau = t.MaToaThuocMau), '') AS TenChanDoan,
+       t.TenToaThuocMau || ' (' || t.TuoiBD || ' - ' || t.TuoiKT || ' tuổi)' || COALESCE(' - ' || (SELECT group_concat(c.TenChanDoan, '; ')
+           FROM ToaThuocMauChanDoan d JOIN ChanDoan c ON c.MaDV = t.MaDV AND c.MaChanDoan = d.MaChanDoan WHERE d.MaToaThuocMau = t.MaToaThuocMau), '') AS ThongTinToaThuocMau,
+       COALESCE((SELECT group_concat(h.TenHH || ': ' || printf('%g', l.SoLuong) || ' ' || h.TenDvt, '; ') FROM ToaThuocMauChiTiet l
+                 JOIN HangHoa h ON h.MaDV = t.MaDV AND h.MaHH = l.MaHH WHERE l.MaToaThuocMau = t.MaToaThuocMau), '') AS ThongTinHangHoa
+FROM ToaThuocMau t WHERE t.MaDV = @MaDV ORDER BY t.TenToaThuocMau;
+
+-- @proc GetToaThuocMau 2
+-- One template: a row per drug line, the header and its diagnosis repeated on each.
+SELECT t.MaToaThuocMau, t.TenToaThuocMau, t.NgayTao, t.TuoiBD, t.TuoiKT, t.GhiChu,
+       'Từ ' || t.TuoiBD || ' đến ' || t.TuoiKT || ' tuổi' AS ThongTinTuoi,
+       COALESCE((SELECT min(d.MaChanDoan) FROM ToaThuocMauChanDoan d WHERE d.MaToaThuocMau = t.MaToaThuocMau), '') AS MaChanDoan,
+       COALESCE((SELECT group_concat(c.TenChanDoan, '; ') FROM ToaThuocMauChanDoan d JOIN ChanDoan c ON c.MaDV = t.MaDV AND c.MaChanDoan = d.MaChanDoan
+                 WHERE d.MaToaThuocMau = t.MaToaThuocMau), '') AS TenChanDoan,
+       l.Stt, l.MaHH, h.TenHH, h.TenDvt, h.HoatChat, l.SoLuong, l.MaChiDan, COALESCE(cd.TenChiDan, '') AS TenChiDan,
+       h.TenHH || CASE WHEN h.HoatChat <> '' THEN ' (' || h.HoatChat || ')' ELSE '' END AS ThongTinHangHoa,
+       printf('%g', l.SoLuong) || ' ' || h.TenDvt AS SoLuongVaDvt
+FROM ToaThuocMau t JOIN ToaThuocMauChiTiet l ON l.MaToaThuocMau = t.MaToaThuocMau
+     JOIN HangHoa h ON h.MaDV = t.MaDV AND h.MaHH = l.MaHH LEFT JOIN ChiDan cd ON cd.MaDV = t.MaDV AND cd.MaChiDan = l.MaChiDan
+WHERE t.MaToaThuocMau = @MaToaThuocMau AND (@MaDV IS NULL OR t.MaDV = @MaDV) ORDER BY l.Stt;
+
+-- @proc GetToaThuocMau 3
+DELETE FROM ToaThuocMauChanDoan WHERE MaToaThuocMau = @MaToaThuocMau;
+DELETE FROM ToaThuocMauChiTiet WHERE MaToaThuocMau = @MaToaThuocMau;
+DELETE FROM ToaThuocMau WHERE MaToaThuocMau = @MaToaThuocMau;
+
+-- @proc GetToaThuocMau 5
+-- The header's name and ages ride on the first diagnosis; its diagnoses and lines are replaced.
+INSERT INTO ToaThuocMau (MaDV, MaToaThuocMau, TenToaThuocMau, TuoiBD, TuoiKT, NgayTao, TaiKhoan)
+VALUES (@MaDV, @MaToaThuocMau, COALESCE(json_extract(@JSONHeader, '$[0].TenToaThuocMau'), ''), COALESCE(json_extract(@JSONHeader, '$[0].TuoiBD'), 0),
+        COALESCE(json_extract(@JSONHeader, '$[0].TuoiKT'), 0), COALESCE(@NgayTao, datetime('now', 'localtime')), @TaiKhoan)
+ON CONFLICT (MaToaThuocMau) DO UPDATE SET TenToaThuocMau = excluded.TenToaThuocMau, TuoiBD = excluded.TuoiBD, TuoiKT = excluded.TuoiKT, TaiKhoan = excluded.TaiKhoan;
+DELETE FROM ToaThuocMauChanDoan WHERE MaToaThuocMau = @MaToaThuocMau;
+INSERT INTO ToaThuocMauChanDoan (MaToaThuocMau, MaChanDoan)
+    SELECT DISTINCT @MaToaThuocMau, json_extract(value, '$.MaChanDoan') FROM json_each(@JSONHeader);
+DELETE FROM ToaThuocMauChiTiet WHERE MaToaThuocMau = @MaToaThuocMau;
+INSERT INTO ToaThuocMauChiTiet (MaToaThuocMau, Stt, MaHH, SoLuong, MaChiDan)
+    SELECT @MaToaThuocMau, key + 1, json_extract(value, '$.MaHH'), COALESCE(json_extract(value, '$.SoLuong'), 0), COALESCE(json_extract(value, '$.MaChiDan'), '')
+    FROM json_each(@JSONLine);
+
+-- @proc GetToaThuocMau 6
+-- Templates of the unit for any diagnosis in @MaChanDoan ("code1; code2; ") whose age range holds @TuoiBD, the patient's age.
+SELECT t.MaToaThuocMau, t.TenToaThuocMau, t.NgayTao, t.TuoiBD, t.TuoiKT, t.GhiChu,
+       COALESCE((SELECT group_concat(c.TenChanDoan, '; ') FROM ToaThuocMauChanDoan d JOIN ChanDoan c ON c.MaDV = t.MaDV AND c.MaChanDoan = d.MaChanDoan
+                 WHERE d.MaToaThuocMau = t.MaToaThuocMau), '') AS TenChanDoan,
+       t.TenToaThuocMau || ' (' || t.TuoiBD || ' - ' || t.TuoiKT || ' tuổi)' AS ThongTinToaThuocMau,
+       COALESCE((SELECT group_concat(h.TenHH || ': ' || printf('%g', l.SoLuong) || ' ' || h.TenDvt, '; ') FROM ToaThuocMauChiTiet l
+                 JOIN HangHoa h ON h.MaDV = t.MaDV AND h.MaHH = l.MaHH WHERE l.MaToaThuocMau = t.MaToaThuocMau), '') AS ThongTinHangHoa
+FROM ToaThuocMau t
+WHERE t.MaDV = @MaDV AND @TuoiBD BETWEEN t.TuoiBD AND t.TuoiKT
+  AND EXISTS (SELECT 1 FROM ToaThuocMauChanDoan d WHERE d.MaToaThuocMau = t.MaToaThuocMau AND instr('; ' || @MaChanDoan, '; ' || d.MaChanDoan || ';') > 0)
+ORDER BY t.TenToaThuocMau;
