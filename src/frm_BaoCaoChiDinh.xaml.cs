@@ -38,6 +38,9 @@ namespace eClinic
             };
             ToolbarItems.Add(itmLayDuLieu);
             itmLayDuLieu.Clicked += BtnLayDuLieu_Clicked;
+            ToolbarItem btnXem = new ToolbarItem { Text = "Xem chi tiết", IconImageSource = "XemChiTiet_48x.png" };
+            ToolbarItems.Add(btnXem);
+            btnXem.Clicked += BtnXem_Clicked;
 
             dtpTuNgay.MinDate = DateTime.Now.AddMonths(-6);
             dtpTuNgay.MaxDate = DateTime.Now.AddMonths(1);

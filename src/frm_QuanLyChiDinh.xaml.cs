@@ -21,8 +21,8 @@ namespace eClinic
         /// by other pages.
         /// </summary>
         public static DateTime var_NgayChiDinh;
-        public static DateTime var_TuNgay;
-        public static DateTime var_DenNgay;
+        public static DateTime? var_TuNgay;
+        public static DateTime? var_DenNgay;
 
         private static int var_DongHienTai = 0;
         public static string var_MaChiDinh = "";
@@ -68,7 +68,7 @@ namespace eClinic
             // Both date pickers allow roughly three months back to one month ahead of today.
             dtpTuNgay.MinDate = DateTime.Now.AddMonths(-3);
             dtpTuNgay.MaxDate = DateTime.Now.AddMonths(1);
-            dtpTuNgay.Date = DateTime.Now.Date;
+            dtpTuNgay.Date = var_TuNgay ?? DateTime.Now.Date;
             dtpTuNgay.DateChanged += DtpTuNgay_DateChanged;
 
             dtpDenNgay.MinDate = DateTime.Now.AddMonths(-3);
@@ -76,7 +76,8 @@ namespace eClinic
             // The end date is pushed to the last moment of the day so the whole day is covered.
             // 23.9999 hours is about 23:59:59.6, and LayDuLieu sends it with the time, as
             // 23:59:59.
-            dtpDenNgay.Date = DateTime.Now.Date.AddHours(23.9999);
+            dtpDenNgay.Date = var_DenNgay ?? DateTime.Now.Date.AddHours(23.9999);
+            var_TuNgay = var_DenNgay = null;
             dtpDenNgay.DateChanged += DtpDenNgay_DateChanged;
 
             LayDuLieu();

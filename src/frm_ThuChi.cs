@@ -99,6 +99,7 @@ namespace eClinic
                 var_TenKH = lst[0].TenKH;
                 edtSoTien.Value = ((decimal)lst[0].SoTien);
                 edtGhiChu.Text = lst[0].GhiChu;
+                cboHinhThucThanhToan.SelectedValue = lst[0].MaHinhThucThanhToan;
                 cboTrangThai.SelectedValue = (lst[0].Khoa ? "1" : "0");
             }
             else
@@ -207,6 +208,7 @@ namespace eClinic
                 it.TenKH = var_TenKH;
                 it.SoTien = (double)((decimal)edtSoTien.Value);
                 it.MaHinhThucThanhToan = cboHinhThucThanhToan.SelectedValue.ToString();
+                it.GhiChu = edtGhiChu.Text;
                 // Any status value other than "0" is stored as locked.
                 it.Khoa = (cboTrangThai.SelectedValue.ToString() == "0" ? false : true);
                 string var_JSONHeader = JsonConvert.SerializeObject(it);

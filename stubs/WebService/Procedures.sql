@@ -284,3 +284,200 @@ FROM ToaThuocMau t
 WHERE t.MaDV = @MaDV AND @TuoiBD BETWEEN t.TuoiBD AND t.TuoiKT
   AND EXISTS (SELECT 1 FROM ToaThuocMauChanDoan d WHERE d.MaToaThuocMau = t.MaToaThuocMau AND instr('; ' || @MaChanDoan, '; ' || d.MaChanDoan || ';') > 0)
 ORDER BY t.TenToaThuocMau;
+
+-- @proc GetChiDinh 0
+-- The unit's lab orders in the range (the whole of its last day), one row each.
+SELECT c.MaChiDinh, c.NgayChiDinh, c.MaKH, COALESCE(k.TenKH, '') AS TenKH, COALESCE(k.NgaySinh, '1900-01-01 00:00:00') AS NgaySinh,
+       c.MaNV, COALESCE(n.TenNV, '') AS TenNV, c.MaDV, strftime('%Y-%m-%d', c.NgayChiDinh) AS "Group",
+       COALESCE(k.TenKH || ' - ' || k.SoDienThoai, '') AS ThongTinKhachHang,
+       COALESCE((SELECT group_concat(x.TenChanDoan, '; ') FROM ChiDinhChanDoan d JOIN ChanDoan x ON x.MaDV = c.MaDV AND x.MaChanDoan = d.MaChanDoan
+                 WHERE d.MaChiDinh = c.MaChiDinh), '') AS ThongTinChanDoan,
+       COALESCE((SELECT group_concat(v.TenDichVu, '; ') FROM ChiDinhDichVu l JOIN DichVu v ON v.MaDV = c.MaDV AND v.MaDichVu = l.MaDichVu
+                 WHERE l.MaChiDinh = c.MaChiDinh), '') AS ThongTinDichVu,
+       COALESCE((SELECT sum(l.SoLuong * l.ChiPhi) FROM ChiDinhDichVu l WHERE l.MaChiDinh = c.MaChiDinh), 0) AS ThanhTien
+FROM ChiDinh c LEFT JOIN KhachHang k ON k.MaDV = c.MaDV AND k.MaKH = c.MaKH LEFT JOIN NhanVien n ON n.MaNV = c.MaNV
+WHERE c.MaDV = @MaDV AND date(c.NgayChiDinh) BETWEEN date(@NgayBD) AND date(@NgayKT)
+ORDER BY c.NgayChiDinh DESC;
+
+-- @proc GetChiDinh 1
+-- Saves a lab order: its header, then its diagnoses and ticked services replace the old ones.
+INSERT INTO ChiDinh (MaDV, MaChiDinh, NgayChiDinh, MaKH, MaNV, TaiKhoan)
+VALUES (@MaDV, @MaChiDinh, COALESCE(@NgayChiDinh, datetime('now', 'localtime')), COALESCE(@MaKH, ''), COALESCE(@MaNV, ''), @TaiKhoan)
+ON CONFLICT (MaChiDinh) DO UPDATE SET MaKH = excluded.MaKH, MaNV = excluded.MaNV, TaiKhoan = excluded.TaiKhoan;
+DELETE FROM ChiDinhChanDoan WHERE MaChiDinh = @MaChiDinh;
+INSERT INTO ChiDinhChanDoan (MaChiDinh, MaChanDoan)
+    SELECT DISTINCT @MaChiDinh, json_extract(value, '$.MaChanDoan') FROM json_each(CASE WHEN json_type(@JSONChanDoan) = 'array' THEN @JSONChanDoan ELSE '[]' END);
+DELETE FROM ChiDinhDichVu WHERE MaChiDinh = @MaChiDinh;
+INSERT INTO ChiDinhDichVu (MaChiDinh, Stt, MaDichVu, SoLuong, ChiPhi)
+    SELECT @MaChiDinh, row_number() OVER (), json_extract(value, '$.MaDichVu'), 1, COALESCE(json_extract(value, '$.ChiPhi'), 0)
+    FROM json_each(@JSONDichVu) WHERE COALESCE(json_extract(value, '$.Chon'), 1) = 1;
+
+-- @proc GetChiDinh 2
+-- One lab order: a row per service with the header, patient, doctor, unit and the total in words.
+SELECT c.MaChiDinh, c.NgayChiDinh, c.MaKH, COALESCE(k.TenKH, '') AS TenKH, COALESCE(k.NgaySinh, '1900-01-01 00:00:00') AS NgaySinh,
+       COALESCE(k.DiaChi, '') AS DiaChi, COALESCE(k.SoDienThoai, '') AS SoDienThoai, c.MaNV, COALESCE(n.TenNV, '') AS TenNV, c.MaDV,
+       COALESCE((SELECT group_concat(x.TenChanDoan, '; ') FROM ChiDinhChanDoan d JOIN ChanDoan x ON x.MaDV = c.MaDV AND x.MaChanDoan = d.MaChanDoan
+                 WHERE d.MaChiDinh = c.MaChiDinh), '') AS ThongTinChanDoan,
+       l.Stt, l.MaDichVu, COALESCE(v.TenDichVu, '') AS TenDichVu, l.ChiPhi, l.SoLuong, l.SoLuong * l.ChiPhi AS ThanhTien,
+       u.TenDV, u.DiaChi AS DiaChiDV, u.SoDienThoai AS SoDienThoaiDV,
+       DocSoTien((SELECT sum(t.SoLuong * t.ChiPhi) FROM ChiDinhDichVu t WHERE t.MaChiDinh = c.MaChiDinh)) AS ThanhTienBangChu
+FROM ChiDinh c JOIN ChiDinhDichVu l ON l.MaChiDinh = c.MaChiDinh JOIN DonVi u ON u.MaDV = c.MaDV
+     LEFT JOIN DichVu v ON v.MaDV = c.MaDV AND v.MaDichVu = l.MaDichVu
+     LEFT JOIN KhachHang k ON k.MaDV = c.MaDV AND k.MaKH = c.MaKH LEFT JOIN NhanVien n ON n.MaNV = c.MaNV
+WHERE c.MaChiDinh = @MaChiDinh AND (@MaDV IS NULL OR c.MaDV = @MaDV) ORDER BY l.Stt;
+
+-- @proc GetChiDinh 3
+DELETE FROM ChiDinhChanDoan WHERE MaChiDinh = @MaChiDinh;
+DELETE FROM ChiDinhDichVu WHERE MaChiDinh = @MaChiDinh;
+DELETE FROM ChiDinh WHERE MaChiDinh = @MaChiDinh;
+
+-- @proc GetChiDinh 4
+-- Ordered services in the range, per service.
+SELECT COALESCE((SELECT x.Ten FROM ThongSo x WHERE x.MaThongSo = 'MaNhomDichVu' AND x.Ma = v.MaNhomDichVu AND x.NgonNgu = @NgonNgu),
+                (SELECT x.Ten FROM ThongSo x WHERE x.MaThongSo = 'MaNhomDichVu' AND x.Ma = v.MaNhomDichVu AND x.NgonNgu = 'vi'), '') AS "Group",
+       l.MaDichVu, COALESCE(v.TenDichVu, '') AS TenDichVu, sum(l.SoLuong) AS SoLuong, sum(l.SoLuong * l.ChiPhi) AS ThanhTien
+FROM ChiDinh c JOIN ChiDinhDichVu l ON l.MaChiDinh = c.MaChiDinh LEFT JOIN DichVu v ON v.MaDV = c.MaDV AND v.MaDichVu = l.MaDichVu
+WHERE c.MaDV = @MaDV AND date(c.NgayChiDinh) BETWEEN date(@NgayBD) AND date(@NgayKT)
+GROUP BY l.MaDichVu ORDER BY "Group", TenDichVu;
+
+-- @proc GetDonHang 0
+-- The unit's prescriptions in the range (the whole of its last day), one row each.
+SELECT h.MaDonHang, h.NgayDonHang, h.MaKH, COALESCE(k.TenKH, '') AS TenKH, COALESCE(k.NgaySinh, '1900-01-01 00:00:00') AS NgaySinh,
+       h.MaNV, COALESCE(n.TenNV, '') AS TenNV, strftime('%Y-%m-%d', h.NgayDonHang) AS "Group",
+       COALESCE(k.TenKH || ' - ' || k.SoDienThoai, '') AS ThongTinKhachHang,
+       COALESCE((SELECT group_concat(x.TenChanDoan, '; ') FROM DonHangChanDoan d JOIN ChanDoan x ON x.MaDV = h.MaDV AND x.MaChanDoan = d.MaChanDoan
+                 WHERE d.MaDonHang = h.MaDonHang), '') AS ThongTinChanDoan,
+       COALESCE((SELECT group_concat(p.TenHH || ': ' || printf('%g', l.SoLuong) || ' ' || p.TenDvt, '; ') FROM DonHangChiTiet l
+                 JOIN HangHoa p ON p.MaDV = h.MaDV AND p.MaHH = l.MaHH WHERE l.MaDonHang = h.MaDonHang), '') AS ThongTinHangHoa,
+       COALESCE((SELECT sum(l.SoLuong * l.GiaBan) FROM DonHangChiTiet l WHERE l.MaDonHang = h.MaDonHang), 0) AS ThanhTien
+FROM DonHang h LEFT JOIN KhachHang k ON k.MaDV = h.MaDV AND k.MaKH = h.MaKH LEFT JOIN NhanVien n ON n.MaNV = h.MaNV
+WHERE h.MaDV = @MaDV AND date(h.NgayDonHang) BETWEEN date(@NgayBD) AND date(@NgayKT)
+ORDER BY h.NgayDonHang DESC;
+
+-- @proc GetDonHang 2
+-- One prescription: a row per drug with the header, patient, doctor, unit, advice and the total in words.
+SELECT h.MaDonHang, h.NgayDonHang, h.MaKH, COALESCE(k.TenKH, '') AS TenKH, COALESCE(k.NgaySinh, '1900-01-01 00:00:00') AS NgaySinh,
+       COALESCE(k.DiaChi, '') AS DiaChi, COALESCE(k.SoDienThoai, '') AS SoDienThoai, h.MaNV, COALESCE(n.TenNV, '') AS TenNV,
+       COALESCE((SELECT group_concat(x.TenChanDoan, '; ') FROM DonHangChanDoan d JOIN ChanDoan x ON x.MaDV = h.MaDV AND x.MaChanDoan = d.MaChanDoan
+                 WHERE d.MaDonHang = h.MaDonHang), '') AS ThongTinChanDoan,
+       COALESCE((SELECT group_concat(x.PhatDoDieuTri, '; ') FROM DonHangChanDoan d JOIN ChanDoan x ON x.MaDV = h.MaDV AND x.MaChanDoan = d.MaChanDoan
+                 WHERE d.MaDonHang = h.MaDonHang AND x.PhatDoDieuTri <> ''), '') AS LoiDan,
+       l.Stt, l.MaHH, p.TenHH, p.MaDvt, p.TenDvt, p.HoatChat, l.SoLuong, l.GiaGoc, l.GiaBan, l.SoLuong * l.GiaBan AS ThanhTien,
+       0 AS TienGG, 0 AS TienThue, l.SoLuong * l.GiaBan AS ThanhTienSauThue, 1 AS Chon, l.MaChiDan, COALESCE(c.TenChiDan, '') AS TenChiDan,
+       p.TenHH || CASE WHEN p.HoatChat <> '' THEN ' (' || p.HoatChat || ')' ELSE '' END AS ThongTinHangHoa,
+       printf('%g', l.SoLuong) || ' ' || p.TenDvt AS SoLuongVaDvt,
+       u.TenDV, u.DiaChi AS DiaChiDV, u.SoDienThoai AS SoDienThoaiDV,
+       DocSoTien((SELECT sum(t.SoLuong * t.GiaBan) FROM DonHangChiTiet t WHERE t.MaDonHang = h.MaDonHang)) AS ThanhTienBangChu
+FROM DonHang h JOIN DonHangChiTiet l ON l.MaDonHang = h.MaDonHang JOIN HangHoa p ON p.MaDV = h.MaDV AND p.MaHH = l.MaHH
+     JOIN DonVi u ON u.MaDV = h.MaDV LEFT JOIN ChiDan c ON c.MaDV = h.MaDV AND c.MaChiDan = l.MaChiDan
+     LEFT JOIN KhachHang k ON k.MaDV = h.MaDV AND k.MaKH = h.MaKH LEFT JOIN NhanVien n ON n.MaNV = h.MaNV
+WHERE h.MaDonHang = @MaDonHang AND (@MaDV IS NULL OR h.MaDV = @MaDV) ORDER BY l.Stt;
+
+-- @proc GetDonHang 3
+DELETE FROM DonHangChanDoan WHERE MaDonHang = @MaDonHang;
+DELETE FROM DonHangChiTiet WHERE MaDonHang = @MaDonHang;
+DELETE FROM DonHang WHERE MaDonHang = @MaDonHang;
+
+-- @proc GetDonHang 5
+-- Saves a prescription: its header, then its diagnoses (@JSONHeader) and drug lines (@JSONLine) replace the old ones.
+INSERT INTO DonHang (MaDV, MaDonHang, NgayDonHang, MaKH, MaNV, TaiKhoan)
+VALUES (@MaDV, @MaDonHang, COALESCE(@NgayDonHang, datetime('now', 'localtime')), COALESCE(@MaKH, ''), COALESCE(@MaNV, ''), @TaiKhoan)
+ON CONFLICT (MaDonHang) DO UPDATE SET MaKH = excluded.MaKH, MaNV = excluded.MaNV, TaiKhoan = excluded.TaiKhoan;
+DELETE FROM DonHangChanDoan WHERE MaDonHang = @MaDonHang;
+INSERT INTO DonHangChanDoan (MaDonHang, MaChanDoan)
+    SELECT DISTINCT @MaDonHang, json_extract(value, '$.MaChanDoan') FROM json_each(CASE WHEN json_type(@JSONHeader) = 'array' THEN @JSONHeader ELSE '[]' END);
+DELETE FROM DonHangChiTiet WHERE MaDonHang = @MaDonHang;
+INSERT INTO DonHangChiTiet (MaDonHang, Stt, MaHH, SoLuong, MaChiDan, GiaGoc, GiaBan)
+    SELECT @MaDonHang, key + 1, json_extract(value, '$.MaHH'), COALESCE(json_extract(value, '$.SoLuong'), 0), COALESCE(json_extract(value, '$.MaChiDan'), ''),
+           COALESCE(json_extract(value, '$.GiaGoc'), 0), COALESCE(json_extract(value, '$.GiaBan'), 0)
+    FROM json_each(@JSONLine);
+
+-- @proc GetDonHang 7
+-- Medicines prescribed in the range, per drug.
+SELECT row_number() OVER (ORDER BY p.TenHH) AS Stt, l.MaHH, p.TenHH, p.HoatChat, p.TenDvt, sum(l.SoLuong) AS SoLuong,
+       printf('%g', sum(l.SoLuong)) || ' ' || p.TenDvt AS SoLuongVaDvt
+FROM DonHang h JOIN DonHangChiTiet l ON l.MaDonHang = h.MaDonHang JOIN HangHoa p ON p.MaDV = h.MaDV AND p.MaHH = l.MaHH
+WHERE h.MaDV = @MaDV AND date(h.NgayDonHang) BETWEEN date(@NgayBD) AND date(@NgayKT)
+GROUP BY l.MaHH ORDER BY p.TenHH;
+
+-- @proc GetChanDoan 4
+-- Per diagnosis in the range: the visits (a patient's lab orders and prescriptions of one day) and the patients' ages then.
+WITH Kham AS (
+    SELECT DISTINCT d.MaChanDoan, c.MaKH, date(c.NgayChiDinh) AS Ngay FROM ChiDinh c JOIN ChiDinhChanDoan d ON d.MaChiDinh = c.MaChiDinh
+    WHERE c.MaDV = @MaDV AND date(c.NgayChiDinh) BETWEEN date(@NgayBD) AND date(@NgayKT)
+    UNION
+    SELECT d.MaChanDoan, h.MaKH, date(h.NgayDonHang) FROM DonHang h JOIN DonHangChanDoan d ON d.MaDonHang = h.MaDonHang
+    WHERE h.MaDV = @MaDV AND date(h.NgayDonHang) BETWEEN date(@NgayBD) AND date(@NgayKT)),
+Tuoi AS (
+    SELECT m.MaChanDoan, CAST(strftime('%Y', m.Ngay) AS INTEGER) - CAST(strftime('%Y', k.NgaySinh) AS INTEGER) AS Tuoi
+    FROM Kham m LEFT JOIN KhachHang k ON k.MaDV = @MaDV AND k.MaKH = m.MaKH)
+SELECT row_number() OVER (ORDER BY count(*) DESC, c.TenChanDoan) AS Stt, t.MaChanDoan, c.TenChanDoan, c.MaNhomBenh, c.GhiChu,
+       count(*) AS SoLuotKham, COALESCE(max(t.Tuoi), 0) AS TuoiLonNhat, COALESCE(min(t.Tuoi), 0) AS TuoiNhoNhat,
+       CAST(round(COALESCE(avg(t.Tuoi), 0)) AS INTEGER) AS TuoiTrungBinh
+FROM Tuoi t JOIN ChanDoan c ON c.MaDV = @MaDV AND c.MaChanDoan = t.MaChanDoan
+GROUP BY t.MaChanDoan ORDER BY Stt;
+
+-- @proc GetThuChi 0
+-- The unit's vouchers in the range, T signed + for receipts and - for payments.
+SELECT t.SoChungTu, t.NgayChungTu, t.MaLoaiChungTu, t.MaLoaiThuChi,
+       COALESCE((SELECT x.TenLoaiThuChi FROM LoaiThuChi x WHERE x.MaLoaiThuChi = t.MaLoaiThuChi AND x.NgonNgu = @NgonNgu),
+                (SELECT x.TenLoaiThuChi FROM LoaiThuChi x WHERE x.MaLoaiThuChi = t.MaLoaiThuChi AND x.NgonNgu = 'vi'), '') AS TenLoaiThuChi,
+       t.MaHinhThucThanhToan, t.MaKH, COALESCE(k.TenKH, '') AS TenKH, COALESCE(k.TenKH || ' - ' || k.SoDienThoai, '') AS ThongTinKhachHang,
+       t.SoTien, CASE WHEN t.MaLoaiChungTu = 'THU' THEN t.SoTien ELSE -t.SoTien END AS T, strftime('%Y-%m-%d', t.NgayChungTu) AS "Group",
+       t.GhiChu, t.Khoa
+FROM ThuChi t LEFT JOIN KhachHang k ON k.MaDV = t.MaDV AND k.MaKH = t.MaKH
+WHERE t.MaDV = @MaDV AND date(t.NgayChungTu) BETWEEN date(@NgayBD) AND date(@NgayKT)
+ORDER BY t.NgayChungTu DESC;
+
+-- @proc GetThuChi 2
+-- One voucher with its unit, patient ('' when none), creator and the amount in words.
+SELECT t.SoChungTu, t.NgayChungTu, t.MaLoaiChungTu, t.MaLoaiThuChi, 1 AS Stt,
+       COALESCE((SELECT x.TenLoaiThuChi FROM LoaiThuChi x WHERE x.MaLoaiThuChi = t.MaLoaiThuChi AND x.NgonNgu = @NgonNgu),
+                (SELECT x.TenLoaiThuChi FROM LoaiThuChi x WHERE x.MaLoaiThuChi = t.MaLoaiThuChi AND x.NgonNgu = 'vi'), '') AS TenLoaiThuChi,
+       t.MaHinhThucThanhToan,
+       COALESCE((SELECT x.Ten FROM ThongSo x WHERE x.MaThongSo = 'MaHinhThucThanhToan' AND x.Ma = t.MaHinhThucThanhToan AND x.NgonNgu = @NgonNgu),
+                (SELECT x.Ten FROM ThongSo x WHERE x.MaThongSo = 'MaHinhThucThanhToan' AND x.Ma = t.MaHinhThucThanhToan AND x.NgonNgu = 'vi'), '') AS TenHinhThucThanhToan,
+       t.MaKH, COALESCE(k.TenKH, '') AS TenKH, COALESCE(k.DiaChi, '') AS DiaChi, COALESCE(k.SoDienThoai, '') AS SoDienThoai,
+       COALESCE(k.NgaySinh, '1900-01-01 00:00:00') AS NgaySinh, t.SoTien, CASE WHEN t.MaLoaiChungTu = 'THU' THEN t.SoTien ELSE -t.SoTien END AS T,
+       DocSoTien(t.SoTien) AS SoTienBangChu, t.GhiChu, t.Khoa, u.TenDV, u.DiaChi AS DiaChiDV, u.SoDienThoai AS SoDienThoaiDV,
+       t.TaiKhoan AS MaNV, COALESCE(n.TenNV, '') AS TenNV
+FROM ThuChi t JOIN DonVi u ON u.MaDV = t.MaDV LEFT JOIN KhachHang k ON k.MaDV = t.MaDV AND k.MaKH = t.MaKH LEFT JOIN NhanVien n ON n.MaNV = t.TaiKhoan
+WHERE t.SoChungTu = @SoChungTu AND (@MaDV IS NULL OR t.MaDV = @MaDV);
+
+-- @proc GetThuChi 3
+-- Saves the voucher of @JSONHeader, dated @NgayChungTu; without @JSONHeader, deletes voucher @MaDonHang.
+DELETE FROM ThuChi WHERE @JSONHeader IS NULL AND SoChungTu = @MaDonHang;
+INSERT INTO ThuChi (MaDV, SoChungTu, NgayChungTu, MaLoaiChungTu, MaLoaiThuChi, MaHinhThucThanhToan, MaKH, SoTien, GhiChu, Khoa, TaiKhoan)
+SELECT @MaDV, json_extract(@JSONHeader, '$.SoChungTu'), COALESCE(@NgayChungTu, datetime('now', 'localtime')),
+       COALESCE(json_extract(@JSONHeader, '$.MaLoaiChungTu'), @MaLoaiChungTu), COALESCE(json_extract(@JSONHeader, '$.MaLoaiThuChi'), ''),
+       COALESCE(json_extract(@JSONHeader, '$.MaHinhThucThanhToan'), 'TM'), COALESCE(json_extract(@JSONHeader, '$.MaKH'), @MaKH, ''),
+       COALESCE(json_extract(@JSONHeader, '$.SoTien'), 0), COALESCE(json_extract(@JSONHeader, '$.GhiChu'), ''),
+       COALESCE(json_extract(@JSONHeader, '$.Khoa'), 0), COALESCE(@TaiKhoan, '')
+WHERE @JSONHeader IS NOT NULL
+ON CONFLICT (SoChungTu) DO UPDATE SET MaLoaiChungTu = excluded.MaLoaiChungTu, MaLoaiThuChi = excluded.MaLoaiThuChi,
+    MaHinhThucThanhToan = excluded.MaHinhThucThanhToan, MaKH = excluded.MaKH, SoTien = excluded.SoTien, GhiChu = excluded.GhiChu,
+    Khoa = excluded.Khoa;
+
+-- @proc GetThuChi 4
+SELECT t.MaLoaiThuChi AS Ma,
+       COALESCE((SELECT x.TenLoaiThuChi FROM LoaiThuChi x WHERE x.MaLoaiThuChi = t.MaLoaiThuChi AND x.NgonNgu = @NgonNgu), t.TenLoaiThuChi) AS Ten
+FROM LoaiThuChi t WHERE t.MaLoaiChungTu = @MaLoaiChungTu AND t.NgonNgu = 'vi' ORDER BY t.Stt;
+
+-- @proc GetThuChi 5
+-- Per day in the range: receipts, payments and their difference.
+SELECT date(NgayChungTu) || ' 00:00:00' AS NgayChungTu,
+       sum(CASE WHEN MaLoaiChungTu = 'THU' THEN SoTien ELSE 0 END) AS SoTienThu,
+       sum(CASE WHEN MaLoaiChungTu = 'THU' THEN 0 ELSE SoTien END) AS SoTienChi,
+       sum(CASE WHEN MaLoaiChungTu = 'THU' THEN SoTien ELSE -SoTien END) AS LoiNhuan
+FROM ThuChi WHERE MaDV = @MaDV AND date(NgayChungTu) BETWEEN date(@NgayBD) AND date(@NgayKT)
+GROUP BY date(NgayChungTu) ORDER BY date(NgayChungTu);
+
+-- @proc GetDoanhSo 2
+-- Prescription revenue in the range, by day (@LoaiBaoCao 0) or by drug (1).
+SELECT CASE WHEN @LoaiBaoCao = 1 THEN p.TenHH ELSE strftime('%d/%m', h.NgayDonHang) END AS MaDoiTuong,
+       CASE WHEN @LoaiBaoCao = 1 THEN p.TenHH ELSE strftime('%d/%m/%Y', h.NgayDonHang) END AS TenDoiTuong,
+       sum(l.SoLuong) AS SoLuong, sum(l.SoLuong * l.GiaBan) AS ThanhTien, sum(l.SoLuong * l.GiaBan) AS ThanhTienSauThue,
+       sum(l.SoLuong * (l.GiaBan - l.GiaGoc)) AS LoiNhuan
+FROM DonHang h JOIN DonHangChiTiet l ON l.MaDonHang = h.MaDonHang JOIN HangHoa p ON p.MaDV = h.MaDV AND p.MaHH = l.MaHH
+WHERE h.MaDV = @MaDV AND date(h.NgayDonHang) BETWEEN date(@NgayBD) AND date(@NgayKT) AND @LoaiBaoCao IN (0, 1)
+GROUP BY 1 ORDER BY min(h.NgayDonHang), 2;
