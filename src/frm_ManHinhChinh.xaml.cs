@@ -242,8 +242,7 @@ namespace eClinic
             await img.ScaleTo(1.5, 100, Easing.CubicIn);
             await img.ScaleTo(1, 100, Easing.CubicOut);
             // These cases repeat the label routing for the same ids. Keep both switches in step
-            // when a screen is added or renamed. The icon switch has no TOATHUOCMAU entry, so that
-            // screen opens only from its label.
+            // when a screen is added or renamed.
             switch (ChucNang.ToUpper())
             {
                 case "THUOC":
@@ -296,6 +295,9 @@ namespace eClinic
                     break;
                 case "BIEUDO":
                     await Application.Current.MainPage.Navigation.PushAsync(new frm_BieuDo());
+                    break;
+                case "TOATHUOCMAU":
+                    await Application.Current.MainPage.Navigation.PushAsync(new frm_ToaThuocMau(0));
                     break;
             }
         }

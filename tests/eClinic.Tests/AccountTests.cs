@@ -243,5 +243,31 @@ namespace eClinic.Tests
             // Lookups in a language the server has no rows for come back in Vietnamese.
             Assert.Contains("Bác sĩ", ExecuteDB.SelectSQLServer("EXECUTE GetThongSo @DieuKien=3, @MaThongSo='MaChucVu', @NgonNgu='" + language + "'").ToString());
         }
+    
+        [Fact]
+        public void EveryModuleLabelAndIconOpensItsScreen()
+        {
+            using var app = LoggedIn();
+            var screens = new System.Collections.Generic.Dictionary<string, System.Type>
+            {
+                ["THUOC"] = typeof(frm_HangHoa), ["DICHVU"] = typeof(frm_DichVu), ["CHIDANDUNGTHUOC"] = typeof(frm_ChiDan),
+                ["CHANDOAN"] = typeof(frm_ChanDoan), ["NHANVIEN"] = typeof(frm_NhanVien), ["KHACHHANG"] = typeof(frm_KhachHang),
+                ["TOATHUOCMAU"] = typeof(frm_ToaThuocMau), ["CHIDINHCANLAMSANG"] = typeof(frm_ChiDinhCanLamSang),
+                ["RATOATHUOC"] = typeof(frm_RaToaThuoc), ["THUCHI"] = typeof(frm_ThuChi), ["QUANLYCHIDINH"] = typeof(frm_QuanLyChiDinh),
+                ["QUANLYTOATHUOC"] = typeof(frm_QuanLyToaThuoc), ["QUANLYTHUCHI"] = typeof(frm_QuanLyThuChi),
+                ["BAOCAOSUDUNGTHUOC"] = typeof(frm_BaoCaoSuDungThuoc), ["BAOCAOCHIDINH"] = typeof(frm_BaoCaoChiDinh),
+                ["BAOCAOBENH"] = typeof(frm_BaoCaoLoaiBenh), ["BAOCAOTHUCHI"] = typeof(frm_BaoCaoThuChi), ["BIEUDO"] = typeof(frm_BieuDo),
+            };
+            var home = app.Shown;
+            var targets = home.Descendants().OfType<View>().Where(x => x.ClassId != null && screens.ContainsKey(x.ClassId)).ToList();
+            Assert.Equal(screens.Count, targets.OfType<Label>().Count());
+            foreach (var target in targets)
+            {
+                AppSession.Tap(target);
+                Assert.IsType(screens[target.ClassId], app.Shown);
+                Application.Current.MainPage.Navigation.PopToRootAsync();
+            }
+            Assert.Equal(screens.Count, targets.OfType<FFImageLoading.Forms.CachedImage>().Count());
+        }
     }
 }
