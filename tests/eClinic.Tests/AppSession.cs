@@ -51,9 +51,9 @@ namespace eClinic.Tests
         public AppSession Start()
         {
             ResetStatics();
-            var activity = new Droid.MainActivity();
-            activity.SendCreate();
-            activity.SendStart();
+            Activity = new Droid.MainActivity();
+            Activity.SendCreate();
+            Activity.SendStart();
             return this;
         }
 
@@ -62,6 +62,17 @@ namespace eClinic.Tests
         {
             Console.SetIn(new StringReader(string.Join("\n", lines)));
             return this;
+        }
+
+        public Droid.MainActivity Activity { get; private set; }
+
+        /// <summary>Runs SQL on the server replacement's database: a test's own setup or check.</summary>
+        public object Server(string sql)
+        {
+            using var connection = new SqliteConnection("Data Source=" + Path.Combine(Dir, "server.db"));
+            connection.Open();
+            using var command = new SqliteCommand(sql, connection);
+            return command.ExecuteScalar();
         }
 
         public Page Shown => Application.Current.MainPage.Navigation.NavigationStack.Last();
