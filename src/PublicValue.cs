@@ -25,9 +25,10 @@ namespace eClinic
 
         /// <summary>
         /// The FTP paths below are built with Path.Combine, which joins segments with the platform
-        /// directory separator, so they depend on this value ending in '/'.
+        /// directory separator, so they depend on this value ending in '/'. The setting
+        /// ECLINIC_FTP_SERVER, when set, points it at another server.
         /// </summary>
-        public static string var_PathFTPServer = "ftp://ftp.clinicfiles.example/ftp/eClinic/";
+        public static string var_PathFTPServer = Environment.GetEnvironmentVariable("ECLINIC_FTP_SERVER") ?? "ftp://ftp.clinicfiles.example/ftp/eClinic/";
         public static string var_PathFTPSanPham = Path.Combine(var_PathFTPServer, "HinhSanPham");
         public static string var_PathFTPNhanVien = Path.Combine(var_PathFTPServer, "HinhNhanVien");
         public static string var_PathFTPKhachHang = Path.Combine(var_PathFTPServer, "HinhKhachHang");

@@ -138,7 +138,7 @@ namespace eClinic
                 mail.Subject = AppResources.TieuDeMailQuenMatKhau;
                 mail.Body = var_strNoiDungMail;
                 SmtpServer.Port = 587;
-                SmtpServer.Host = "smtp.gmail.com";
+                SmtpServer.Host = Environment.GetEnvironmentVariable("ECLINIC_SMTP_HOST") ?? "smtp.gmail.com";
                 SmtpServer.EnableSsl = true;
                 SmtpServer.UseDefaultCredentials = false;
                 SmtpServer.Credentials = new System.Net.NetworkCredential("noreply@mailer.example", "YOUR_SMTP_APP_PASSWORD");

@@ -19,6 +19,13 @@ namespace eClinic.Tests
         public StringWriter Output { get; } = new StringWriter();
         readonly TextWriter originalOut = Console.Out;
 
+        static AppSession()
+        {
+            // The app's outside servers are the ones on this machine (see Servers).
+            Environment.SetEnvironmentVariable("ECLINIC_FTP_SERVER", Servers.FtpAddress);
+            Environment.SetEnvironmentVariable("ECLINIC_SMTP_HOST", "localhost");
+        }
+
         public AppSession(string dir = null)
         {
             Dir = dir ?? Directory.CreateTempSubdirectory("eclinic").FullName;
