@@ -98,6 +98,9 @@ namespace eClinic.Tests
 
         public void Tap(string name) => Tap(Find<View>(name));
 
+        /// <summary>A tap on the page's icon with that ClassId.</summary>
+        public void Icon(string classId) => Tap(Shown.Descendants().OfType<FFImageLoading.Forms.CachedImage>().First(x => x.ClassId == classId));
+
         /// <summary>A tap on the page's toolbar item at that place.</summary>
         public void Toolbar(int index) => ((IMenuItemController)Shown.ToolbarItems[index]).Activate();
 

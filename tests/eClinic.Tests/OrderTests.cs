@@ -4,7 +4,6 @@ using System.Linq;
 using DevExpress.XamarinForms.CollectionView;
 using DevExpress.XamarinForms.DataGrid;
 using DevExpress.XamarinForms.Editors;
-using FFImageLoading.Forms;
 using Xamarin.Forms;
 using Xunit;
 
@@ -12,9 +11,6 @@ namespace eClinic.Tests
 {
     public class OrderTests
     {
-        static void Icon(AppSession app, string classId) =>
-            AppSession.Tap(app.Shown.Descendants().OfType<CachedImage>().First(x => x.ClassId == classId));
-
         /// <summary>A logged-in doctor's clinic with its catalogue and one patient, 40 years old.</summary>
         internal static AppSession Clinic()
         {
@@ -28,7 +24,7 @@ namespace eClinic.Tests
 
         static void PickPatient(AppSession app)
         {
-            Icon(app, "KHACHHANG");
+            app.Icon("KHACHHANG");
             var list = app.Find<DXCollectionView>("clView");
             list.SendTap(list.ItemsSource.Cast<KhachHang_Model>().Single());
         }
@@ -45,7 +41,7 @@ namespace eClinic.Tests
             app.Tap("lblChiDinhCanLamSang");
             Assert.Equal("Nguyễn Văn An", app.Find<TextEdit>("edtTenNV").Text);
             PickPatient(app);
-            Icon(app, "CHANDOAN");
+            app.Icon("CHANDOAN");
             TemplateTests.PickDiagnoses(app, "Viêm họng");
             Tick(app, "grdViewDichVu", x => x.TenDichVu == "Công thức máu");
             Tick(app, "grdViewDichVu", x => x.TenDichVu == "Siêu âm bụng");
@@ -65,7 +61,7 @@ namespace eClinic.Tests
             var save = app.Find<SimpleButton>("btnLuu");
             save.SendClicked();
             Assert.Contains("Chưa Chọn Bác Sĩ", app.Text);
-            Icon(app, "NHANVIEN");
+            app.Icon("NHANVIEN");
             var doctors = app.Find<DXCollectionView>("clView");
             doctors.SendTap(Assert.Single(doctors.ItemsSource.Cast<NhanVien_Model>()));
             Assert.Equal("Nguyễn Văn An", app.Find<TextEdit>("edtTenNV").Text);

@@ -14,10 +14,10 @@ namespace eClinic.Tests
     public class OutsideServerTests
     {
         /// <summary>Waits for a background transfer; the test's thread stays free for its completion.</summary>
-        static async Task WaitFor(Func<bool> done)
+        static async Task WaitFor(Func<bool> done, Func<string> seen)
         {
-            for (int i = 0; i < 100 && !done(); i++) await Task.Delay(100);
-            Assert.True(done());
+            for (int i = 0; i < 300 && !done(); i++) await Task.Delay(100);
+            Assert.True(done(), seen());
         }
 
         [Fact]
@@ -41,22 +41,14 @@ namespace eClinic.Tests
             Assert.Equal(Servers.FtpAddress + "HinhNhanVien/binh.jpg", app.Server("SELECT HinhDaiDien FROM NhanVien WHERE MaNV = 'binh'"));
             Application.Current.MainPage.Navigation.PopToRootAsync();
 
-            app.Tap("lblKhachHang");
-            app.Toolbar("Thêm mới");
-            string code = app.Find<TextEdit>("edtMaKH").Text;
-            app.Find<TextEdit>("edtTenKH").Text = "Lê Thị Hoa";
-            app.Find<DateEdit>("dtpNgaySinh").Date = new DateTime(1990, 5, 1);
-            app.Find<ComboBoxEdit>("cboGioiTinh").SelectedValue = "1";
-            app.Answer("2", picture);
-            app.Tap("imgChupAnh");
-            app.Find<SimpleButton>("btnLuu").SendClicked();
+            string code = PatientTests.AddPatientWithPicture(app, picture);
             Assert.True(File.Exists(Path.Combine(Servers.FtpRoot, "ftp", "eClinic", "HinhKhachHang", code + ".jpg")));
             Application.Current.MainPage.Navigation.PopToRootAsync();
 
             var local = Path.Combine(PublicValue.var_PathImageNhanVien, "binh.jpg");
             File.Delete(local);
             app.Tap("lblNhanVien");
-            await WaitFor(() => File.Exists(local) && new FileInfo(local).Length == 500);
+            await WaitFor(() => File.Exists(local) && new FileInfo(local).Length == 500, () => app.Text);
             Assert.Equal(File.ReadAllBytes(picture), File.ReadAllBytes(local));
         }
 

@@ -77,12 +77,9 @@ namespace eClinic.Tests
             Assert.Equal("Khoa_64x.png", saved.HinhDaiDienLocal);
         }
 
-        [Fact]
-        public void APictureFromTheGalleryIsKeptInThePatientFolder()
+        /// <summary>Adds a patient with a picture from the gallery; returns the patient's code.</summary>
+        internal static string AddPatientWithPicture(AppSession app, string picture)
         {
-            using var app = AccountTests.LoggedIn();
-            var picture = Path.Combine(app.Dir, "anh.jpg");
-            File.WriteAllBytes(picture, Enumerable.Range(0, 300).Select(i => (byte)i).ToArray());
             app.Tap("lblKhachHang");
             app.Toolbar("Thêm mới");
             string code = app.Find<TextEdit>("edtMaKH").Text;
@@ -94,7 +91,16 @@ namespace eClinic.Tests
             var saved = Path.Combine(PublicValue.var_PathImageKhachHang, code + ".jpg");
             Assert.Equal(File.ReadAllBytes(picture), File.ReadAllBytes(saved));
             app.Find<SimpleButton>("btnLuu").SendClicked();
+            return code;
+        }
 
+        [Fact]
+        public void APictureFromTheGalleryIsKeptInThePatientFolder()
+        {
+            using var app = AccountTests.LoggedIn();
+            var picture = Path.Combine(app.Dir, "anh.jpg");
+            File.WriteAllBytes(picture, Enumerable.Range(0, 300).Select(i => (byte)i).ToArray());
+            string code = AddPatientWithPicture(app, picture);
             app.Page<frm_KhachHang>();
             Assert.Equal(PublicValue.var_PathImageKhachHang + "/" + code + ".jpg", Assert.Single(Patients(app)).HinhDaiDienLocal);
         }

@@ -3,7 +3,6 @@ using System.Linq;
 using DevExpress.XamarinForms.CollectionView;
 using DevExpress.XamarinForms.DataGrid;
 using DevExpress.XamarinForms.Editors;
-using FFImageLoading.Forms;
 using Xamarin.Forms;
 using Xunit;
 
@@ -11,17 +10,14 @@ namespace eClinic.Tests
 {
     public class PrescriptionTests
     {
-        static void Icon(AppSession app, string classId) =>
-            AppSession.Tap(app.Shown.Descendants().OfType<CachedImage>().First(x => x.ClassId == classId));
-
         /// <summary>The prescription form for the clinic's patient with "Viêm họng".</summary>
         static void StartPrescription(AppSession app)
         {
             app.Tap("lblRaToaThuoc");
-            Icon(app, "KHACHHANG");
+            app.Icon("KHACHHANG");
             var list = app.Find<DXCollectionView>("clView");
             list.SendTap(list.ItemsSource.Cast<KhachHang_Model>().Single());
-            Icon(app, "CHANDOAN");
+            app.Icon("CHANDOAN");
             TemplateTests.PickDiagnoses(app, "Viêm họng");
             app.Page<frm_RaToaThuoc>();
         }
@@ -57,7 +53,7 @@ namespace eClinic.Tests
 
             // Coming back from a picker keeps what the user changed since.
             app.Find<DataGridView>("grdViewHangHoa").SendTap(0, "Chon");
-            Icon(app, "CHANDOAN");
+            app.Icon("CHANDOAN");
             TemplateTests.PickDiagnoses(app, "Viêm họng");
             Assert.Single(app.Rows<DonHang_Model>("grdViewHangHoa").Where(x => x.Chon));
         }

@@ -24,8 +24,7 @@ namespace eClinic.Tests
             AppSession.Tap(flags.Children.First(x => x.ClassId == "VietNam"));
             app.Tap("lblHuongDan");
             Assert.Contains("Open: https://clinic-vendor.example/eClinic/huongdan.pdf", app.Text);
-            var zalo = app.Shown.Descendants().OfType<FFImageLoading.Forms.CachedImage>().First(x => x.ClassId == "ZALO");
-            AppSession.Tap(zalo);
+            app.Icon("ZALO");
             Assert.Contains("Open: https://zalo.me/0900000000", app.Text);
             app.Page<frm_DangNhap>();
         }

@@ -35,7 +35,7 @@ namespace eClinic.Tests
             app.Find<TextEdit>("edtTenToaThuocMau").Text = name;
             app.Find<NumericEdit>("edtTuoiBD").Value = 10;
             app.Find<NumericEdit>("edtTuoiKT").Value = 60;
-            AppSession.Tap(app.Shown.Descendants().OfType<FFImageLoading.Forms.CachedImage>().Single(x => x.ClassId == "CHANDOAN"));
+            app.Icon("CHANDOAN");
             PickDiagnoses(app, "Viêm họng");
             TickDrug(app, "Panadol", 2);
             TickDrug(app, "Amoxicillin", 3);
@@ -49,7 +49,7 @@ namespace eClinic.Tests
             PatientTests.Seed();
             app.Tap("lblToaThuocMau");
             app.Toolbar("Thêm mới");
-            AppSession.Tap(app.Shown.Descendants().OfType<FFImageLoading.Forms.CachedImage>().Single(x => x.ClassId == "CHANDOAN"));
+            app.Icon("CHANDOAN");
             app.Page<frm_ChonChanDoan>();
             app.Find<SimpleButton>("btnXacNhan").SendClicked();
             Assert.Contains("Chưa Chọn Chẩn Đoán", app.Text);

@@ -4,7 +4,6 @@ using System.Linq;
 using DevExpress.XamarinForms.CollectionView;
 using DevExpress.XamarinForms.DataGrid;
 using DevExpress.XamarinForms.Editors;
-using FFImageLoading.Forms;
 using Xamarin.Forms;
 using Xunit;
 
@@ -21,7 +20,7 @@ namespace eClinic.Tests
             app.Find<ComboBoxEdit>("cboHinhThucThanhToan").SelectedValue = method;
             if (patient)
             {
-                AppSession.Tap(app.Shown.Descendants().OfType<CachedImage>().First(x => x.ClassId == "KHACHHANG"));
+                app.Icon("KHACHHANG");
                 var list = app.Find<DXCollectionView>("clView");
                 list.SendTap(list.ItemsSource.Cast<KhachHang_Model>().Single());
                 Assert.Equal("Phạm Văn Nam", app.Find<TextEdit>("edtTenKH").Text);
