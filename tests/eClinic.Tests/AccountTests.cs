@@ -212,6 +212,9 @@ namespace eClinic.Tests
             Assert.Contains("Mã Đăng Nhập Không Tồn Tại", app.Text);
             Ask("an", "khac@example.com");
             Assert.Contains("Email không trùng khớp !", app.Text);
+            new Droid.WebService.Service1().Execute("EXECUTE GetNhanVien @DieuKien=1, @JSON=N'{\"MaNV\":\"thu\"}', @MaDV='DV000001'", "", "", "");
+            Ask("thu", "thu@example.com");
+            Assert.Contains("Email chưa đăng ký", app.Text);
         }
 
         [Fact]
