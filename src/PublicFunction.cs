@@ -39,6 +39,8 @@ namespace eClinic
         public static string var_strSQL = "";
         public static DateTime dtLastTimeCheckVersion = new DateTime(1900, 1, 1);
         private static int var_TongFileDownload = 0;
+        // Downloads in progress, held until they complete so that they are not collected first.
+        private static List<System.Net.WebClient> lstDownload = new List<System.Net.WebClient>();
 
         public static bool CheckVersion()
         {
@@ -183,6 +185,7 @@ namespace eClinic
                 Client.Credentials = new System.Net.NetworkCredential(PublicValue.var_UserFTP, PublicValue.var_PassFTP);
                 Client.Headers.Add("pPathDes", pPathDes);
                 Client.DownloadFileCompleted += Wc_DownloadFileCompleted;
+                lstDownload.Add(Client);
                 Client.DownloadFileAsync(new System.Uri(pPathSoure), pPathDes);
             }
             catch (Exception)
@@ -194,6 +197,7 @@ namespace eClinic
         private static void Wc_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
             var_TongFileDownload = var_TongFileDownload + 1;
+            lstDownload.Remove((System.Net.WebClient)sender);
         }
 
         public static void UploadFile(string pPathSoure, string pPathDes)
