@@ -36,7 +36,7 @@ namespace eClinic.Tests
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
             AppDomain.CurrentDomain.ProcessExit += (s, e) => { if (!process.HasExited) process.Kill(); };
-            for (int i = 0; i < 100; i++, Thread.Sleep(100))
+            for (int i = 0; i < 100 && !process.HasExited; i++, Thread.Sleep(100))
             {
                 try { using var client = new TcpClient("127.0.0.1", port); return process; }
                 catch (SocketException) { }
