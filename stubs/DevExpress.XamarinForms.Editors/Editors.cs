@@ -63,10 +63,8 @@ namespace DevExpress.XamarinForms.Editors
 
     public class TextEditBase : EditBase
     {
-        public static readonly BindableProperty TextProperty = Bp.Of<TextEditBase, string>(nameof(Text), null,
-            (b, o, n) => ((TextEditBase)b).TextChanged?.Invoke(b, EventArgs.Empty));
+        public static readonly BindableProperty TextProperty = Bp.Of<TextEditBase, string>(nameof(Text));
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
-        public event EventHandler TextChanged;
     }
 
     public class TextEdit : TextEditBase { }
@@ -106,38 +104,17 @@ namespace DevExpress.XamarinForms.Editors
         public event EventHandler SelectionChanged;
         public event EventHandler<HandledEventArgs> Tap;
 
-        object Member(object item, string name) => name == null || item == null ? item : item.GetType().GetProperty(name)?.GetValue(item);
-
-        public object SelectedItem
-        {
-            get
-            {
-                if (ItemsSource == null) return null;
-                foreach (var item in ItemsSource)
-                    if (Equals(Member(item, ValueMember)?.ToString(), SelectedValue?.ToString())) return item;
-                return null;
-            }
-        }
-
+        /// <summary>Chooses the item at that place of ItemsSource.</summary>
         public int SelectedIndex
         {
-            get
-            {
-                int i = 0;
-                var selected = SelectedItem;
-                if (selected != null) foreach (var item in ItemsSource) { if (item == selected) return i; i++; }
-                return -1;
-            }
             set
             {
                 int i = 0;
                 object found = null;
                 if (ItemsSource != null) foreach (var item in ItemsSource) { if (i++ == value) found = item; }
-                SelectedValue = Member(found, ValueMember);
+                SelectedValue = found == null || ValueMember == null ? found : found.GetType().GetProperty(ValueMember)?.GetValue(found);
             }
         }
-
-        public string DisplayText => Member(SelectedItem, DisplayMember)?.ToString();
 
         /// <summary>A tap on the editor, as the platform would raise it.</summary>
         public void SendTap() => Tap?.Invoke(this, new HandledEventArgs());
@@ -145,15 +122,13 @@ namespace DevExpress.XamarinForms.Editors
 
     public class CheckEdit : View
     {
-        public static readonly BindableProperty IsCheckedProperty = Bp.Of<CheckEdit, bool?>(nameof(IsChecked), false,
-            (b, o, n) => ((CheckEdit)b).CheckedChanged?.Invoke(b, EventArgs.Empty));
+        public static readonly BindableProperty IsCheckedProperty = Bp.Of<CheckEdit, bool?>(nameof(IsChecked), false);
         public bool? IsChecked { get => (bool?)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
         public string Label { get; set; }
         public FontAttributes LabelFontAttributes { get; set; }
         [TypeConverter(typeof(FontSizeConverter))]
         public double LabelFontSize { get; set; }
         public TextAlignment LabelVerticalAlignment { get; set; }
-        public event EventHandler CheckedChanged;
     }
 
     public class SimpleButton : View

@@ -42,7 +42,6 @@ namespace DevExpress.XamarinForms.DataGrid
         public event EventHandler<DataGridGestureEventArgs> TapConfirmed;
         public event EventHandler<ShowingEditorEventArgs> ShowingEditor;
         public event EventHandler<DataGridValidationEventArgs> ValidateCell;
-        public event EventHandler<CustomSummaryEventArgs> CalculateCustomSummary;
 
         /// <summary>The data rows in the order shown: sorted by the grouped columns, if any.</summary>
         public IList<object> Rows
@@ -89,17 +88,13 @@ namespace DevExpress.XamarinForms.DataGrid
     public class ShowingEditorEventArgs : EventArgs
     {
         public string FieldName { get; set; }
-        public int RowHandle { get; set; }
-        public bool Cancel { get; set; }
     }
 
     public class DataGridValidationEventArgs : EventArgs
     {
         public string FieldName { get; set; }
-        public int RowHandle { get; set; }
         public object OldValue { get; set; }
         public object NewValue { get; set; }
-        public string ErrorContent { get; set; }
     }
 
     public class CustomSummaryEventArgs : EventArgs

@@ -83,11 +83,7 @@ namespace Plugin.Media
 
 namespace Plugin.Geolocator.Abstractions
 {
-    public class Position
-    {
-        public double Latitude { get; set; }
-        public double Longitude { get; set; }
-    }
+    public class Position { }
 }
 
 namespace Plugin.Geolocator

@@ -16,8 +16,5 @@ namespace Xamarin.Essentials
         public static Task OpenAsync(Uri uri) => OpenAsync(uri.ToString());
     }
 
-    public static class Permissions
-    {
-        public abstract class BasePermission { }
-    }
+    public static class Permissions { }
 }
