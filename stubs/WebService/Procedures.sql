@@ -1,5 +1,6 @@
 -- The procedures of the database service stand-in. Each "-- @proc Name DieuKien" (or "-- @proc Name") section is
--- the SQL that "EXECUTE Name @DieuKien=..." runs; values arrive as parameters, a value not sent is NULL.
+-- the SQL that "EXECUTE Name @DieuKien=..." runs (headers on consecutive lines share it); values arrive as
+-- parameters, a value not sent is NULL.
 -- The rows of its last SELECT are the result.
 
 -- @proc GetThongSo 3
@@ -124,15 +125,9 @@ FROM HangHoa h LEFT JOIN DonHangChiTiet d ON d.MaDonHang = @MaDonHang AND d.MaHH
 WHERE h.MaDV = @MaDV AND (h.Khoa = 0 OR d.MaHH IS NOT NULL) ORDER BY Chon DESC, h.TenHH;
 
 -- @proc GetHangHoa 3
--- Every open drug of the unit, with the lines of template @MaToaThuocMau ticked.
-SELECT h.MaHH, h.TenHH, h.MaDvt, h.TenDvt, h.HoatChat, h.GiaGoc, h.GiaBan,
-       h.TenHH || CASE WHEN h.HoatChat <> '' THEN ' (' || h.HoatChat || ')' ELSE '' END || ' - ' || h.TenDvt AS ThongTinHangHoa,
-       CASE WHEN d.MaHH IS NULL THEN 0 ELSE 1 END AS Chon, COALESCE(d.SoLuong, 0) AS SoLuong, COALESCE(d.MaChiDan, '') AS MaChiDan
-FROM HangHoa h LEFT JOIN ToaThuocMauChiTiet d ON d.MaToaThuocMau = @MaToaThuocMau AND d.MaHH = h.MaHH
-WHERE h.MaDV = @MaDV AND (h.Khoa = 0 OR d.MaHH IS NOT NULL) ORDER BY Chon DESC, h.TenHH;
-
 -- @proc GetHangHoa 4
--- A prescription's drugs filled from template @MaToaThuocMau.
+-- Every open drug of the unit, with the lines of template @MaToaThuocMau ticked (a template's form, or a prescription
+-- filled from it).
 SELECT h.MaHH, h.TenHH, h.MaDvt, h.TenDvt, h.HoatChat, h.GiaGoc, h.GiaBan,
        h.TenHH || CASE WHEN h.HoatChat <> '' THEN ' (' || h.HoatChat || ')' ELSE '' END || ' - ' || h.TenDvt AS ThongTinHangHoa,
        CASE WHEN d.MaHH IS NULL THEN 0 ELSE 1 END AS Chon, COALESCE(d.SoLuong, 0) AS SoLuong, COALESCE(d.MaChiDan, '') AS MaChiDan,

@@ -59,10 +59,13 @@ namespace eClinic.Droid.WebService
             {
                 var found = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                 var parts = Regex.Split(File.ReadAllText(Path.Combine(Folder, "Procedures.sql")), @"^-- @proc ", RegexOptions.Multiline);
-                foreach (var part in parts.Skip(1))
+                string shared = "";
+                foreach (var part in parts.Skip(1).Reverse())
                 {
                     int end = part.IndexOf('\n');
-                    found[part.Substring(0, end).Trim()] = part.Substring(end + 1);
+                    string body = part.Substring(end + 1);
+                    // A header with no SQL of its own shares the next one's.
+                    found[part.Substring(0, end).Trim()] = shared = body.Trim() == "" ? shared : body;
                 }
                 procedures = found;
             }
