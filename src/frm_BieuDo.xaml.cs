@@ -12,7 +12,7 @@ namespace eClinic
     {
         /// <summary>
         /// Static, so the last loaded rows outlive this page instance; OnAppearing reuses them when
-        /// a new page opens with var_LayDuLieu false.
+        /// a new page opens with pLayDuLieu false.
         /// </summary>
         public static List<BaoCaoDoanhSo_Model> lstSource;
         public static int var_Loai;
@@ -31,6 +31,8 @@ namespace eClinic
             InitializeComponent();
 
             Title = eClinic.Droid.AppResources.BieuDo;
+            // A caller that asks for a load gets fresh rows, not the cached ones.
+            if (pLayDuLieu) lstSource = null;
             BindingContext = new BaoCaoDoanhSo_Model(lstSource);
 
             dtpTuNgay.LabelText = eClinic.Droid.AppResources.TuNgay;
@@ -121,6 +123,9 @@ namespace eClinic
                          ",  @NgonNgu = '" + SqlText(PublicValue.var_NgonNgu) + "'";
             strJSON = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
             lstSource = JsonConvert.DeserializeObject<List<BaoCaoDoanhSo_Model>>(strJSON);
+            var_TuNgay = dtpTuNgay.Date.Value;
+            var_DenNgay = dtpDenNgay.Date.Value;
+            var_Loai = cboLoai.SelectedIndex;
             // A new model is bound, so all three series rebind to the new lstDoanhSo.
             BindingContext = new BaoCaoDoanhSo_Model(lstSource);
         }

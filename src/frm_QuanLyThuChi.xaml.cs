@@ -203,6 +203,8 @@ namespace eClinic
 
         void LayDuLieu()
         {
+            // The old row may be gone from the new list, so the selection is cleared.
+            var_SoChungTu = "";
             string var_SQLServer = @"EXECUTE GetThuChi @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', "
                          + " @NgayBD = '" + this.dtpTuNgay.Date.Value.ToString("yyyy-MM-dd") + "', "
                          + " @NgayKT='" + this.dtpDenNgay.Date.Value.ToString("yyyy-MM-dd HH:mm:ss") + "', "

@@ -56,6 +56,11 @@ namespace eClinic
             var t = new ToolbarItem();
             ToolbarItems.Add(t);
             var_DieuKien = pDieuKien;
+            // A new template's key is made before LayDuLieu, so its drug list carries no ticks.
+            // New template key is the unit code, "_TTM_" and the current time as an OLE
+            // Automation date, with ',' turned into '.' so locales that use a decimal comma
+            // yield the same form; e.g. 45000.5 gives "<unit>_TTM_45000.5".
+            if (var_DieuKien == 0) var_MaToaThuocMau = PublicValue.var_MaDonVi + "_TTM_" + DateTime.Now.ToOADate().ToString().Replace(',', '.');
             LayDuLieu();
             // In edit mode lstChanDoan comes from LayDuLieu, which must run first; an empty result
             // makes lstChanDoan[0] throw here.
@@ -74,10 +79,6 @@ namespace eClinic
                 // keeps the previous page's list. It is filled again only through the diagnosis
                 // picker.
                 lstChanDoan = null;
-                // New template key is the unit code, "_TTM_" and the current time as an OLE
-                // Automation date, with ',' turned into '.' so locales that use a decimal comma
-                // yield the same form; e.g. 45000.5 gives "<unit>_TTM_45000.5".
-                var_MaToaThuocMau = PublicValue.var_MaDonVi + "_TTM_" + DateTime.Now.ToOADate().ToString().Replace(',', '.');
                 var_NgayTao = DateTime.Now;
             }
             t.Text = Droid.AppResources.Ngay + ": " + var_NgayTao.ToString("dd/MM/yyyy HH:mm:ss");

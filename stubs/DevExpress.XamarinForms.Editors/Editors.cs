@@ -104,17 +104,25 @@ namespace DevExpress.XamarinForms.Editors
         public event EventHandler SelectionChanged;
         public event EventHandler<HandledEventArgs> Tap;
 
-        /// <summary>Chooses the item at that place of ItemsSource.</summary>
+        /// <summary>The place in ItemsSource of the chosen item (-1: none); set, chooses the item at that place.</summary>
         public int SelectedIndex
         {
+            get
+            {
+                int i = 0;
+                if (ItemsSource != null) foreach (var item in ItemsSource) { if (Equals(ValueOf(item), SelectedValue)) return i; i++; }
+                return -1;
+            }
             set
             {
                 int i = 0;
                 object found = null;
                 if (ItemsSource != null) foreach (var item in ItemsSource) { if (i++ == value) found = item; }
-                SelectedValue = found == null || ValueMember == null ? found : found.GetType().GetProperty(ValueMember)?.GetValue(found);
+                SelectedValue = ValueOf(found);
             }
         }
+
+        object ValueOf(object item) => item == null || ValueMember == null ? item : item.GetType().GetProperty(ValueMember)?.GetValue(item);
 
         /// <summary>A tap on the editor, as the platform would raise it.</summary>
         public void SendTap() => Tap?.Invoke(this, new HandledEventArgs());

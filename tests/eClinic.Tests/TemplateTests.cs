@@ -98,6 +98,9 @@ namespace eClinic.Tests
             Assert.Single(app.Find<DXCollectionView>("clView").ItemsSource.Cast<ToaThuocMau_Model>());
             Assert.Contains("Từ 10 đến 70 tuổi", app.Find<Label>("lblThongTinTuoi").Text);
             Application.Current.MainPage.Navigation.PopAsync();
+            app.Toolbar("Thêm mới");
+            Assert.DoesNotContain(app.Rows<DonHang_Model>("grdViewHangHoa"), x => x.Chon == true);
+            Application.Current.MainPage.Navigation.PopAsync();
 
             app.Find<DataGridView>("grdView").SendTap(0, "ThongTinToaThuocMau");
             app.Answer("y").Find<SimpleButton>("btnXoa").SendClicked();

@@ -96,6 +96,9 @@ namespace eClinic.Tests
             Assert.Contains("PHIẾU CHI", Printed(app));
             app.Answer("y").Find<SimpleButton>("btnXoa").SendClicked();
             Assert.Equal("THU", Assert.Single(app.Rows<ThuChi_Model>()).MaLoaiChungTu);
+            app.Toolbar("Xem chi tiết");
+            Assert.Contains("Chưa Chọn Dòng Dữ Liệu", app.Text);
+            app.Page<frm_QuanLyThuChi>();
         }
 
         [Fact]
@@ -147,6 +150,14 @@ namespace eClinic.Tests
             app.Find<ComboBoxEdit>("cboLoai").SelectedValue = "1";
             var byDrug = ((BaoCaoDoanhSo_Model)chart.BindingContext).lstDoanhSo;
             Assert.Equal("Panadol", Assert.Single(byDrug).MaDoiTuong);
+
+            // Opened again: its default range, loaded for the kind it shows.
+            Application.Current.MainPage.Navigation.PopAsync();
+            app.Tap("lblBieuDo");
+            chart = app.Page<frm_BieuDo>();
+            Assert.Equal(DateTime.Now.Date.AddDays(-DateTime.Now.Day + 1), app.Find<DateEdit>("dtpTuNgay").Date.Value.Date);
+            Assert.Equal("1", app.Find<ComboBoxEdit>("cboLoai").SelectedValue);
+            Assert.Equal("Panadol", Assert.Single(((BaoCaoDoanhSo_Model)chart.BindingContext).lstDoanhSo).MaDoiTuong);
         }
     }
 }
