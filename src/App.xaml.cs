@@ -214,8 +214,8 @@ namespace eClinic
 
           
             // The two-letter ISO 639-1 code of the UI culture, such as "en". The invariant culture
-            // gives "iv".
-            PublicValue.var_NgonNgu = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
+            // gives "iv". Chinese ("zh") is stored as "cn", the code the flags, guides and mails use.
+            PublicValue.var_NgonNgu = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName.Replace("zh", "cn");
             OneSignalSDK.Xamarin.OneSignal.Default.Initialize("YOUR_ONESIGNAL_APP_ID");
             OneSignalSDK.Xamarin.OneSignal.Default.PromptForPushNotificationsWithUserResponse();
             // The handlers are local functions declared at the top of this constructor and are

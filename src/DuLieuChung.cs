@@ -57,14 +57,14 @@ namespace eClinic
 
 
 
-    /// <summary>
-    /// Product record; HinhDaiDien and HinhDaiDienLocal are kept as separate fields so a picture
-    /// can be tracked both on the server and on the device.
-    /// </summary>
     public class ManHinhChinh_Model
     {
     }
 
+    /// <summary>
+    /// Product record; HinhDaiDien and HinhDaiDienLocal are kept as separate fields so a picture
+    /// can be tracked both on the server and on the device.
+    /// </summary>
     public class HangHoa_Model
     {
         public string MaHH { get; set; }

@@ -198,6 +198,18 @@ namespace eClinic
                 }
             };
             Resources.Add("colChiPhi", styleStandard2);
+
+            Style styleStandard3 = new Style(typeof(Label))
+            {
+                Setters =
+                {
+                    new Setter {Property = Label.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 18)},
+                    new Setter {Property = Label.TextColorProperty, Value = Color.Black},
+                    new Setter {Property = Label.VerticalTextAlignmentProperty, Value = TextAlignment.Center},
+                    new Setter {Property = Label.TextProperty, Value = AppResources.NhomDichVu}
+                }
+            };
+            Resources.Add("colTenNhomDichVu", styleStandard3);
         }
     }
 }

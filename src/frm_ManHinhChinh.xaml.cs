@@ -113,6 +113,7 @@ namespace eClinic
                     // The logout is recorded in the local SQLite store before the page swap, so
                     // the next start does not restore the session.
                     PublicFunction.XuLyDangNhapSQLite(PublicValue.var_TenDangNhap, "", "DangXuat");
+                    PublicValue.var_MaDangNhap = "";
                     NavigationPage nav = new NavigationPage(new frm_DangNhap(0,""))
                     {
                         BarTextColor = Color.White,

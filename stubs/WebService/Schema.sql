@@ -70,7 +70,7 @@ INSERT INTO ThongSo (MaThongSo, Ma, NgonNgu, Ten, Stt) VALUES
  ('MaLoaiChungTu', 'THU', 'vi', 'Phiếu thu', 1), ('MaLoaiChungTu', 'CHI', 'vi', 'Phiếu chi', 2),
  ('MaTrangThaiDonHang', '0', 'vi', 'Đang mở', 1), ('MaTrangThaiDonHang', '1', 'vi', 'Đã thanh toán', 2),
  ('MaTrangThaiBan', '0', 'vi', 'Trống', 1), ('MaTrangThaiBan', '1', 'vi', 'Có khách', 2),
- ('MaLoaiBaoCao', '0', 'vi', 'Theo ngày', 1), ('MaLoaiBaoCao', '1', 'vi', 'Theo sản phẩm', 2), ('MaLoaiBaoCao', '2', 'vi', 'Theo bàn', 3);
+ ('MaLoaiBaoCao', '0', 'vi', 'Theo ngày', 1), ('MaLoaiBaoCao', '1', 'vi', 'Theo sản phẩm', 2);
 INSERT INTO LoaiThuChi (MaLoaiThuChi, MaLoaiChungTu, NgonNgu, TenLoaiThuChi, Stt) VALUES
  ('THUKHAM', 'THU', 'vi', 'Thu tiền khám', 1), ('THUTHUOC', 'THU', 'vi', 'Thu tiền thuốc', 2), ('THUKHAC', 'THU', 'vi', 'Thu khác', 3),
  ('CHIMUAHANG', 'CHI', 'vi', 'Chi mua thuốc, vật tư', 1), ('CHILUONG', 'CHI', 'vi', 'Chi lương', 2), ('CHIKHAC', 'CHI', 'vi', 'Chi khác', 3);

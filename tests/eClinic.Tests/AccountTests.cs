@@ -101,6 +101,8 @@ namespace eClinic.Tests
                 // Log out from the toolbar, confirming: the next start shows the login page.
                 again.Answer("y").Toolbar(1);
                 again.Page<frm_DangNhap>();
+                again.Activity.SendResume();
+                Assert.Equal(0L, again.Server("SELECT count(*) FROM ThongTinSuDung"));
                 LogIn(again, "an", "matkhau1", remember: false);
                 again.Page<frm_ManHinhChinh>();
             }

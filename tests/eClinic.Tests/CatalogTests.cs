@@ -68,6 +68,8 @@ namespace eClinic.Tests
                 Save(app);
             }
             app.Page<frm_DichVu>();
+            var header = (StackLayout)app.Find<DataGridView>("grdView").Columns.Single(x => x.IsGrouped).HeaderContentTemplate.CreateContent();
+            Assert.Equal("Nhóm Dịch Vụ", header.Children.OfType<Label>().Single().Text);
             Assert.Equal(new[] { "Chẩn đoán hình ảnh", "Chẩn đoán hình ảnh", "Xét nghiệm" }, app.Rows<DichVu_Model>().Select(x => x.Group));
             var filter = app.Find<ComboBoxEdit>("cboNhomDichVu");
             filter.SelectedValue = "XN";

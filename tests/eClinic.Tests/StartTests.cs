@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -27,6 +28,20 @@ namespace eClinic.Tests
             app.Icon("ZALO");
             Assert.Contains("Open: https://zalo.me/0900000000", app.Text);
             app.Page<frm_DangNhap>();
+        }
+
+        [Fact]
+        public void AChineseDeviceOpensTheChineseGuide()
+        {
+            var culture = CultureInfo.CurrentUICulture;
+            CultureInfo.CurrentUICulture = new CultureInfo("zh-CN");
+            try
+            {
+                using var app = new AppSession().Start();
+                app.Tap("lblHuongDan");
+                Assert.Contains("Open: https://clinic-vendor.example/eClinic/huongdan_cn.pdf", app.Text);
+            }
+            finally { CultureInfo.CurrentUICulture = culture; }
         }
     }
 }
