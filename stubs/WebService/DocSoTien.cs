@@ -14,7 +14,7 @@ namespace eClinic.Droid.WebService
 
         public override object Invoke(object[] args) => args[0] is DBNull ? "" : Doc((long)Math.Round(Convert.ToDecimal(args[0])));
 
-        public static string Doc(long amount)
+        static string Doc(long amount)
         {
             if (amount == 0) return "Không đồng";
             var groups = new List<int>();

@@ -31,7 +31,7 @@ namespace eClinic.Droid.WebService
         public void Execute(string sql, string unused, string password, string key) => Run(sql);
 
         /// <summary>The procedure's name and its named values: numbers, '...' and N'...' strings ('' stands for ').</summary>
-        public static (string Name, Dictionary<string, object> Values) Parse(string sql)
+        static (string Name, Dictionary<string, object> Values) Parse(string sql)
         {
             var call = Regex.Match(sql, @"^\s*EXEC(UTE)?\s+(\w+)\s*(.*)$", RegexOptions.Singleline | RegexOptions.IgnoreCase);
             if (!call.Success) throw new FormatException("Not a procedure call: " + sql);
