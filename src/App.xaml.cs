@@ -183,8 +183,8 @@ namespace eClinic
             stlSbrNavigation.Setters.Add(new Setter { Property = SearchBar.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 18) });  // set độ lớn chữ 
             stlSbrNavigation.Setters.Add(new Setter { Property = SearchBar.TextColorProperty, Value = Color.Red });  // set màu chữ 
             stlSbrNavigation.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.Transparent });  // set nền
-            stlSbrNavigation.Setters.Add(new Setter { Property = View.VerticalOptionsProperty, Value = TextAlignment.Start }); // căn chữ
-            stlSbrNavigation.Setters.Add(new Setter { Property = View.HorizontalOptionsProperty, Value = TextAlignment.End }); // căn chữ
+            stlSbrNavigation.Setters.Add(new Setter { Property = View.VerticalOptionsProperty, Value = LayoutOptions.Start }); // căn chữ
+            stlSbrNavigation.Setters.Add(new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.End }); // căn chữ
             stlSbrNavigation.Setters.Add(new Setter { Property = SearchBar.HorizontalTextAlignmentProperty, Value = TextAlignment.Center}); // căn chữ
             stlSbrNavigation.Setters.Add(new Setter { Property = VisualElement.HeightRequestProperty, Value = Convert.ToInt32(PublicValue.var_HeighDevice * 0.05) }); // set chiều cao
             stlSbrNavigation.Setters.Add(new Setter { Property = SearchBar.CancelButtonColorProperty, Value = Color.Black });
@@ -227,7 +227,7 @@ namespace eClinic
 
             // Only the most recently updated saved login is used.
             string strSQLDangNhap = "SELECT * FROM tbDangNhap ORDER BY thoigiancapnhat DESC LIMIT 1;";
-            SqliteDataReader sqliteDangNhap = ExecuteDB.SelectSQLite(strSQLDangNhap);
+            using SqliteDataReader sqliteDangNhap = ExecuteDB.SelectSQLite(strSQLDangNhap);
 
             // Every branch sets MainPage before the constructor returns. With no saved row, or
             // with credentials that LayThongTinDangNhap rejects, the login screen opens.

@@ -29,8 +29,9 @@ namespace eClinic
             {
                 WR.Execute(strSQL, "", "YOUR_SQL_PASSWORD", "YOUR_APP_KEY");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                var_Loi = ex.Message;
             }
             return var_Loi;
         }
@@ -62,7 +63,10 @@ namespace eClinic
                     {
                         ExecuteDB.connection_Local.Open();
                         strSQL = " SELECT name FROM sqlite_master WHERE name='tbPhienBan02'";
-                        if (!SelectSQLite(strSQL).HasRows)
+                        SqliteDataReader reader = SelectSQLite(strSQL);
+                        bool coBang = reader.HasRows;
+                        reader.Close();
+                        if (!coBang)
                         {
                             ExecuteDB.DownloadDB(PublicValue.var_PathServerDB, PublicValue.var_PathClientDB);
                         }
@@ -94,7 +98,7 @@ namespace eClinic
             catch (Exception error)
             {
                 string err = error.Message;
-                return null;
+                throw;
             }
         }
 
@@ -146,23 +150,26 @@ namespace eClinic
                 {
                     System.IO.Directory.CreateDirectory(PublicValue.var_PathClient_Folder);
                 }
-                System.Net.WebClient Client = new System.Net.WebClient();
+                using System.Net.WebClient Client = new System.Net.WebClient();
                 Client.Credentials = new System.Net.NetworkCredential(PublicValue.var_UserFTP, PublicValue.var_PassFTP);
                 Client.DownloadFile(pPathSoure, pPathDes);
-                Client.DownloadFileCompleted += CompletedDB;
+                CompletedDB(Client, null);
             }
             catch (Exception)
             {
-                System.Net.WebClient Wc = new System.Net.WebClient();
+                using System.Net.WebClient Wc = new System.Net.WebClient();
                 Wc.Credentials = new System.Net.NetworkCredential(PublicValue.var_UserFTP, PublicValue.var_PassFTP);
-                Wc.DownloadFileCompleted += CompletedDB;
                 Wc.DownloadFile(new System.Uri(pPathSoure), pPathDes);
+                CompletedDB(Wc, null);
             }
         }
 
-        private async static void CompletedDB(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
+        // The download is synchronous and replaced the file under the open connection, so the
+        // connection is opened again on the new file.
+        private static void CompletedDB(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
-            ExecuteDB.ConnectSQLite();
+            ExecuteDB.connection_Local.Close();
+            ExecuteDB.connection_Local.Open();
         }
 
         #endregion

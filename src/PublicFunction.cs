@@ -348,7 +348,7 @@ namespace eClinic
         {
             if (string.IsNullOrEmpty(email)) return false;
 
-            return Regex.IsMatch(email, @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+            return Regex.IsMatch(email, @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
         }
 
         public static void LayQuangCaoGoogle(Grid DongQuangCao)
@@ -448,7 +448,7 @@ namespace eClinic
             string output = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
 
             List<NhanVien_Model> JsonNhanVien = JsonConvert.DeserializeObject<List<NhanVien_Model>>(output);
-            if (JsonNhanVien.Count == 0)
+            if (JsonNhanVien == null || JsonNhanVien.Count == 0)
             {
                 return false;
             }
@@ -474,7 +474,9 @@ namespace eClinic
                 {
                     var_strSQL = "SELECT * FROM tbDangNhap WHERE TaiKhoan='" + EscapeSql(pTaiKhoan) + "'";
                     Mono.Data.Sqlite.SqliteDataReader kq = ExecuteDB.SelectSQLite(var_strSQL);
-                    if (kq.HasRows)
+                    bool coDong = kq.HasRows;
+                    kq.Close();
+                    if (coDong)
                     {
                         var_strSQL = " UPDATE tbDangNhap SET MatKhau='" + EscapeSql(pMatKhau) + "', HoatDong='" + EscapeSql(pHoatDong)
                             + "',  ThoiGianCapNhat=DATETIME('NOW', 'LOCALTIME') WHERE TaiKhoan='" + EscapeSql(pTaiKhoan) + "'";

@@ -58,7 +58,7 @@ namespace eClinic
                 if (string.IsNullOrWhiteSpace(var_strTimKiem))
                     clView.ItemsSource = lstSource;
                 else
-                    clView.ItemsSource = lstSource.Where(x=>x.TenChanDoan.ToUpper().Contains(var_strTimKiem));
+                    clView.ItemsSource = lstSource.Where(x=>(x.TenChanDoan ?? "").ToUpper().Contains(var_strTimKiem));
             };
         }
 

@@ -60,11 +60,11 @@ namespace eClinic
                 string var_strTimKiem = (sbrTimKiem.Text == null ? "" : sbrTimKiem.Text).ToUpper();
                 if (string.IsNullOrWhiteSpace(var_strTimKiem))
                 {
-                    grdView.ItemsSource = lstSource;
+                    grdView.ItemsSource = lstSource_Filter;
                 }
                 else
                 {
-                    grdView.ItemsSource = lstSource.Where(x => x.MaChanDoan.ToUpper().Contains(var_strTimKiem) || x.TenChanDoan.ToUpper().Contains(var_strTimKiem) || x.GhiChu.ToUpper().Contains(var_strTimKiem) || x.GhiChu.ToUpper().Contains(var_strTimKiem) || x.MaNhomBenh.ToUpper().Contains(var_strTimKiem));
+                    grdView.ItemsSource = lstSource_Filter.Where(x => (x.MaChanDoan ?? "").ToUpper().Contains(var_strTimKiem) || (x.TenChanDoan ?? "").ToUpper().Contains(var_strTimKiem) || (x.GhiChu ?? "").ToUpper().Contains(var_strTimKiem) || (x.GhiChu ?? "").ToUpper().Contains(var_strTimKiem) || (x.MaNhomBenh ?? "").ToUpper().Contains(var_strTimKiem));
                 }
 
             });
@@ -128,7 +128,7 @@ namespace eClinic
                 } 
                 else
                 {
-                    lstSource_Filter = lstSource.Where(x => x.MaNhomBenh == cboNhomBenh.SelectedValue.ToString()).ToList();
+                    lstSource_Filter = lstSource.Where(x => x.MaNhomBenh == var_MaNhomBenh).ToList();
                 }
 
                 grdView.ItemsSource = lstSource_Filter;

@@ -44,6 +44,8 @@ namespace eClinic
 		public string var_PathFileNameLocal = "";
 		public string var_PathFileNameServer = "";
 		public string var_strJSON = "";
+		// The stored hash of the current password, which the old password typed must match.
+		string var_MatKhauCu = "";
 		public frm_DoiMatKhau ()
 		{
 			InitializeComponent ();
@@ -53,7 +55,7 @@ namespace eClinic
 			var lstGetDM = JsonConvert.DeserializeObject<List<NhanVien_Model>>(var_strJSON);
 			edtMaNV.Text = lstGetDM[0].MaNV;
 			edtTenNV.Text = lstGetDM[0].TenNV;
-			edtMatKhau.Text = lstGetDM[0].MatKhau;
+			var_MatKhauCu = lstGetDM[0].MatKhau;
 			edtMaNV.LabelText = eClinic.Droid.AppResources.MaDangNhap;
 			edtTenNV.LabelText = eClinic.Droid.AppResources.TenDangNhap;
 			edtMatKhau.LabelText = eClinic.Droid.AppResources.MatKhauCu;
@@ -76,6 +78,12 @@ namespace eClinic
 				{
 					edtMatKhauMoi.Focus();
 					UserDialogs.Instance.AlertAsync(eClinic.Droid.AppResources.MatKhauMoiKhongDuocRong, eClinic.Droid.AppResources.ThongBao, "OK");
+					return;
+				}
+				if (PublicFunction.GetMd5Hash((edtMatKhau.Text ?? "").ToUpper()) != var_MatKhauCu)
+				{
+					edtMatKhau.Focus();
+					UserDialogs.Instance.AlertAsync(eClinic.Droid.AppResources.LoiMatKhau, eClinic.Droid.AppResources.ThongBao, "OK");
 					return;
 				}
 				var_strSQL = "EXECUTE GetNhanVien @DieuKien=3, @MaDV='" + ChuoiSQL(PublicValue.var_MaDonVi) + "', @MaNV='" + ChuoiSQL(PublicValue.var_MaDangNhap) + "', @MatKhau='" + ChuoiSQL(PublicFunction.GetMd5Hash(edtMatKhauMoi.Text.ToUpper())) + "'";

@@ -57,8 +57,8 @@ namespace eClinic
                 {
                     // The filter is lazy, so the grid reads lstSource when it enumerates it. A
                     // reload does not reapply the current search text.
-                    grdView.ItemsSource = lstSource.Where(x => x.MaHH.ToUpper().Contains(var_strTimKiem) ||
-                    x.TenHH.ToUpper().Contains(var_strTimKiem) || x.HoatChat.ToUpper().Contains(var_strTimKiem));
+                    grdView.ItemsSource = lstSource.Where(x => (x.MaHH ?? "").ToUpper().Contains(var_strTimKiem) ||
+                    (x.TenHH ?? "").ToUpper().Contains(var_strTimKiem) || (x.HoatChat ?? "").ToUpper().Contains(var_strTimKiem));
                 }
             };
             grdView.Tap += GrdView_Tap;

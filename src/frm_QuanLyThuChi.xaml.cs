@@ -88,10 +88,10 @@ namespace eClinic
                 else
                 {
                     grdView.ItemsSource = lstSource.Where(x => 
-                                            x.MaLoaiChungTu.ToUpper().Contains(var_strTimKiem) ||
-                                            x.Group.ToUpper().Contains(var_strTimKiem) ||
-                                            x.TenLoaiThuChi.ToUpper().Contains(var_strTimKiem) ||
-                                            x.GhiChu.ToUpper().Contains(var_strTimKiem));
+                                            (x.MaLoaiChungTu ?? "").ToUpper().Contains(var_strTimKiem) ||
+                                            (x.Group ?? "").ToUpper().Contains(var_strTimKiem) ||
+                                            (x.TenLoaiThuChi ?? "").ToUpper().Contains(var_strTimKiem) ||
+                                            (x.GhiChu ?? "").ToUpper().Contains(var_strTimKiem));
                 }
             };
         }

@@ -107,7 +107,7 @@ namespace eClinic
             {
                 string var_strNoiDungMail = "";
    
-                String pass = Guid.NewGuid().ToString("d").Substring(1, 5).ToUpper();
+                String pass = Guid.NewGuid().ToString("N").Substring(0, 10).ToUpper();
 
                 #region NoiDungMail     
                 if (PublicValue.var_NgonNgu == "vi")
@@ -130,9 +130,9 @@ namespace eClinic
                 }
                 #endregion
 
-                MailMessage mail = new MailMessage();
+                using MailMessage mail = new MailMessage();
                 mail.IsBodyHtml = true;
-                SmtpClient SmtpServer = new SmtpClient("smtp.gmail.com");
+                using SmtpClient SmtpServer = new SmtpClient("smtp.gmail.com");
                 mail.From = new MailAddress("noreply@mailer.example", "eClinic");
                 mail.To.Add(edtEmail.Text);
                 mail.Subject = AppResources.TieuDeMailQuenMatKhau;

@@ -257,6 +257,8 @@ namespace eClinic
                         case string _ when action == eClinic.Droid.AppResources.ChonTuThuVien:
                             ChonAnhTuThuVien();
                             break;
+                        default:
+                            return;
                     }
                     break;
             }
@@ -376,6 +378,8 @@ namespace eClinic
                         BarTextColor = Color.White
                     };
                 }
+                else
+                    UserDialogs.Instance.Alert(li_Result, eClinic.Droid.AppResources.Loi, "OK");
             }
         }
     }

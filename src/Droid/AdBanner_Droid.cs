@@ -99,8 +99,8 @@ namespace eClinic.Droid
                 await img.ScaleTo(1.5, 100, Easing.CubicIn);
                 await img.ScaleTo(1, 100, Easing.CubicOut);
 
-                // The empty default string is not a valid URI, so this throws unless a link has
-                // been set.
+                // The banner's link comes with the version check.
+                var_LienKetQuangCaoBanner = PublicValue.var_LienKetBanner;
                 Device.OpenUri(new Uri(var_LienKetQuangCaoBanner));
             }
             catch (Exception)

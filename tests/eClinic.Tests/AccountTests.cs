@@ -117,9 +117,16 @@ namespace eClinic.Tests
             app.Toolbar(0);
             var form = app.Page<frm_DoiMatKhau>();
             Assert.Equal("an", app.Find<TextEdit>("edtMaNV").Text);
+            Assert.Null(app.Find<PasswordEdit>("edtMatKhau").Text);
             app.Find<SimpleButton>("btnLuu").SendClicked();
             Assert.Contains("Mật Khẩu Mới Không Được Rỗng", app.Text);
             app.Find<PasswordEdit>("edtMatKhauMoi").Text = "moi123";
+            app.Find<PasswordEdit>("edtMatKhau").Text = "sai";
+            app.Find<SimpleButton>("btnLuu").SendClicked();
+            Assert.Contains("Lỗi Mật Khẩu", app.Text);
+            app.Page<frm_DoiMatKhau>();
+            Assert.True(PublicFunction.LayThongTinDangNhap("an", PublicFunction.GetMd5Hash("MATKHAU1")));
+            app.Find<PasswordEdit>("edtMatKhau").Text = "matkhau1";
             app.Find<SimpleButton>("btnLuu").SendClicked();
             app.Page<frm_ManHinhChinh>();
             Assert.False(PublicFunction.LayThongTinDangNhap("an", PublicFunction.GetMd5Hash("MATKHAU1")));
@@ -141,6 +148,14 @@ namespace eClinic.Tests
 
             var delete = app.Find<SimpleButton>("btnXoaThongTin");
             Assert.True(delete.IsVisible);
+            // A delete that the server fails shows its error and logs nobody out.
+            app.Server("ALTER TABLE ThuChi RENAME TO ThuChiCu");
+            app.Answer("y");
+            delete.SendClicked();
+            Assert.Contains("no such table: ThuChi", app.Text);
+            Assert.DoesNotContain("Xử Lý Thành Công", app.Text);
+            app.Page<frm_ThongTinDonVi>();
+            app.Server("ALTER TABLE ThuChiCu RENAME TO ThuChi");
             app.Answer("y");
             delete.SendClicked();
             app.Page<frm_DangNhap>();

@@ -40,6 +40,7 @@ namespace eClinic.Tests
             }
             app.Page<frm_HangHoa>();
             Assert.Equal(new[] { "Amoxicillin 500mg", "Panadol" }, app.Rows<HangHoa_Model>().Select(x => x.TenHH));
+            Assert.Equal(LayoutOptions.End, app.Find<SearchBar>("sbrTimKiem").HorizontalOptions);
             app.Find<SearchBar>("sbrTimKiem").Text = "paracet";
             Assert.Equal("Panadol", Assert.Single(app.Rows<HangHoa_Model>()).TenHH);
 
@@ -106,7 +107,11 @@ namespace eClinic.Tests
             Assert.Equal(new[] { "Bệnh ngoại khoa", "Bệnh nội khoa" }, app.Rows<ChanDoan_Model>().Select(x => x.Group));
             app.Find<ComboBoxEdit>("cboNhomBenh").SelectedValue = "NOI";
             Assert.Equal("Viêm họng", Assert.Single(app.Rows<ChanDoan_Model>()).TenChanDoan);
+            // The search keeps the group filter.
             app.Find<SearchBar>("sbrTimKiem").Text = "gãy";
+            Assert.Empty(app.Rows<ChanDoan_Model>());
+            app.Find<ComboBoxEdit>("cboNhomBenh").SelectedValue = "NGOAI";
+            app.Find<SearchBar>("sbrTimKiem").Text = "tay";
             Assert.Equal("Gãy tay", Assert.Single(app.Rows<ChanDoan_Model>()).TenChanDoan);
 
             Edit<ChanDoan_Model>(app, x => x.TenChanDoan == "Gãy tay");
@@ -114,7 +119,7 @@ namespace eClinic.Tests
             app.Find<ComboBoxEdit>("cboTrangThai").SelectedValue = "1";
             Save(app);
             // The list keeps its group filter when it reloads.
-            Assert.Equal("Viêm họng", Assert.Single(app.Rows<ChanDoan_Model>()).TenChanDoan);
+            Assert.Equal("Gãy tay", Assert.Single(app.Rows<ChanDoan_Model>()).TenChanDoan);
             app.Find<ComboBoxEdit>("cboNhomBenh").SelectedValue = "";
             Assert.True(app.Rows<ChanDoan_Model>().Single(x => x.TenChanDoan == "Gãy tay").Khoa);
         }

@@ -72,7 +72,7 @@ namespace eClinic.Tests
             var mail = Directory.GetFiles(Path.Combine(Servers.MailDir, "new")).Select(File.ReadAllText).Single(x => x.Contains("an@example.com"));
             var body = mail.Contains("base64") ? Encoding.UTF8.GetString(Convert.FromBase64String(
                 string.Concat(mail.Substring(mail.IndexOf("\n\n", mail.IndexOf("base64")) + 2).Split('\n').TakeWhile(l => l.Trim() != "" && !l.StartsWith("--"))))) : mail;
-            var password = Regex.Match(body, @"<b>[^<]*: ([0-9A-F]{5})</b>").Groups[1].Value;
+            var password = Regex.Match(body, @"<b>[^<]*: ([0-9A-F]{10})</b>").Groups[1].Value;
             Assert.False(PublicFunction.LayThongTinDangNhap("an", PublicFunction.GetMd5Hash("MATKHAU1")));
             AccountTests.LogIn(app, "an", password);
             app.Page<frm_ManHinhChinh>();
