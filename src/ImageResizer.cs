@@ -32,10 +32,10 @@ namespace eClinic
 
 
             //Open FileStream to read file
-            FileStream fStream = new FileStream(sPath, FileMode.Open, FileAccess.Read);
+            using FileStream fStream = new FileStream(sPath, FileMode.Open, FileAccess.Read);
 
             //Use BinaryReader to read file stream into byte array.
-            BinaryReader br = new BinaryReader(fStream);
+            using BinaryReader br = new BinaryReader(fStream);
 
             //When you use BinaryReader, you need to supply number of bytes to read from file.
             //In this case we want to read entire file. So supplying total number of bytes.
@@ -84,6 +84,9 @@ namespace eClinic
             using (MemoryStream ms = new MemoryStream())
             {
                 resizedImage.Compress(Bitmap.CompressFormat.Jpeg, 100, ms);
+                // The native pixels are freed at once rather than left to the collector.
+                originalImage.Recycle();
+                resizedImage.Recycle();
                 return ms.ToArray();
             }
         }
@@ -92,7 +95,7 @@ namespace eClinic
         {
             var options = new BitmapFactory.Options { InJustDecodeBounds = true };
 
-            var stream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
+            using var stream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
             BitmapFactory.DecodeStream(stream, null, options);
             return new Size(options.OutWidth, options.OutHeight);
         }
@@ -124,6 +127,7 @@ namespace eClinic
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                Acr.UserDialogs.UserDialogs.Instance.AlertAsync(ex.Message, eClinic.Droid.AppResources.Loi, "OK");
             }
         }
     }

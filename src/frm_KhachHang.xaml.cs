@@ -15,7 +15,7 @@ namespace eClinic
     public partial class frm_KhachHang : ContentPage
     {
         static int var_DongHienTai = 0;
-        static int var_DieuKien = 0;
+        int var_DieuKien = 0;
         public static string var_MaKH = "";
         public static string var_TenKH = "";
         public static DateTime var_NgaySinh = DateTime.Now;
@@ -34,8 +34,7 @@ namespace eClinic
 
             Title = AppResources.KhachHang;
             sbrTimKiem.Placeholder = AppResources.NhapThongTinCanTim;
-            // Stored in a static, so the mode of the most recently built instance applies to every
-            // open instance of this screen.
+            // Kept per instance, so a listing and a picker open at once each keep their own mode.
             var_DieuKien = pDieuKien;
             // Only mode 0 (plain listing) gets add and edit buttons; the picker modes 1 to 3 only
             // return a chosen customer.

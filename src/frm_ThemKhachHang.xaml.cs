@@ -223,6 +223,12 @@ namespace eClinic
                     UserDialogs.Instance.AlertAsync(Droid.AppResources.ChuaChonChucVu, Droid.AppResources.ThongBao, "OK");
                     return;
                 }
+                if (dtpNgaySinh.Date == null)
+                {
+                    dtpNgaySinh.Focus();
+                    UserDialogs.Instance.AlertAsync(Droid.AppResources.LoiNgaySinh, Droid.AppResources.ThongBao, "OK");
+                    return;
+                }
                 // The photo is uploaded before the record is saved so that HinhDaiDien holds the
                 // server path. When no new photo was taken, var_FileName is empty and the path
                 // loaded in edit mode is kept.
@@ -302,6 +308,8 @@ namespace eClinic
                         ChupAnhBangCamera();
                     else if (do1 == Droid.AppResources.ChonTuThuVien)
                         ChonAnhTuThuVien();
+                    else
+                        return;
                     break;
             }
 
@@ -412,6 +420,8 @@ namespace eClinic
                 // Xóa theo path
                 if (File.Exists(var_PathFileNameLocal))
                     File.Delete(var_PathFileNameLocal);
+                var_FileName = "";
+                var_PathFileNameServer = "";
 
                 imgHienThi.Source = null;
                                 

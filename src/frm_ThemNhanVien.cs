@@ -111,7 +111,7 @@ namespace eClinic
 				return;
 			}
 			edtMaNV.HasError = false;
-			if (PublicFunction.CheckNullValue (edtMaNV) != "") {
+			if (PublicFunction.CheckNullValue (edtMaNV.Text) != "") {
 				var_strSQL = "EXECUTE GetNhanVien @DieuKien=4, @MaNV='" + SqlText (edtMaNV.Text) + "'";
 				object result = ExecuteDB.SelectSQLServer (var_strSQL, null);
 				if (PublicFunction.CheckNullValue (result) != "" && result.ToString () != "[]") {
@@ -152,6 +152,11 @@ namespace eClinic
 				if (PublicFunction.CheckNullValue (edtEmail.Text) == "") {
 					edtEmail.Focus ();
 					UserDialogs.Instance.AlertAsync (AppResources.EmailChuaNhap, AppResources.ThongBao, "OK");
+					return;
+				}
+				if (PublicFunction.CheckNullValue (edtMatKhau.Text) == "") {
+					edtMatKhau.Focus ();
+					UserDialogs.Instance.AlertAsync (AppResources.ChuaNhapMatKhau, AppResources.ThongBao, "OK");
 					return;
 				}
 				if (PublicFunction.CheckNullValue (cboChucVu.SelectedValue) == "") {
@@ -212,6 +217,8 @@ namespace eClinic
 				ChupAnhBangCamera ();
 			else if (action == AppResources.ChonTuThuVien)
 				ChonAnhTuThuVien ();
+			else
+				return;
 
 			imgChupAnh.Source = "XoaAnh_128x.png";
 			imgChupAnh.ClassId = "XoaAnh";
@@ -287,6 +294,7 @@ namespace eClinic
 					File.Delete (var_PathFileNameLocal);
 				var_FileName = "";
 				var_PathFileNameLocal = "";
+				var_PathFileNameServer = "";
 				imgHienThi.Source = null;
 				imgChupAnh.Source = "ThemAnh_128x.png";
 				imgChupAnh.ClassId = "ThemAnh";

@@ -229,6 +229,7 @@ namespace Android.Graphics
         public enum CompressFormat { Jpeg, Png, Webp }
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter) => src;
         public bool Compress(CompressFormat format, int quality, Stream stream) { stream.Write(Data, 0, Data.Length); return true; }
+        public void Recycle() => Data = null;
     }
 
     public static class BitmapFactory

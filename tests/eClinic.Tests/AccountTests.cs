@@ -183,6 +183,10 @@ namespace eClinic.Tests
             app.Find<TextEdit>("edtTenNV").Text = "Trần Bình";
             app.Find<PasswordEdit>("edtMatKhau").Text = "123";
             app.Find<TextEdit>("edtEmail").Text = "binh@example.com";
+            var picture = Path.Combine(app.Dir, "anh.jpg");
+            File.WriteAllBytes(picture, new byte[300]);
+            app.Answer("2", picture);
+            app.Tap("imgChupAnh");
             app.Find<SimpleButton>("btnLuu").SendClicked();
             Assert.Contains("Chưa Chọn Chức Vụ", app.Text);
             app.Find<ComboBoxEdit>("cboChucVu").SelectedValue = "1";
@@ -202,10 +206,14 @@ namespace eClinic.Tests
             app.Toolbar(0);
             app.Page<frm_ThemNhanVien>();
             Assert.False(app.Find<TextEdit>("edtMaNV").IsEnabled);
+            // The picture deleted on the form is gone from the saved record.
+            app.Answer("y");
+            app.Tap("imgChupAnh");
             app.Find<ComboBoxEdit>("cboTrangThai").SelectedValue = "1";
             app.Find<SimpleButton>("btnLuu").SendClicked();
             app.Page<frm_NhanVien>();
             Assert.False(PublicFunction.LayThongTinDangNhap("binh", PublicFunction.GetMd5Hash("123")));
+            Assert.Equal("", app.Server("SELECT HinhDaiDien FROM NhanVien WHERE MaNV = 'binh'"));
 
             var picker = new frm_NhanVien(1);
             Assert.Equal(new[] { "an" }, picker.FindByName<DevExpress.XamarinForms.CollectionView.DXCollectionView>("clView")

@@ -103,6 +103,14 @@ namespace eClinic.Tests
             string code = AddPatientWithPicture(app, picture);
             app.Page<frm_KhachHang>();
             Assert.Equal(PublicValue.var_PathImageKhachHang + "/" + code + ".jpg", Assert.Single(Patients(app)).HinhDaiDienLocal);
+
+            // Deleted on the form, the picture is gone from the saved record.
+            List(app).SendTap(Patients(app).Single());
+            app.Toolbar("Chỉnh sửa");
+            app.Answer("y");
+            app.Tap("imgChupAnh");
+            app.Find<SimpleButton>("btnLuu").SendClicked();
+            Assert.Equal("", app.Server("SELECT HinhDaiDien FROM KhachHang WHERE MaKH = '" + code + "'"));
         }
 
         [Theory]
