@@ -103,8 +103,8 @@ namespace eClinic
                 Acr.UserDialogs.UserDialogs.Instance.Alert(Droid.AppResources.ChuaChonDongDuLieu, Droid.AppResources.ThongBao, "OK");
                 return;
             }
-            frm_QuanLyChiDinh.var_TuNgay = dtpTuNgay.Date.Value;
-            frm_QuanLyChiDinh.var_DenNgay = dtpDenNgay.Date.Value;
+            frm_QuanLyChiDinh.var_TuNgay = dtpTuNgay.Date;
+            frm_QuanLyChiDinh.var_DenNgay = dtpDenNgay.Date;
             await Navigation.PushAsync(new frm_QuanLyChiDinh());
         }
 
@@ -115,8 +115,10 @@ namespace eClinic
 
         private void LayDuLieu()
         {
+            // A cleared date leaves the list as it is.
+            if (!dtpTuNgay.Date.HasValue || !dtpDenNgay.Date.HasValue) return;
             var_MaDichVu = "";
-            string var_SQL = "EXECUTE GetChiDinh @DieuKien=4, @MaDV='" + ("" + PublicValue.var_MaDonVi).Replace("'", "''") + "', @NgayBD='" + dtpTuNgay.Date.Value.ToString("yyyy-MM-dd") + "',  @NgayKT='" + dtpDenNgay.Date.Value.ToString("yyyy-MM-dd HH:mm:ss") + "', @NgonNgu='" + ("" + PublicValue.var_NgonNgu).Replace("'", "''") + "' ";
+            string var_SQL = "EXECUTE GetChiDinh @DieuKien=4, @MaDV='" + ("" + PublicValue.var_MaDonVi).Replace("'", "''") + "', @NgayBD='" + dtpTuNgay.Date.Value.ToString("yyyy-MM-dd") + "',  @NgayKT='" + dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59" + "', @NgonNgu='" + ("" + PublicValue.var_NgonNgu).Replace("'", "''") + "' ";
             string var_Json = ExecuteDB.SelectSQLServer(var_SQL, null).ToString();
             lstSource = JsonConvert.DeserializeObject<List<ChiDinh_Model>>(var_Json);
 

@@ -107,13 +107,15 @@ namespace eClinic
         }
         private void LayDuLieu()
         {
+            // A cleared date leaves the list as it is.
+            if (!dtpTuNgay.Date.HasValue || !dtpDenNgay.Date.HasValue) return;
             // Single quotes are doubled so the value stays inside its quoted SQL literal, e.g.
             // O'Ha becomes O''Ha.
             var MaDonVi = Convert.ToString(PublicValue.var_MaDonVi)?.Replace("'", "''");
             var NgonNgu = Convert.ToString(PublicValue.var_NgonNgu)?.Replace("'", "''");
-            // NgayBD carries only the date, while NgayKT keeps the time so the range reaches the
-            // end of the last day.
-            var Query = "EXECUTE GetChanDoan " + $"@DieuKien=4, @NgayBD = '{dtpTuNgay.Date.Value.ToString("yyyy-MM-dd")}',  @NgayKT='{dtpDenNgay.Date.Value.ToString("yyyy-MM-dd HH:mm:ss")}',  @MaDV='{MaDonVi}', @NgonNgu='{ NgonNgu }'";
+            // NgayBD carries only the date, while NgayKT is sent as 23:59:59 of its day so the
+            // range reaches the end of the last day.
+            var Query = "EXECUTE GetChanDoan " + $"@DieuKien=4, @NgayBD = '{dtpTuNgay.Date.Value.ToString("yyyy-MM-dd")}',  @NgayKT='{dtpDenNgay.Date.Value.ToString("yyyy-MM-dd")} 23:59:59',  @MaDV='{MaDonVi}', @NgonNgu='{ NgonNgu }'";
             var Data = ExecuteDB.SelectSQLServer(Query, null);
 
             // This replaces the list the search filters against. Showing it directly drops any

@@ -95,11 +95,13 @@ namespace eClinic
         }
         private void LayDuLieu()
         {
-            // The end date is sent with its time part; it was set to 23:59:59 of today by adding
-            // 23.9999 hours, so rows from the whole last day fall inside the range. The start date
-            // is sent as a date only.
+            // A cleared date leaves the list as it is.
+            if (!dtpTuNgay.Date.HasValue || !dtpDenNgay.Date.HasValue) return;
+            // The end date is sent as 23:59:59 of its day, whatever time the picker holds, so rows
+            // from the whole last day fall inside the range. The start date is sent as a date
+            // only.
             string query = "EXECUTE GetDonHang @DieuKien=7, @MaDV='"+ SqlText(PublicValue.var_MaDonVi) + "',  @NgayBD = '" + dtpTuNgay.Date.Value.ToString("yyyy-MM-dd")
-                + "',  @NgayKT='" + dtpDenNgay.Date.Value.ToString("yyyy-MM-dd HH:mm:ss")
+                + "',  @NgayKT='" + dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59"
                 + "',  @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "' ";
 
             string jsonResults= ExecuteDB.SelectSQLServer(query).ToString();

@@ -69,8 +69,8 @@ namespace eClinic
 				return;
 			}
 
-			frm_QuanLyThuChi.var_TuNgay = dtpTuNgay.Date.Value;
-			frm_QuanLyThuChi.var_DenNgay = dtpDenNgay.Date.Value;
+			frm_QuanLyThuChi.var_TuNgay = dtpTuNgay.Date;
+			frm_QuanLyThuChi.var_DenNgay = dtpDenNgay.Date;
 
 			await Navigation.PushAsync(new frm_QuanLyThuChi());
 		}
@@ -118,13 +118,15 @@ namespace eClinic
 
 		private void LayDuLieu()
 		{
+			// A cleared date leaves the list as it is.
+			if (!dtpTuNgay.Date.HasValue || !dtpDenNgay.Date.HasValue) return;
 			// The query is built by string concatenation; only the unit and language values have
 			// single quotes doubled, while the two dates are formatted here so they never contain
-			// a quote. The end date keeps its time part so the last day is included up to its
-			// final moment.
+			// a quote. The end date is sent as 23:59:59 of its day so the last day is included up
+			// to its final moment.
 			string proc = "EXECUTE GetThuChi @DieuKien=5, " +
 				 "@NgayBD = '" + dtpTuNgay.Date.Value.ToString("yyyy-MM-dd") + "', " +
-				 " @NgayKT='" + dtpDenNgay.Date.Value.ToString("yyyy-MM-dd HH:mm:ss") + "', " +
+				 " @NgayKT='" + dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59" + "', " +
 				 " @MaDV='" + (PublicValue.var_MaDonVi + "").Replace("'", "''") + "', @NgonNgu='" + (PublicValue.var_NgonNgu + "").Replace("'", "''") + "'";
 
 			string json = ExecuteDB.SelectSQLServer(proc, null).ToString();

@@ -116,10 +116,12 @@ namespace eClinic
 
         private void LayDuLieu()
         {
-            // The end date keeps its time part, unlike the start date, so that the whole final day
-            // is included.
+            // A cleared date leaves the list as it is.
+            if (!dtpTuNgay.Date.HasValue || !dtpDenNgay.Date.HasValue) return;
+            // The end date is sent as 23:59:59 of its day, unlike the start date, so that the whole
+            // final day is included.
             var_strSQL = "EXECUTE GetDoanhSo @DieuKien=2, @NgayBD = '" + dtpTuNgay.Date.Value.ToString("yyyy-MM-dd") + 
-                         "',  @NgayKT='" + dtpDenNgay.Date.Value.ToString("yyyy-MM-dd HH:mm:ss") + "',  @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @LoaiBaoCao=" + cboLoai.SelectedValue + 
+                         "',  @NgayKT='" + dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59" + "',  @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @LoaiBaoCao=" + cboLoai.SelectedValue + 
                          ",  @NgonNgu = '" + SqlText(PublicValue.var_NgonNgu) + "'";
             strJSON = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
             lstSource = JsonConvert.DeserializeObject<List<BaoCaoDoanhSo_Model>>(strJSON);

@@ -202,14 +202,16 @@ namespace eClinic
 
         private void LayDuLieu()
         {
+            // A cleared date leaves the list as it is.
+            if (!dtpTuNgay.Date.HasValue || !dtpDenNgay.Date.HasValue) return;
             // The selection is cleared before reloading because the old row may no longer be in
             // the new list. The view, edit and delete handlers then refuse to act until a row is
             // tapped again.
             var_MaChiDinh = "";
             // The start date is sent as a date only, so it counts from midnight. The end date
-            // keeps its time part, so orders placed later that same day are included. Both dates
+            // is sent as 23:59:59 of its day, so orders placed later that same day are included. Both dates
             // use an invariant yyyy-MM-dd layout rather than the display format.
-            var strSQL = "EXECUTE GetChiDinh @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @NgayBD='" + (dtpTuNgay.Date.Value.ToString("yyyy-MM-dd")) + "',  @NgayKT='" + (dtpDenNgay.Date.Value.ToString("yyyy-MM-dd HH:mm:ss")) + "', @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "' ";
+            var strSQL = "EXECUTE GetChiDinh @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @NgayBD='" + (dtpTuNgay.Date.Value.ToString("yyyy-MM-dd")) + "',  @NgayKT='" + (dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59") + "', @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "' ";
             string strValue = ExecuteDB.SelectSQLServer(strSQL).ToString();
             // The unfiltered list is kept so the search box can filter it without querying the
             // server again.

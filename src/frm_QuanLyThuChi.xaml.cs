@@ -175,7 +175,7 @@ namespace eClinic
             else
             {
                 this.dtpTuNgay.HasError = false;
-                var_NgayChungTu = this.dtpTuNgay.Date.Value;
+                var_NgayChungTu = this.dtpTuNgay.Date ?? var_NgayChungTu;
                 LayDuLieu();
             }
         }
@@ -203,11 +203,13 @@ namespace eClinic
 
         void LayDuLieu()
         {
+            // A cleared date leaves the list as it is.
+            if (!dtpTuNgay.Date.HasValue || !dtpDenNgay.Date.HasValue) return;
             // The old row may be gone from the new list, so the selection is cleared.
             var_SoChungTu = "";
             string var_SQLServer = @"EXECUTE GetThuChi @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', "
                          + " @NgayBD = '" + this.dtpTuNgay.Date.Value.ToString("yyyy-MM-dd") + "', "
-                         + " @NgayKT='" + this.dtpDenNgay.Date.Value.ToString("yyyy-MM-dd HH:mm:ss") + "', "
+                         + " @NgayKT='" + this.dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59" + "', "
                          + " @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "'";
             string JsonResult = ExecuteDB.SelectSQLServer(var_SQLServer).ToString();
             lstSource = JsonConvert.DeserializeObject<List<ThuChi_Model>>(JsonResult);

@@ -223,13 +223,15 @@ namespace eClinic
 
         private void LayDuLieu()
         {
+            // A cleared date leaves the list as it is.
+            if (!dtpTuNgay.Date.HasValue || !dtpDenNgay.Date.HasValue) return;
             // Clears the selection on every reload. View, edit, delete and print then report that
             // no row is chosen until a row is tapped again.
             var_MaDonHang = "";
 
-            // Start date is sent as a bare date (midnight) and end date with its time, so the
-            // query covers from the start of the first day to the end time of the last day.
-            string SQLexcute = "EXECUTE GetDonHang @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @NgayBD='" + dtpTuNgay.Date.Value.ToString("yyyy-MM-dd") + "',  @NgayKT='" + dtpDenNgay.Date.Value.ToString("yyyy-MM-dd HH:mm:ss") + "', @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "' ";
+            // Start date is sent as a bare date (midnight) and end date as 23:59:59 of its day, so
+            // the query covers from the start of the first day to the end of the last day.
+            string SQLexcute = "EXECUTE GetDonHang @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @NgayBD='" + dtpTuNgay.Date.Value.ToString("yyyy-MM-dd") + "',  @NgayKT='" + dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59" + "', @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "' ";
             string str = ExecuteDB.SelectSQLServer(SQLexcute).ToString();
             lstSource = Newtonsoft.Json.JsonConvert.DeserializeObject<List<DonHang_Model>>(str);
             grdView.ItemsSource = lstSource;

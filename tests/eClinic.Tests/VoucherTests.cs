@@ -116,6 +116,11 @@ namespace eClinic.Tests
             app.Tap("lblBaoCaoChiDinh");
             Assert.Equal(new[] { "Siêu âm bụng", "Công thức máu" }, app.Rows<ChiDinh_Model>().Select(x => x.TenDichVu));
             Assert.Equal(370000m, app.Rows<ChiDinh_Model>().Sum(x => x.ThanhTien));
+            // A cleared date keeps the rows shown.
+            var from = app.Find<DateEdit>("dtpTuNgay");
+            from.Date = null;
+            Assert.Equal(2, app.Rows<ChiDinh_Model>().Count);
+            from.Date = DateTime.Now.Date.AddDays(-DateTime.Now.Day + 1);
             app.Find<DataGridView>("grdView").SendTap(0, "TenDichVu");
             app.Toolbar("Xem chi tiết");
             app.Page<frm_QuanLyChiDinh>();
