@@ -174,7 +174,7 @@ namespace eClinic
                         grdView.SetCellValue(var_DongHienTai, "Chon", true);
                     break;
                 case 2:
-                    grdView.SetCellValue(var_DongHienTai, "SoLuong", 100);
+                    grdView.SetCellValue(var_DongHienTai, "SoLuong", SoLuongCu);
                     break;
             }
         }

@@ -127,12 +127,12 @@ namespace eClinic
                 }
                 else if (var_DieuKien == 3)
                 {
-                    frm_ThemToaThuocMau.lstChanDoan = lstChanDoanDuocChon;
                     if (lstChanDoanDuocChon.Count > 1)
                     {
                         UserDialogs.Instance.Alert("Toa thuốc mẫu chỉ áp dụng cho 1 loại chẩn đoán bệnh. Xin vui lòng chọn 1 chẩn đoán !!!", Droid.AppResources.ThongBao, "OK");
                         return;
                     }
+                    frm_ThemToaThuocMau.lstChanDoan = lstChanDoanDuocChon;
                 }
 
                 Navigation.PopAsync();

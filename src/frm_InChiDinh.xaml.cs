@@ -36,7 +36,7 @@ namespace eClinic
                 // an empty list throws here and the catch shows the "no details" text instead of a
                 // page.
                 htmlSource = "<meta name='viewport' content='width=device-width,initial-scale=1,maximum-scale=1'/><style>tbody td {" +
-                    "font - size: 16px;}.DichVu{border: 1px solid black;" +
+                    "font-size: 16px;}.DichVu{border: 1px solid black;" +
                         "border-collapse: collapse;}</style><body>" +
                         "<p style='text-align: left; width: 14.8cm;'><strong>" + Html(postList[0].TenDV) + "</strong></p>" +
                         "<p style='text-align: left; width: 14.8cm;'>" + AppResources.DiaChi + ": " + Html(postList[0].DiaChiDV) + "</p>" +
@@ -48,7 +48,7 @@ namespace eClinic
                         "<td style='width: 24%;'>" +
                         "<img src='https://chart.googleapis.com/chart?cht=qr&chl=" + Html(Uri.EscapeDataString(postList[0].MaChiDinh?.ToString() ?? "")) + "%20&chs=100x100&chld=L|0' alt=''>" +
                         "</td>" +
-                        "<td style='width: 76%;'><strong>" + AppResources.HoVaTen + ": " + Html(postList[0].TenKH.ToUpper()) + "</strong> &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; " +
+                        "<td style='width: 76%;'><strong>" + AppResources.HoVaTen + ": " + Html((postList[0].TenKH ?? "").ToUpper()) + "</strong> &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; " +
                         "&nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; <strong>" + AppResources.Tuoi + ": </strong>" + (DateTime.Now.Year - postList[0].NgaySinh.Year).ToString() +
                         "<p><strong>" + AppResources.DiaChi + ": </strong>" + Html(postList[0].DiaChi) + "</p>" +
                         "<p><strong>" + AppResources.SoDienThoai + ": </strong>" + Html(postList[0].SoDienThoai) + "</p>" +

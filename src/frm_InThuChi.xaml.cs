@@ -41,13 +41,13 @@ namespace eClinic
 
             string sJson =  ExecuteDB.SelectSQLServer(pSQL, null).ToString();
             var obj = JsonConvert.DeserializeObject<List<ThuChi_Model>>(sJson);
-            // An empty result set leaves obj with no rows, so obj[0] throws here, before the try
-            // block, and the page never opens; the total is the sum over all line items, e.g. rows
-            // of 50,000 and 120,000 give 170,000.
+            // An empty result set leaves obj with no rows; the markup below then fails inside the
+            // try block and the no-details message is printed. The total is the sum over all line
+            // items, e.g. rows of 50,000 and 120,000 give 170,000.
             double SoTien = obj.Sum(x => x.SoTien);
             // Header, customer, amount-in-words and signature fields are all read from the first
             // row; the query is expected to repeat them on every line-item row.
-            string SoTienBangChu = obj[0].SoTienBangChu;
+            string SoTienBangChu = obj.Count > 0 ? obj[0].SoTienBangChu : "";
             HtmlWebViewSource HTMLString = new HtmlWebViewSource();
 
             IPrintService print;
@@ -59,7 +59,7 @@ namespace eClinic
                 sHTML = @"<meta name='viewport' content='width=device-width,initial-scale=1,maximum-scale=1'/>" +
                 "<style>" +
                         "tbody td {" +
-                        "font - size: 16px;}" +
+                        "font-size: 16px;}" +
                         ".HangHoa" +
                         "{border: 1px solid black;" +
                         "border-collapse: collapse;}" +
@@ -72,7 +72,7 @@ namespace eClinic
                     "<table style='line-height: 14px; width: 14.8cm;' border='0'><tbody>" +
                     "<tr>" +
                     "<td style='width: 24%;'><img src='https://chart.googleapis.com/chart?cht=qr&chl="+ HtmlText(Uri.EscapeDataString(obj[0].SoChungTu ?? "")) + "%20&chs=100x100&chld=L|0' alt=''></td>" +
-                    "<td style='width: 76%;'><strong>" + eClinic.Droid.AppResources.HoVaTen + ": " + HtmlText(obj[0].TenKH.ToUpper()) + "</strong>" +
+                    "<td style='width: 76%;'><strong>" + eClinic.Droid.AppResources.HoVaTen + ": " + HtmlText((obj[0].TenKH ?? "").ToUpper()) + "</strong>" +
                     " &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; " +
                     "<strong>" + eClinic.Droid.AppResources.Tuoi + ": " + (DateTime.Now.Year - obj[0].NgaySinh.Year).ToString() + "</strong>" +
                     "<p><strong>"+ eClinic.Droid.AppResources.DiaChi + ": </strong>" + HtmlText(obj[0].DiaChi) + "</p>" +

@@ -44,7 +44,7 @@ namespace eClinic
                 // through Html, so markup characters in names or addresses print as text.
                 _strHTML = @"<meta name=""viewport"" content=""width=device-width,initial-scale=1,maximum-scale=1""/>" +
                             "<style>tbody td {" +
-                                "font - size: 16px;" +
+                                "font-size: 16px;" +
                             "}.HangHoa{" +
                                     "border: 1px solid black;" +
                                     "border-collapse: collapse;" +
@@ -62,7 +62,7 @@ namespace eClinic
                             "<tr>" +
                             "<td style=\"width: 24%;\"><img src=\"https://chart.googleapis.com/chart?cht=qr&chl=" + Html(_model[0].MaDonHang) + "%20&chs=100x100&chld=L|0\" alt=\"\"></td>" +
                             "<td style=\"width: 76%;\">" +
-                            "<strong>" + Droid.AppResources.HoVaTen + ": " + Html(_model[0].TenKH.ToUpper()) + "</strong>" +
+                            "<strong>" + Droid.AppResources.HoVaTen + ": " + Html((_model[0].TenKH ?? "").ToUpper()) + "</strong>" +
                             " &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; <strong>" + Droid.AppResources.Tuoi + ": " + (DateTime.Now.Year - _model[0].NgaySinh.Year).ToString() + "</strong>" +
                             "<p><strong>" + Droid.AppResources.DiaChi + ": </strong>" + Html(_model[0].DiaChi) + "</p>" +
                             "<p><strong>" + Droid.AppResources.SoDienThoai + ": </strong>" + Html(_model[0].SoDienThoai) + "</p>" +

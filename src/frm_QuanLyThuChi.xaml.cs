@@ -144,9 +144,9 @@ namespace eClinic
             if (result)
             {
                 string SQLServer = @"EXECUTE GetThuChi @DieuKien=3, @MaDonHang='" + SqlText(var_SoChungTu) + "', @TaiKhoan='" + SqlText(PublicValue.var_MaDangNhap) + "'";
-                ExecuteDB.ExecuteSQLServer(SQLServer);
+                string var_Loi = ExecuteDB.ExecuteSQLServer(SQLServer);
 
-                Acr.UserDialogs.UserDialogs.Instance.Alert(AppResources.XuLyThanhCong, AppResources.ThongBao);
+                Acr.UserDialogs.UserDialogs.Instance.Alert(var_Loi == "" ? AppResources.XuLyThanhCong : var_Loi, AppResources.ThongBao);
                 LayDuLieu();
             }
         }
@@ -160,8 +160,9 @@ namespace eClinic
                     await Navigation.PushAsync(new frm_InThuChi(var_SoChungTu, var_MaLoaiChungTu));
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Acr.UserDialogs.UserDialogs.Instance.AlertAsync(AppResources.Loi + ": " + ex.ToString(), AppResources.Loi);
             }
         }
 
@@ -241,6 +242,8 @@ namespace eClinic
             }
             catch
             {
+                // A row read only in part is not taken as the selection.
+                var_SoChungTu = "";
             }
         }
 

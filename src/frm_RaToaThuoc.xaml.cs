@@ -143,7 +143,7 @@ namespace eClinic
 
                 if (e.FieldName == "SoLuong" || e.FieldName == "MaChiDan")
                 {
-                    grdViewHangHoa.SetCellValue(var_DongHienTai, "Chon", false);
+                    grdViewHangHoa.SetCellValue(var_DongHienTai, "Chon", true);
                 }
             }
             catch { }
@@ -191,11 +191,15 @@ namespace eClinic
                 }
 
                 var var_Tuoi = DateTime.Now.Year - var_NgaySinh.Year;
+                if (var_NgaySinh.Date > DateTime.Now.AddYears(-var_Tuoi)) var_Tuoi--;
                 frm_ToaThuocMau.var_MaChanDoan = var_MaChanDoan;
                 frm_ToaThuocMau.var_Tuoi = var_Tuoi;
                 await Application.Current.MainPage.Navigation.PushAsync(new frm_ToaThuocMau(1));
             }
-            catch { }
+            catch (Exception ex)
+            {
+                await Acr.UserDialogs.UserDialogs.Instance.AlertAsync(eClinic.Droid.AppResources.Loi + ": " + ex.ToString(), eClinic.Droid.AppResources.Loi, "OK");
+            }
         }
 
         private void btnLuu_Clicked(object sender, EventArgs e)

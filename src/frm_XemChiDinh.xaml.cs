@@ -52,7 +52,9 @@ namespace eClinic {
                 if (var_MaChiDinh != "") {
                     await Navigation.PushAsync(new frm_InChiDinh(var_MaChiDinh));
                 }
-            } catch (Exception) { }
+            } catch (Exception ex) {
+                await UserDialogs.Instance.AlertAsync(eClinic.Droid.AppResources.Loi + ": " + ex.ToString(), eClinic.Droid.AppResources.Loi, "OK");
+            }
 
         }
 
@@ -75,7 +77,7 @@ namespace eClinic {
         }
 
         /// <summary>
-        /// Every header label reads lstSource[0], so an empty or null result throws here.
+        /// Every header label reads lstSource[0]; an empty or null result leaves them as they were.
         /// </summary>
         private void LayDuLieu() {
             // Each value passes through ChuoiSql before it is placed inside the quoted SQL
@@ -84,10 +86,12 @@ namespace eClinic {
             var data = ExecuteDB.SelectSQLServer(query, null).ToString();
             lstSource = JsonConvert.DeserializeObject<List<ChiDinh_Model>>(data);
             grdView.ItemsSource = lstSource;
+            if (lstSource == null || lstSource.Count == 0)
+                return;
             // lấy thông tin chỉ định
             lblNgayChiDinh.Text = eClinic.Droid.AppResources.Ngay + ": " + lstSource[0].NgayChiDinh.ToString("dd/MM/yyyy HH:mm:ss");
-            // The QR code is added, not replaced, so each reload appends another code to
-            // grdQRCodeMaKH.
+            // The QR code is replaced, so a reload shows one code.
+            grdQRCodeMaKH.Children.Clear();
             grdQRCodeMaKH.Children.Add(PublicFunction.TaoQRCode(lstSource[0].MaChiDinh));
             // Age is the difference in calendar years only: born in December 2000, shown as 24 in
             // January 2024.

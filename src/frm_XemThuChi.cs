@@ -72,6 +72,7 @@ namespace eClinic
             }
             catch (Exception ex)
             {
+                await Acr.UserDialogs.UserDialogs.Instance.AlertAsync(eClinic.Droid.AppResources.Loi + ": " + ex.ToString(), eClinic.Droid.AppResources.Loi, "OK");
             }
         }
         private async void BtnChinhSua_Clicked(object sender, EventArgs e)
@@ -108,7 +109,8 @@ namespace eClinic
             // Every header field comes from the first row; the other rows only add lines to the
             // grid.
             lblNgayChungTu.Text = eClinic.Droid.AppResources.Ngay + ": " + lstSource[0].NgayChungTu.ToString("dd/MM/yyyy HH:mm:ss");
-            // Adds a new child each time, so each reload adds one more QR code to the grid.
+            // The QR code is replaced, so a reload shows one code.
+            grdQRCodeMaKH.Children.Clear();
             grdQRCodeMaKH.Children.Add(TaoQRCode(lstSource[0].SoChungTu));
             // Age is the year difference only: born December 1990 and shown in January 2024 gives
             // 34, not 33.

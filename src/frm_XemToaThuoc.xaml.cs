@@ -48,9 +48,9 @@ namespace eClinic
                     await Navigation.PushAsync(new frm_InToaThuoc(var_MaDonHang));
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await UserDialogs.Instance.AlertAsync(eClinic.Droid.AppResources.Loi + ": " + ex.ToString(), eClinic.Droid.AppResources.Loi, "OK");
             }
         }
         async void BtnChinhSua_Clicked(object sender, EventArgs e)
@@ -81,9 +81,12 @@ namespace eClinic
             lstSource = JsonConvert.DeserializeObject<List<DonHang_Model>>(Json);
 
             clView.ItemsSource = lstSource;
+            if (lstSource == null || lstSource.Count == 0)
+                return;
 
             lblNgayDonHang.Text = eClinic.Droid.AppResources.Ngay + ": " + lstSource[0].NgayDonHang.ToString("dd/MM/yyyy HH:mm:ss");
 
+            grdQRCodeMaKH.Children.Clear();
             grdQRCodeMaKH.Children.Add(PublicFunction.TaoQRCode(lstSource[0].MaDonHang));
             lblTenKH.Text = eClinic.Droid.AppResources.HoVaTen + ": " + lstSource[0].TenKH.ToUpper() + "     " + eClinic.Droid.AppResources.Tuoi + ": " + (System.DateTime.Now.Year - lstSource[0].NgaySinh.Year).ToString();
             lblDiaChi.Text = eClinic.Droid.AppResources.DiaChi + ": " + lstSource[0].DiaChi;

@@ -58,7 +58,10 @@ namespace eClinic
                 }
 
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                await Acr.UserDialogs.UserDialogs.Instance.AlertAsync(eClinic.Droid.AppResources.Loi + ": " + ex.ToString(), eClinic.Droid.AppResources.Loi, "OK");
+            }
         }
 
         private async void BtnChinhSua_Clicked(object sender, EventArgs e)

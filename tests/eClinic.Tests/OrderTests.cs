@@ -113,6 +113,19 @@ namespace eClinic.Tests
         }
 
         [Fact]
+        public void ViewAndPrintPagesOfACodeWithNoRowsOpenEmpty()
+        {
+            using var app = AccountTests.LoggedIn();
+            var navigation = Application.Current.MainPage.Navigation;
+            navigation.PushAsync(new frm_XemChiDinh());
+            Assert.Empty(app.Rows<ChiDinh_Model>());
+            navigation.PushAsync(new frm_XemToaThuoc("KHONGCO"));
+            Assert.Empty(app.Find<DXCollectionView>("clView").ItemsSource.Cast<DonHang_Model>());
+            navigation.PushAsync(new frm_InThuChi("KHONGCO", "THU"));
+            Assert.Contains("Chưa Có Thông Tin Chi Tiết", Printed(app));
+        }
+
+        [Fact]
         public void APrintedLabOrderHoldsTheClinicPatientServicesAndTotal()
         {
             using var app = Clinic();

@@ -84,9 +84,14 @@ namespace eClinic.Tests
             app.Page<frm_RaToaThuoc>();
             Assert.Equal("Viêm họng; ", app.Find<TextEdit>("edtChanDoan").Text);
             TemplateTests.TickDrug(app, "Amoxicillin", 4);
+            // Tapping a ticked line's quantity to change it keeps the line.
+            var lines = app.Find<DataGridView>("grdViewHangHoa");
+            int panadol = app.Rows<DonHang_Model>("grdViewHangHoa").FindIndex(x => x.TenHH == "Panadol");
+            lines.SendTap(panadol, "SoLuong");
+            lines.SetCellValue(panadol, "SoLuong", 12.0);
             app.Find<SimpleButton>("btnLuu").SendClicked();
             app.Page<frm_QuanLyToaThuoc>();
-            Assert.Equal("Amoxicillin: 4 Viên; Panadol: 10 Viên", Assert.Single(app.Rows<DonHang_Model>()).ThongTinHangHoa);
+            Assert.Equal("Amoxicillin: 4 Viên; Panadol: 12 Viên", Assert.Single(app.Rows<DonHang_Model>()).ThongTinHangHoa);
 
             app.Find<SearchBar>("sbrTimKiem").Text = "";
             app.Find<DateEdit>("dtpTuNgay").Date = DateTime.Now.Date.AddDays(-20);
