@@ -111,6 +111,7 @@ namespace eClinic.Tests
             app.Tap("imgChupAnh");
             app.Find<SimpleButton>("btnLuu").SendClicked();
             Assert.Equal("", app.Server("SELECT HinhDaiDien FROM KhachHang WHERE MaKH = '" + code + "'"));
+            Assert.False(File.Exists(Path.Combine(PublicValue.var_PathImageKhachHang, code + ".jpg")));
         }
 
         [Theory]
