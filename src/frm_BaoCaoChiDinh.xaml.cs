@@ -118,7 +118,7 @@ namespace eClinic
             // A cleared date leaves the list as it is.
             if (!dtpTuNgay.Date.HasValue || !dtpDenNgay.Date.HasValue) return;
             var_MaDichVu = "";
-            string var_SQL = "EXECUTE GetChiDinh @DieuKien=4, @MaDV='" + ("" + PublicValue.var_MaDonVi).Replace("'", "''") + "', @NgayBD='" + dtpTuNgay.Date.Value.ToString("yyyy-MM-dd") + "',  @NgayKT='" + dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59" + "', @NgonNgu='" + ("" + PublicValue.var_NgonNgu).Replace("'", "''") + "' ";
+            string var_SQL = "EXECUTE GetChiDinh @DieuKien=4, @MaDV='" + ("" + PublicValue.var_MaDonVi).Replace("'", "''") + "', @NgayBD='" + dtpTuNgay.Date.Value.ToString("yyyy-MM-dd") + "',  @NgayKT='" + dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59', @NgonNgu='" + ("" + PublicValue.var_NgonNgu).Replace("'", "''") + "' ";
             string var_Json = ExecuteDB.SelectSQLServer(var_SQL, null).ToString();
             lstSource = JsonConvert.DeserializeObject<List<ChiDinh_Model>>(var_Json);
 

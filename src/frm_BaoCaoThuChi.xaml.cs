@@ -126,7 +126,7 @@ namespace eClinic
 			// to its final moment.
 			string proc = "EXECUTE GetThuChi @DieuKien=5, " +
 				 "@NgayBD = '" + dtpTuNgay.Date.Value.ToString("yyyy-MM-dd") + "', " +
-				 " @NgayKT='" + dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59" + "', " +
+				 " @NgayKT='" + dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59', " +
 				 " @MaDV='" + (PublicValue.var_MaDonVi + "").Replace("'", "''") + "', @NgonNgu='" + (PublicValue.var_NgonNgu + "").Replace("'", "''") + "'";
 
 			string json = ExecuteDB.SelectSQLServer(proc, null).ToString();

@@ -121,7 +121,7 @@ namespace eClinic
             // The end date is sent as 23:59:59 of its day, unlike the start date, so that the whole
             // final day is included.
             var_strSQL = "EXECUTE GetDoanhSo @DieuKien=2, @NgayBD = '" + dtpTuNgay.Date.Value.ToString("yyyy-MM-dd") + 
-                         "',  @NgayKT='" + dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59" + "',  @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @LoaiBaoCao=" + cboLoai.SelectedValue + 
+                         "',  @NgayKT='" + dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59',  @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @LoaiBaoCao=" + cboLoai.SelectedValue + 
                          ",  @NgonNgu = '" + SqlText(PublicValue.var_NgonNgu) + "'";
             strJSON = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
             lstSource = JsonConvert.DeserializeObject<List<BaoCaoDoanhSo_Model>>(strJSON);

@@ -209,8 +209,8 @@ namespace eClinic
             // tapped again.
             var_MaChiDinh = "";
             // The start date is sent as a date only, so it counts from midnight. The end date
-            // is sent as 23:59:59 of its day, so orders placed later that same day are included. Both dates
-            // use an invariant yyyy-MM-dd layout rather than the display format.
+            // is sent as 23:59:59 of its day, so orders placed later that same day are included.
+            // Both dates use an invariant yyyy-MM-dd layout rather than the display format.
             var strSQL = "EXECUTE GetChiDinh @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @NgayBD='" + (dtpTuNgay.Date.Value.ToString("yyyy-MM-dd")) + "',  @NgayKT='" + (dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59") + "', @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "' ";
             string strValue = ExecuteDB.SelectSQLServer(strSQL).ToString();
             // The unfiltered list is kept so the search box can filter it without querying the

@@ -210,7 +210,7 @@ namespace eClinic
             var_SoChungTu = "";
             string var_SQLServer = @"EXECUTE GetThuChi @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', "
                          + " @NgayBD = '" + this.dtpTuNgay.Date.Value.ToString("yyyy-MM-dd") + "', "
-                         + " @NgayKT='" + this.dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59" + "', "
+                         + " @NgayKT='" + this.dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59', "
                          + " @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "'";
             string JsonResult = ExecuteDB.SelectSQLServer(var_SQLServer).ToString();
             lstSource = JsonConvert.DeserializeObject<List<ThuChi_Model>>(JsonResult);

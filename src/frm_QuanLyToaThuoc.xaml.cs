@@ -231,7 +231,7 @@ namespace eClinic
 
             // Start date is sent as a bare date (midnight) and end date as 23:59:59 of its day, so
             // the query covers from the start of the first day to the end of the last day.
-            string SQLexcute = "EXECUTE GetDonHang @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @NgayBD='" + dtpTuNgay.Date.Value.ToString("yyyy-MM-dd") + "',  @NgayKT='" + dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59" + "', @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "' ";
+            string SQLexcute = "EXECUTE GetDonHang @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @NgayBD='" + dtpTuNgay.Date.Value.ToString("yyyy-MM-dd") + "',  @NgayKT='" + dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59', @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "' ";
             string str = ExecuteDB.SelectSQLServer(SQLexcute).ToString();
             lstSource = Newtonsoft.Json.JsonConvert.DeserializeObject<List<DonHang_Model>>(str);
             grdView.ItemsSource = lstSource;
