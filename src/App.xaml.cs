@@ -34,8 +34,6 @@ namespace eClinic
                 // main screen, whatever the notification contains.
                 Device.BeginInvokeOnMainThread(async () => //reset MainPage all  time receive notify.
                 {
-                    Notification notify = result.notification;
-
                     NavigationPage navigation =
                             new NavigationPage(new frm_ManHinhChinh())
                             {
@@ -86,12 +84,12 @@ namespace eClinic
             // truncate, so 3.55 × 16 = 56.8 becomes 57. Every label style below uses this same
             // unit times its own point size.
             PublicValue.var_FontSize = Convert.ToInt32(PublicValue.var_FontSizeUnit * 16);
-            PublicValue.var_tyle = (PublicValue.var_WidthDevice) / 1024;
+            PublicValue.var_tyle = PublicValue.var_WidthDevice / 1024;
 
             #region Style
 
             Style stlLblDataForm = new Style(typeof(Label)); //Tạo style label
-            stlLblDataForm.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = PublicValue.var_FontSize }); // set độ fonfsize
+            stlLblDataForm.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = PublicValue.var_FontSize }); // set độ fontsize
             stlLblDataForm.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = Color.FromHex("#000000") }); // set màu chữ
             stlLblDataForm.Setters.Add(new Setter { Property = Label.VerticalTextAlignmentProperty, Value = TextAlignment.Center }); // căn chữ
             stlLblDataForm.Setters.Add(new Setter { Property = Label.HorizontalTextAlignmentProperty, Value = TextAlignment.Start });// căn chữ
@@ -104,7 +102,7 @@ namespace eClinic
 
             Style stlTextEdit = new Style(typeof(TextEdit));
             // Four points above the base font size. The height is a tenth of the screen height.
-            stlTextEdit.Setters.Add(new Setter { Property = TextEdit.TextFontSizeProperty, Value = PublicValue.var_FontSize + 4 }); // set độ fonfsize
+            stlTextEdit.Setters.Add(new Setter { Property = TextEdit.TextFontSizeProperty, Value = PublicValue.var_FontSize + 4 }); // set độ fontsize
             stlTextEdit.Setters.Add(new Setter { Property = TextEdit.TextColorProperty, Value = Color.FromHex("#000000") }); // set màu chữ
             stlTextEdit.Setters.Add(new Setter { Property = VisualElement.HeightRequestProperty, Value = PublicValue.var_HeighDevice / 10 });
 
@@ -129,7 +127,7 @@ namespace eClinic
             Resources.Add("FFImageDaiDien", stlFFImageDaiDien);
 
             Style stlLblFontSizeButton16 = new Style(typeof(Label)); //Tạo style nút
-            stlLblFontSizeButton16.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 16) }); // set độ fonfsize16
+            stlLblFontSizeButton16.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 16) }); // set độ fontsize16
             stlLblFontSizeButton16.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = Color.Black }); // set màu chữ
             stlLblFontSizeButton16.Setters.Add(new Setter { Property = Label.VerticalTextAlignmentProperty, Value = TextAlignment.Center }); // căn chữ
             stlLblFontSizeButton16.Setters.Add(new Setter { Property = Label.HorizontalOptionsProperty, Value = LayoutOptions.Center });
@@ -137,28 +135,28 @@ namespace eClinic
             Resources.Add("lblFontSize16", stlLblFontSizeButton16);
 
             Style stlLblFontSize18 = new Style(typeof(Label)); //Tạo style nút
-            stlLblFontSize18.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 18) }); // set độ fonfsize18
+            stlLblFontSize18.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 18) }); // set độ fontsize18
             stlLblFontSize18.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = Color.Black }); // set màu chữ
             stlLblFontSize18.Setters.Add(new Setter { Property = Label.VerticalTextAlignmentProperty, Value = TextAlignment.Center }); // căn chữ
 
             Resources.Add("lblFontSize18", stlLblFontSize18);
 
             Style stlLblFontSize20 = new Style(typeof(Label)); //Tạo style nút
-            stlLblFontSize20.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 20) }); // set độ fonfsize20
+            stlLblFontSize20.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 20) }); // set độ fontsize20
             stlLblFontSize20.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = Color.Black }); // set màu chữ
             stlLblFontSize20.Setters.Add(new Setter { Property = Label.VerticalTextAlignmentProperty, Value = TextAlignment.Center }); // căn chữ
 
             Resources.Add("lblFontSize20", stlLblFontSize20);
 
             Style stlLblFontSize22 = new Style(typeof(Label)); //Tạo style nút
-            stlLblFontSize22.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 22) }); // set độ fonfsize22
+            stlLblFontSize22.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 22) }); // set độ fontsize22
             stlLblFontSize22.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = Color.Black }); // set màu chữ
             stlLblFontSize22.Setters.Add(new Setter { Property = Label.VerticalTextAlignmentProperty, Value = TextAlignment.Center }); // căn chữ
 
             Resources.Add("lblFontSize22", stlLblFontSize22);
 
             Style stlLblFontSize24 = new Style(typeof(Label)); //Tạo style nút
-            stlLblFontSize24.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 24) }); // set độ fonfsize24
+            stlLblFontSize24.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 24) }); // set độ fontsize24
             stlLblFontSize24.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = Color.Black }); // set màu chữ
             stlLblFontSize24.Setters.Add(new Setter { Property = Label.VerticalTextAlignmentProperty, Value = TextAlignment.Center }); // căn chữ
 
@@ -166,14 +164,14 @@ namespace eClinic
 
 
             Style stlLblMenu = new Style(typeof(Label));
-            stlLblMenu.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 19) }); // set độ fonfsize
+            stlLblMenu.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 19) }); // set độ fontsize
             stlLblMenu.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = Color.Black }); // set màu chữ
             stlLblMenu.Setters.Add(new Setter { Property = Label.VerticalTextAlignmentProperty, Value = TextAlignment.Center }); // căn chữ
             stlLblMenu.Setters.Add(new Setter { Property = Label.HorizontalTextAlignmentProperty, Value = TextAlignment.Start });// căn chữ
             Resources.Add("lblMenu", stlLblMenu);
 
             Style stlLblGridContent = new Style(typeof(Label));
-            stlLblGridContent.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 18) }); // set độ fonfsize
+            stlLblGridContent.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 18) }); // set độ fontsize
             stlLblGridContent.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = Color.Black }); // set màu chữ
             stlLblGridContent.Setters.Add(new Setter { Property = Label.VerticalTextAlignmentProperty, Value = TextAlignment.Start }); // căn chữ
             stlLblGridContent.Setters.Add(new Setter { Property = Label.FontFamilyProperty, Value = "UVNAiCap_R.TTF" });
@@ -193,7 +191,7 @@ namespace eClinic
             Resources.Add("sbrNavigation", stlSbrNavigation);
 
             Style stlBtnLuu = new Style(typeof(SimpleButton)); //Tạo style nút
-            stlBtnLuu.Setters.Add(new Setter { Property = SimpleButton.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 18) }); // set độ fonfsize
+            stlBtnLuu.Setters.Add(new Setter { Property = SimpleButton.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 18) }); // set độ fontsize
             stlBtnLuu.Setters.Add(new Setter { Property = SimpleButton.HorizontalContentAlignmentProperty, Value = TextAlignment.Center }); // căn chữ
             stlBtnLuu.Setters.Add(new Setter { Property = VisualElement.WidthRequestProperty, Value = 80 }); // set chiều rộng
             stlBtnLuu.Setters.Add(new Setter { Property = VisualElement.HeightRequestProperty, Value = 80 }); // set chiều cao

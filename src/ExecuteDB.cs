@@ -14,12 +14,8 @@ namespace eClinic
 {
     class ExecuteDB
     {
-        public static string output = null;
-        public static string strSQL, result, var_Loi = "";
-        public SqliteCommand cmd;
-        static Page page_Message = new Page();
+        public static string strSQL;
         public static eClinic.Droid.WebService.Service1 WR = new eClinic.Droid.WebService.Service1();
-        private static object locker = new object();
         public static SqliteConnection connection_Local = new SqliteConnection(string.Format("Data Source={0};", PublicValue.var_PathClientDB));
 
         public static string ExecuteSQLServer(string strSQL, Page page = null)
@@ -44,7 +40,6 @@ namespace eClinic
         #region SQLite
         public static void ConnectSQLite()
         {
-            string FsourcePath = PublicValue.var_PathClientDB;
             if (System.IO.File.Exists(PublicValue.var_PathClientDB))
             {
                 System.IO.FileInfo info = new System.IO.FileInfo(PublicValue.var_PathClientDB);
@@ -95,9 +90,8 @@ namespace eClinic
                 SqliteDataReader output = cmd.ExecuteReader();
                 return output;
             }
-            catch (Exception error)
+            catch (Exception)
             {
-                string err = error.Message;
                 throw;
             }
         }

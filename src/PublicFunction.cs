@@ -35,7 +35,6 @@ namespace eClinic
 {
     class PublicFunction
     {
-        private static ExecuteDB cls_db = new ExecuteDB();
         public static string var_strSQL = "";
         public static DateTime dtLastTimeCheckVersion = new DateTime(1900, 1, 1);
         private static int var_TongFileDownload = 0;
@@ -120,7 +119,7 @@ namespace eClinic
             }
         }
 
-        public static async Task<bool> ChecPermissionCamera()
+        public static async Task<bool> CheckPermissionCamera()
         {
             try
             {
@@ -133,8 +132,7 @@ namespace eClinic
                         UserDialogs.Instance.Alert("Ứng dụng cần truy cập Camera");
                     }
 
-                    var results = await CrossPermissions.Current.RequestPermissionAsync<CameraPermission>();
-                    status = results;
+                    status = await CrossPermissions.Current.RequestPermissionAsync<CameraPermission>();
                 }
 
                 if (status == Plugin.Permissions.Abstractions.PermissionStatus.Granted)
@@ -161,7 +159,7 @@ namespace eClinic
             return false;
         }
 
-        public static void checkImgCanDownload(string pPathImageLocal, string pPathImageServer)
+        public static void CheckImgCanDownload(string pPathImageLocal, string pPathImageServer)
         {
             try
             {
@@ -217,57 +215,42 @@ namespace eClinic
 
         public static string CheckNullValue(Object pValue)
         {
-            Object output = pValue == null? "" : pValue;
-            if(output == "")
-            {
-                return "";
-            }
-            return pValue.ToString();
+            return pValue == null ? "" : pValue.ToString();
         }
 
         public static List<Lookup_Model> GetListTrangThaiBan()
         {
             string strSQL = "EXECUTE GetThongSo @DieuKien=7, @MaThongSo='MaTrangThaiBan', @NgonNgu='" + PublicValue.var_NgonNgu + "'";
             string output = ExecuteDB.SelectSQLServer(strSQL).ToString();
-            List<Lookup_Model> GetListTrangThaiBan = new List<Lookup_Model>();
-            GetListTrangThaiBan = JsonConvert.DeserializeObject<List<Lookup_Model>>(output);
-            return GetListTrangThaiBan;
+            return JsonConvert.DeserializeObject<List<Lookup_Model>>(output);
         }
 
         public static List<Lookup_Model> GetListTrangThaiDonHang()
         {
             string strSQL = "EXECUTE GetThongSo @DieuKien=7, @MaThongSo='MaTrangThaiDonHang', @NgonNgu='" + PublicValue.var_NgonNgu + "'";
             string output = ExecuteDB.SelectSQLServer(strSQL).ToString();
-            List<Lookup_Model> GetListTrangThaiDonHang = new List<Lookup_Model>();
-            GetListTrangThaiDonHang = JsonConvert.DeserializeObject<List<Lookup_Model>>(output);
-            return GetListTrangThaiDonHang;
+            return JsonConvert.DeserializeObject<List<Lookup_Model>>(output);
         }
 
         public static List<Lookup_Model> GetListNhomBenh()
         {
             string strSQL = "EXECUTE GetThongSo @DieuKien=7, @MaThongSo='MaNhomBenh', @NgonNgu='" + PublicValue.var_NgonNgu + "'";
             string output = ExecuteDB.SelectSQLServer(strSQL).ToString();
-            List<Lookup_Model> GetListNhomBenh = new List<Lookup_Model>();
-            GetListNhomBenh = JsonConvert.DeserializeObject<List<Lookup_Model>>(output);
-            return GetListNhomBenh;
+            return JsonConvert.DeserializeObject<List<Lookup_Model>>(output);
         }
 
         public static List<Lookup_Model> GetListNhomDichVu()
         {
             string strSQL = "EXECUTE GetThongSo @DieuKien=7, @MaThongSo='MaNhomDichVu', @NgonNgu='" + PublicValue.var_NgonNgu + "'";
             string output = ExecuteDB.SelectSQLServer(strSQL).ToString();
-            List<Lookup_Model> GetListNhomDichVu = new List<Lookup_Model>();
-            GetListNhomDichVu = JsonConvert.DeserializeObject<List<Lookup_Model>>(output);
-            return GetListNhomDichVu;
+            return JsonConvert.DeserializeObject<List<Lookup_Model>>(output);
         }
 
         public static List<Lookup_Model> GetListTrangThaiDonHangKhongCoTatCa()
         {
             string strSQL = "EXECUTE GetThongSo @DieuKien=7, @MaThongSo='MaTrangThaiDonHang', @NgonNgu='" + PublicValue.var_NgonNgu + "'";
             string output = ExecuteDB.SelectSQLServer(strSQL).ToString();
-            List<Lookup_Model> GetListTrangThaiDonHang = new List<Lookup_Model>();
-            GetListTrangThaiDonHang = JsonConvert.DeserializeObject<List<Lookup_Model>>(output);
-            return GetListTrangThaiDonHang;
+            return JsonConvert.DeserializeObject<List<Lookup_Model>>(output);
         }
 
         public static List<Lookup_Model> GetListBan()
@@ -275,18 +258,14 @@ namespace eClinic
             string strSQL = "EXECUTE GetBan @DieuKien=2, @MaDV='" + PublicValue.var_MaDonVi +
                     "', @MaChiNhanh='"+ PublicValue.var_MaChiNhanh + "', @NgonNgu='" + PublicValue.var_NgonNgu + "'";
             string output = ExecuteDB.SelectSQLServer(strSQL).ToString();
-            List<Lookup_Model> GetListBan = new List<Lookup_Model>();
-            GetListBan = JsonConvert.DeserializeObject<List<Lookup_Model>>(output);
-            return GetListBan;
+            return JsonConvert.DeserializeObject<List<Lookup_Model>>(output);
         }
 
         public static List<Lookup_Model> GetListHinhThucThanhToan()
         {
             string strSQL = "EXECUTE GetThongSo @DieuKien=3, @MaThongSo='MaHinhThucThanhToan', @NgonNgu='" + PublicValue.var_NgonNgu + "'";
             string output = ExecuteDB.SelectSQLServer(strSQL).ToString();
-            List<Lookup_Model> GetListHinhThucThanhToan = new List<Lookup_Model>();
-            GetListHinhThucThanhToan = JsonConvert.DeserializeObject<List<Lookup_Model>>(output);
-            return GetListHinhThucThanhToan;
+            return JsonConvert.DeserializeObject<List<Lookup_Model>>(output);
         }
 
         public static bool KiemTraDuLieuNhap(string pDuLieuNhap)
@@ -309,8 +288,7 @@ namespace eClinic
         {
             try
             {
-                string RegExp = "[a-zA-Z0-9]"; //Chuỗi moo tả RegExp
-                string Kq = "";
+                string RegExp = "[a-zA-Z0-9]"; //Chuỗi mô tả RegExp
                 for (int i = 0; i < pDuLieuNhap.Length; i++)
                 {
                     //Cắt từng ký tự gởi cho hàm IsMatch
@@ -432,9 +410,7 @@ namespace eClinic
         {
             string strSQL = "EXECUTE GetThongSo @DieuKien=7, @MaThongSo='MaLoaiChungTu', @NgonNgu='" + PublicValue.var_NgonNgu + "'";
             string output = ExecuteDB.SelectSQLServer(strSQL).ToString();
-            List<Lookup_Model> GetListLoaiChungTu = new List<Lookup_Model>();
-            GetListLoaiChungTu = JsonConvert.DeserializeObject<List<Lookup_Model>>(output);
-            return GetListLoaiChungTu;
+            return JsonConvert.DeserializeObject<List<Lookup_Model>>(output);
         }
 
         private static string EscapeSql(string pValue)
@@ -493,9 +469,8 @@ namespace eClinic
                 }
                 ExecuteDB.ExecuteSQLite(var_strSQL);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string ddss = ex.Message;
             }
 
 
@@ -503,8 +478,7 @@ namespace eClinic
 
         public static bool KiemTraNgayChungTu(DateTime pNgay)
         {
-            int SoNgayChenhLech = 0;
-            SoNgayChenhLech = Convert.ToInt16(DateTime.Now.ToOADate() - pNgay.ToOADate());
+            int SoNgayChenhLech = Convert.ToInt16(DateTime.Now.ToOADate() - pNgay.ToOADate());
             if (SoNgayChenhLech <= PublicValue.var_SoNgayKiemTraChungTu)
             {
                 return true;
@@ -512,9 +486,9 @@ namespace eClinic
             return false;
         }
 
-        public static double getFontSize(double input)
+        public static double GetFontSize(double input)
         {
-            return Convert.ToDouble(Math.Sqrt(PublicValue.var_WidthDevice / 1024d * input * input));
+            return Math.Sqrt(PublicValue.var_WidthDevice / 1024d * input * input);
         }
 
         public static string GetMd5Hash(string input)

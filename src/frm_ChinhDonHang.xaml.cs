@@ -100,7 +100,7 @@ namespace eClinic
             {
                 if (PublicFunction.CheckNullValue(lstSource[i].HinhDaiDien) != "")
                 {
-                    PublicFunction.checkImgCanDownload(lstSource[i].HinhDaiDienLocal, lstSource[i].HinhDaiDien);
+                    PublicFunction.CheckImgCanDownload(lstSource[i].HinhDaiDienLocal, lstSource[i].HinhDaiDien);
                 }
                 else
                 {

@@ -118,7 +118,7 @@ namespace eClinic
             vn.GestureRecognizers.Add(tapIcon);
             sl.Children.Add(vn);
 
-            //Great Britian- en
+            //Great Britain - en
 
             FFImageLoading.Forms.CachedImage en = new FFImageLoading.Forms.CachedImage();
             en.Source = "en.gif";

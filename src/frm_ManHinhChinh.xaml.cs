@@ -17,7 +17,6 @@ namespace eClinic
     {
         public static Page page_ManHinhChinh;
         public bool NeedRollBack { get; set; }
-        ExecuteDB cls_exDB = new ExecuteDB();
         List<ManHinhChinh_Model> lstSource = new List<ManHinhChinh_Model>();
         public frm_ManHinhChinh()
         {
@@ -72,7 +71,7 @@ namespace eClinic
             {
 
                 // Mode 1 with the current unit code opens the settings of the logged-in clinic.
-                // Line 131 uses mode 0 with an empty code for registering a new one.
+                // The DANGKY tap uses mode 0 with an empty code for registering a new one.
                 Navigation.PushAsync(new frm_ThongTinDonVi(1, PublicValue.var_MaDonVi));
             };
             // Clears the ad image from every cache layer (memory and disk), so the next load
@@ -106,9 +105,9 @@ namespace eClinic
             {
                 // The buttons are confirm and cancel, and only a true result logs out. Any failure
                 // in the logout steps is swallowed, leaving the user on this page.
-                bool del = await UserDialogs.Instance.ConfirmAsync(AppResources.BanMuonDangXuat,
+                bool var_Confirm = await UserDialogs.Instance.ConfirmAsync(AppResources.BanMuonDangXuat,
                              AppResources.XacNhan, AppResources.DongY, AppResources.Huy);
-                if (del)
+                if (var_Confirm)
                 {
                     // The logout is recorded in the local SQLite store before the page swap, so
                     // the next start does not restore the session.
@@ -133,7 +132,7 @@ namespace eClinic
             // screen pushed from here.
             PublicFunction.LayQuangCaoGoogle(DongQuangCao);
         }
-        async void TapGestureRecognizerLable_Tapped(object sender, EventArgs e)
+        async void TapGestureRecognizerLabel_Tapped(object sender, EventArgs e)
         {
             var lbl = (Label)sender;
             // The tap feedback is awaited, so it takes about 200 ms in total.

@@ -125,7 +125,7 @@ namespace eClinic
                 }
                 else if (PublicFunction.CheckNullValue(lstSource[i].HinhDaiDien) != "")
                 {
-                    PublicFunction.checkImgCanDownload(lstSource[i].HinhDaiDienLocal, lstSource[i].HinhDaiDien);
+                    PublicFunction.CheckImgCanDownload(lstSource[i].HinhDaiDienLocal, lstSource[i].HinhDaiDien);
                 } else
                 {
                     lstSource[i].HinhDaiDienLocal = "NoImage_NhanVien_64x.png";

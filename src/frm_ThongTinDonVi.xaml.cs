@@ -123,8 +123,8 @@ namespace eClinic
             if (PublicFunction.CheckNullValue(edtMaDangNhap) != "")
             {
                 var_strSQL = "EXECUTE GetNhanVien @DieuKien=4, @MaNV='" + SqlText(edtMaDangNhap.Text) + "'";
-                var li_TONTAI = ExecuteDB.SelectSQLServer(var_strSQL);
-                if (PublicFunction.CheckNullValue(li_TONTAI) != "" && li_TONTAI.ToString() != "[]")
+                var var_TonTai = ExecuteDB.SelectSQLServer(var_strSQL);
+                if (PublicFunction.CheckNullValue(var_TonTai) != "" && var_TonTai.ToString() != "[]")
                 {
                     edtMaDangNhap.ErrorText = eClinic.Droid.AppResources.MaDangNhapTonTai;
                     edtMaDangNhap.HasError = true;
@@ -367,8 +367,8 @@ namespace eClinic
             if (confirm)
             {
                 String var_strSQL = "EXECUTE GetDonVi @DieuKien=2, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "'";
-                String li_Result = ExecuteDB.ExecuteSQLServer(var_strSQL);
-                if (li_Result == "")
+                String var_Loi = ExecuteDB.ExecuteSQLServer(var_strSQL);
+                if (var_Loi == "")
                 {
                     UserDialogs.Instance.Alert(eClinic.Droid.AppResources.XuLyThanhCong, eClinic.Droid.AppResources.ThongBao, "OK");
                     PublicValue.var_MaDangNhap = "";
@@ -379,7 +379,7 @@ namespace eClinic
                     };
                 }
                 else
-                    UserDialogs.Instance.Alert(li_Result, eClinic.Droid.AppResources.Loi, "OK");
+                    UserDialogs.Instance.Alert(var_Loi, eClinic.Droid.AppResources.Loi, "OK");
             }
         }
     }

@@ -28,7 +28,7 @@ namespace eClinic.Droid
 
                 // The element is expected to be an AdBanner; any other element makes this null and
                 // the switch throws.
-                var adBanner = (this.Element as AdBanner);
+                var adBanner = this.Element as AdBanner;
 
                 switch (adBanner.Size)
                 {
@@ -74,15 +74,15 @@ namespace eClinic.Droid
     public class AdListener : Android.Gms.Ads.AdListener
     {
         /// <summary>
-        /// Only one constructor is used per instance, so either that or adBanner_Droid is left
-        /// null.
+        /// Only one constructor is used per instance, so either mainActivity or adBanner_Droid is
+        /// left null.
         /// </summary>
-        MainActivity that;
+        MainActivity mainActivity;
         AdBanner_Droid adBanner_Droid;
         string var_LienKetQuangCaoBanner = ""; 
-        public AdListener(MainActivity t)
+        public AdListener(MainActivity mainActivity)
         {
-            this.that = t;
+            this.mainActivity = mainActivity;
         }
         public AdListener(AdBanner_Droid adBanner_Droid)
         {
