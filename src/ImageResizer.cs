@@ -23,9 +23,6 @@ namespace eClinic
 
         public static byte[] ReadFile(string sPath)
         {
-            //Initialize byte array with a null value initially.
-            byte[] data = null;
-
             //Use FileInfo object to get file size.
             FileInfo fInfo = new FileInfo(sPath);
             long numBytes = fInfo.Length;
@@ -39,8 +36,7 @@ namespace eClinic
 
             //When you use BinaryReader, you need to supply number of bytes to read from file.
             //In this case we want to read entire file. So supplying total number of bytes.
-            data = br.ReadBytes((int)numBytes);
-            return data;
+            return br.ReadBytes((int)numBytes);
         }
 
         public static byte[] ResizeImage(string path, double maxSize = 1024)
@@ -102,15 +98,13 @@ namespace eClinic
 
         public static void SavePictureToDisk(string filename, byte[] imageData)
         {
-            // Get the Dimensions that is publicly available to all applications
-            var dim = global::Android.OS.Environment.GetExternalStoragePublicDirectory(global::Android.OS.Environment.DirectoryDcim);
+            // Get the DCIM folder that is publicly available to all applications
+            var dcim = global::Android.OS.Environment.GetExternalStoragePublicDirectory(global::Android.OS.Environment.DirectoryDcim);
 
-            var dir = dim.AbsolutePath;
-
-            var document = filename;
+            var dir = dcim.AbsolutePath;
 
             // Combine anything we want, including use of the internal Path.Combine function
-            var fullPath = System.IO.Path.Combine(dir, document);
+            var fullPath = System.IO.Path.Combine(dir, filename);
 
             try
             {

@@ -91,10 +91,10 @@ namespace eClinic
         {
             try
             {
-                KhachHang_Model var_NhanVien_Model = (KhachHang_Model)e.Item;
-                var_MaKH = var_NhanVien_Model.MaKH;
-                var_TenKH = var_NhanVien_Model.TenKH;
-                var_NgaySinh = var_NhanVien_Model.NgaySinh;
+                KhachHang_Model var_KhachHang_Model = (KhachHang_Model)e.Item;
+                var_MaKH = var_KhachHang_Model.MaKH;
+                var_TenKH = var_KhachHang_Model.TenKH;
+                var_NgaySinh = var_KhachHang_Model.NgaySinh;
                 //Nhận Chỉ định
                 if (var_DieuKien == 1)
                 {

@@ -32,11 +32,11 @@ namespace eClinic
 
             if(var_DieuKien == 0)
             {
-                var t = new ToolbarItem();
-                t.Text = "Chỉnh sửa";
-                t.IconImageSource = "ChinhSua_48x.png";
-                ToolbarItems.Add(t);
-                t.Clicked += BtnChinh_Clicked;
+                var chinhSua = new ToolbarItem();
+                chinhSua.Text = "Chỉnh sửa";
+                chinhSua.IconImageSource = "ChinhSua_48x.png";
+                ToolbarItems.Add(chinhSua);
+                chinhSua.Clicked += BtnChinh_Clicked;
 
                 var themMoi = new ToolbarItem();
                 themMoi.Text = "Thêm mới";
@@ -85,9 +85,9 @@ namespace eClinic
         {
             try
             {
-                var t = (NhanVien_Model)e.Item;
-                this.var_MaNV = t.MaNV;
-                this.var_TenNV = t.TenNV;
+                var nhanVien = (NhanVien_Model)e.Item;
+                this.var_MaNV = nhanVien.MaNV;
+                this.var_TenNV = nhanVien.TenNV;
 
                 if (var_DieuKien == 1)
                 {

@@ -247,7 +247,7 @@ namespace eClinic
                 item.MaGioiTinh = cboGioiTinh.SelectedValue.ToString();
                 // Any status value other than "0" is saved as locked. New records are always "0",
                 // because the combo box is preset and hidden for them.
-                item.Khoa = cboTrangThai.SelectedValue.ToString() == "0" ? false : true;
+                item.Khoa = cboTrangThai.SelectedValue.ToString() != "0";
                 item.HinhDaiDien = var_PathFileNameServer;
 
                 // Lưu dữ liệu
@@ -291,8 +291,8 @@ namespace eClinic
 
             // Fixed at 3, so the action sheet always asks for camera or gallery. Cases 1 and 2 go
             // straight to one source.
-            int result = 3;
-            switch (result)
+            int var_Option = 3;
+            switch (var_Option)
             {
                 case 1:
                     ChupAnhBangCamera();
@@ -303,10 +303,10 @@ namespace eClinic
                     break;
 
                 case 3:
-                    string do1 = await UserDialogs.Instance.ActionSheetAsync(Droid.AppResources.ThemAnh, "", Droid.AppResources.Huy, null, Droid.AppResources.MoMayAnh, Droid.AppResources.ChonTuThuVien);
-                    if (do1 == Droid.AppResources.MoMayAnh)
+                    string action = await UserDialogs.Instance.ActionSheetAsync(Droid.AppResources.ThemAnh, "", Droid.AppResources.Huy, null, Droid.AppResources.MoMayAnh, Droid.AppResources.ChonTuThuVien);
+                    if (action == Droid.AppResources.MoMayAnh)
                         ChupAnhBangCamera();
-                    else if (do1 == Droid.AppResources.ChonTuThuVien)
+                    else if (action == Droid.AppResources.ChonTuThuVien)
                         ChonAnhTuThuVien();
                     else
                         return;
@@ -414,8 +414,8 @@ namespace eClinic
 
         private async void XoaAnh()
         {
-            var do1 = await UserDialogs.Instance.ConfirmAsync(Droid.AppResources.XoaAnhHienTai, Droid.AppResources.XacNhan, Droid.AppResources.DongY, Droid.AppResources.Huy);
-            if (do1)
+            bool dongY = await UserDialogs.Instance.ConfirmAsync(Droid.AppResources.XoaAnhHienTai, Droid.AppResources.XacNhan, Droid.AppResources.DongY, Droid.AppResources.Huy);
+            if (dongY)
             {
                 // Xóa theo path
                 if (File.Exists(var_PathFileNameLocal))
