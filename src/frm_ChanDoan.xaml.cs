@@ -154,7 +154,7 @@ namespace eClinic
 
         private void CreateStyle()
         {
-            Style STT_Style = new Style(typeof(Label))
+            Style styleTenChanDoan = new Style(typeof(Label))
             {
                 Setters =
                 {
@@ -180,9 +180,9 @@ namespace eClinic
                     }
                 }
             };
-            Resources.Add("colTenChanDoan", STT_Style);
+            Resources.Add("colTenChanDoan", styleTenChanDoan);
 
-            Style ThoiDiem_Style = new Style(typeof(Label))
+            Style styleTenNhomBenh = new Style(typeof(Label))
             {
                 Setters =
                 {
@@ -208,9 +208,9 @@ namespace eClinic
                     }
                 }
             };
-            Resources.Add("colTenNhomBenh", ThoiDiem_Style);
+            Resources.Add("colTenNhomBenh", styleTenNhomBenh);
 
-            Style GioBatDau_Style = new Style(typeof(Label))
+            Style stylePhatDoDieuTri = new Style(typeof(Label))
             {
                 Setters =
                 {
@@ -236,7 +236,7 @@ namespace eClinic
                     }
                 }
             };
-            Resources.Add("colPhatDoDieuTri", GioBatDau_Style);
+            Resources.Add("colPhatDoDieuTri", stylePhatDoDieuTri);
         }
     }
 }

@@ -45,8 +45,8 @@ namespace eClinic
             ToolbarItems.Add(itemThemMoi);
             itemThemMoi.Clicked += BtnThem_Clicked;
 
-            List<Lookup_Model> results = PublicFunction.GetListNhomDichVu();
-            cboNhomDichVu.ItemsSource = results;
+            List<Lookup_Model> var_lstNhomDichVu = PublicFunction.GetListNhomDichVu();
+            cboNhomDichVu.ItemsSource = var_lstNhomDichVu;
             cboNhomDichVu.SelectionChanged += CboNhomDichVu_SelectionChanged;
             cboNhomDichVu.SelectedValue = "";
 
@@ -163,7 +163,7 @@ namespace eClinic
         /// </summary>
         void CreateStyle()
         {
-            Style styleStandard = new Style(typeof(Label))
+            Style styleTenDichVu = new Style(typeof(Label))
             {
                 Setters =
                 {
@@ -173,9 +173,9 @@ namespace eClinic
                     new Setter {Property = Label.TextProperty, Value = AppResources.TenDichVu}
                 }
             };
-            Resources.Add("colTenDichVu", styleStandard);
+            Resources.Add("colTenDichVu", styleTenDichVu);
 
-            Style styleStandard1 = new Style(typeof(Label))
+            Style styleGhiChu = new Style(typeof(Label))
             {
                 Setters =
                 {
@@ -185,9 +185,9 @@ namespace eClinic
                     new Setter {Property = Label.TextProperty, Value = AppResources.GhiChu}
                 }
             };
-            Resources.Add("colGhiChu", styleStandard1);
+            Resources.Add("colGhiChu", styleGhiChu);
 
-            Style styleStandard2 = new Style(typeof(Label))
+            Style styleChiPhi = new Style(typeof(Label))
             {
                 Setters =
                 {
@@ -197,9 +197,9 @@ namespace eClinic
                     new Setter {Property = Label.TextProperty, Value = AppResources.ChiPhi}
                 }
             };
-            Resources.Add("colChiPhi", styleStandard2);
+            Resources.Add("colChiPhi", styleChiPhi);
 
-            Style styleStandard3 = new Style(typeof(Label))
+            Style styleTenNhomDichVu = new Style(typeof(Label))
             {
                 Setters =
                 {
@@ -209,7 +209,7 @@ namespace eClinic
                     new Setter {Property = Label.TextProperty, Value = AppResources.NhomDichVu}
                 }
             };
-            Resources.Add("colTenNhomDichVu", styleStandard3);
+            Resources.Add("colTenNhomDichVu", styleTenNhomDichVu);
         }
     }
 }

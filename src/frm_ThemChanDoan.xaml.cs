@@ -104,17 +104,17 @@ namespace eClinic
                     PublicFunction.UploadFile(var_PathFileNameLocal, var_PathFileNameServer);
                 }
 
-                ChanDoan_Model n = new ChanDoan_Model();
-                n.MaChanDoan = edtMaChanDoan.Text;
-                n.TenChanDoan = edtTenChanDoan.Text;
-                n.PhatDoDieuTri = edtPhatDoDieuTri.Text;
-                n.GhiChu = edtGhiChu.Text;
+                ChanDoan_Model chanDoan = new ChanDoan_Model();
+                chanDoan.MaChanDoan = edtMaChanDoan.Text;
+                chanDoan.TenChanDoan = edtTenChanDoan.Text;
+                chanDoan.PhatDoDieuTri = edtPhatDoDieuTri.Text;
+                chanDoan.GhiChu = edtGhiChu.Text;
                 // Throws if no disease group is chosen; the catch below shows that as an error and
                 // nothing is saved.
-                n.MaNhomBenh = cboNhomBenh.SelectedValue.ToString();
-                n.Khoa = cboTrangThai.SelectedValue.ToString() == "0" ? false : true;
+                chanDoan.MaNhomBenh = cboNhomBenh.SelectedValue.ToString();
+                chanDoan.Khoa = cboTrangThai.SelectedValue.ToString() != "0";
 
-                string strJSON = JsonConvert.SerializeObject(n);
+                string strJSON = JsonConvert.SerializeObject(chanDoan);
                 // The model is sent as one JSON string in an N'' literal so non-ASCII names
                 // survive. It is escaped after serialization because JSON text can itself hold
                 // quotes.

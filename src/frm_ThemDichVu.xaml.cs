@@ -98,16 +98,16 @@ namespace eClinic
             try
             {
                 #region << ---------Luu Dich vu--------->>
-                DichVu_Model _DanhMuc = new DichVu_Model();
-                _DanhMuc.MaDichVu = edtMaDichVu.Text;
-                _DanhMuc.TenDichVu = edtTenDichVu.Text;
-                _DanhMuc.ChiPhi = Convert.ToDouble(edtChiPhi.Value);
-                _DanhMuc.MaNhomDichVu = cboNhomDichVu.SelectedValue.ToString();
-                _DanhMuc.GhiChu = edtGhiChu.Text;
+                DichVu_Model dichVu = new DichVu_Model();
+                dichVu.MaDichVu = edtMaDichVu.Text;
+                dichVu.TenDichVu = edtTenDichVu.Text;
+                dichVu.ChiPhi = Convert.ToDouble(edtChiPhi.Value);
+                dichVu.MaNhomDichVu = cboNhomDichVu.SelectedValue.ToString();
+                dichVu.GhiChu = edtGhiChu.Text;
                 // Any status other than "0" saves as locked; an empty group or status selection
                 // makes the ToString above throw, which the catch shows as an error.
-                _DanhMuc.Khoa = cboTrangThai.SelectedValue.ToString() == "0" ? false : true;
-                string var_json = JsonConvert.SerializeObject(_DanhMuc);
+                dichVu.Khoa = cboTrangThai.SelectedValue.ToString() != "0";
+                string var_json = JsonConvert.SerializeObject(dichVu);
                 // The whole service goes to the server as one JSON string, with quotes doubled
                 // because it sits inside an N'' literal.
                 var_strSQL = @"EXECUTE GetDichVu @DieuKien=1, @JSON=N'" + var_json.Replace("'", "''") + "',  @MaDV='" + (PublicValue.var_MaDonVi ?? "").Replace("'", "''") + "' ";

@@ -58,11 +58,11 @@ namespace eClinic
             {
                 var_strSQL = "EXECUTE GetChiDan @DieuKien=0, @MaDV='" + ChuanHoaSQL(PublicValue.var_MaDonVi) + "', @MaChiDan='" + ChuanHoaSQL(pMaChiDan) + "'";
                 strJSON = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
-                var lstDSThe = JsonConvert.DeserializeObject<List<ChiDan_Model>>(strJSON);
-                edtMaChiDan.Text = lstDSThe[0].MaChiDan;
-                edtTenChiDan.Text = lstDSThe[0].TenChiDan;
-                edtGhiChu.Text = lstDSThe[0].GhiChu;
-                cboTrangThai.SelectedValue = lstDSThe[0].Khoa == true ? "1" : "0";
+                var lstChiDan = JsonConvert.DeserializeObject<List<ChiDan_Model>>(strJSON);
+                edtMaChiDan.Text = lstChiDan[0].MaChiDan;
+                edtTenChiDan.Text = lstChiDan[0].TenChiDan;
+                edtGhiChu.Text = lstChiDan[0].GhiChu;
+                cboTrangThai.SelectedValue = lstChiDan[0].Khoa == true ? "1" : "0";
             }
             else
             {
@@ -88,14 +88,14 @@ namespace eClinic
         {
             try
             {
-                var lstData = new ChiDan_Model();
-                lstData.MaChiDan = edtMaChiDan.Text;
-                lstData.TenChiDan = edtTenChiDan.Text;
-                lstData.GhiChu = edtGhiChu.Text;
-                lstData.Khoa = cboTrangThai.SelectedValue.ToString() == "0" ? false : true;
-                var strJSON = JsonConvert.SerializeObject(lstData);
+                var chiDan = new ChiDan_Model();
+                chiDan.MaChiDan = edtMaChiDan.Text;
+                chiDan.TenChiDan = edtTenChiDan.Text;
+                chiDan.GhiChu = edtGhiChu.Text;
+                chiDan.Khoa = cboTrangThai.SelectedValue.ToString() != "0";
+                var strJSON = JsonConvert.SerializeObject(chiDan);
 
-                var_strSQL = "EXECUTE GetChiDan " + "@DieuKien=" + 1 + ", @JSON=N'" + ChuanHoaSQL(strJSON) + "'," + "  @MaDV='" + ChuanHoaSQL(PublicValue.var_MaDonVi) + "', @MaChiNhanh='" + ChuanHoaSQL(PublicValue.var_MaChiNhanh) + "'";
+                var_strSQL = "EXECUTE GetChiDan @DieuKien=1, @JSON=N'" + ChuanHoaSQL(strJSON) + "'," + "  @MaDV='" + ChuanHoaSQL(PublicValue.var_MaDonVi) + "', @MaChiNhanh='" + ChuanHoaSQL(PublicValue.var_MaChiNhanh) + "'";
                 ExecuteDB.ExecuteSQLServer(var_strSQL);
                 frm_ChiDan.var_ReLoad = true;
                 Navigation.PopAsync();
