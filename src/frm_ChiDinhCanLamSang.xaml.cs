@@ -171,14 +171,14 @@ namespace eClinic
                 }
                 // Reads the ticks from the model objects, so it relies on SetCellValue writing
                 // through to the bound items.
-                List<DichVu_Model> lstdv  = lstDichVu.Where(x => x.Chon == true).ToList();
-                if (lstdv.Count == 0)
+                List<DichVu_Model> var_lstDichVu  = lstDichVu.Where(x => x.Chon == true).ToList();
+                if (var_lstDichVu.Count == 0)
                 {
                     UserDialogs.Instance.Alert(eClinic.Droid.AppResources.ChuaChonDichVu,
                         eClinic.Droid.AppResources.ThongBao, "OK");
                     return;
                 }
-                string var_JSONDichVu = JsonConvert.SerializeObject(lstdv);
+                string var_JSONDichVu = JsonConvert.SerializeObject(var_lstDichVu);
                 // May serialize null when no diagnosis has been picked in a new order.
                 string var_JSONChanDoan= JsonConvert.SerializeObject(lstChanDoan);
                 // The date uses an invariant-style pattern so the server parses it regardless of
@@ -260,7 +260,7 @@ namespace eClinic
         {
             // These styles must be added before the grid header templates are created, since they
             // use them through StaticResource.
-            var style_Ngay = new Style(typeof(Label))
+            var style_TenDichVu = new Style(typeof(Label))
             {
                 Setters =
                 {
@@ -271,7 +271,7 @@ namespace eClinic
                 }
             };
 
-            Resources.Add("colTenDichVu", style_Ngay);
+            Resources.Add("colTenDichVu", style_TenDichVu);
             var style_GhiChu = new Style(typeof(Label))
             {
                 Setters =

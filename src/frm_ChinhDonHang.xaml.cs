@@ -83,10 +83,10 @@ namespace eClinic
 
         void LayDuLieu()
         {
-            string var_DieuKien = "EXECUTE GetDonHang @DieuKien=6" +
+            string var_strSQL = "EXECUTE GetDonHang @DieuKien=6" +
                                                     ", @MaDV='" + ThoatChuoiSQL(PublicValue.var_MaDonVi) +
                                                     "', @MaDonHang='" + ThoatChuoiSQL(var_MaDonHang) + "'";
-            string var_json = ExecuteDB.SelectSQLServer(var_DieuKien, null).ToString();
+            string var_json = ExecuteDB.SelectSQLServer(var_strSQL, null).ToString();
 
             lstSource = JsonConvert.DeserializeObject<List<DonHang_Model>>(var_json);
             lstSource = lstSource.Select(x =>
@@ -186,14 +186,14 @@ namespace eClinic
                 List<DonHang_Model> ListLine = lstSource.Where(x => x.Chon == true).ToList();
 
                 string jsonLine = JsonConvert.SerializeObject(ListLine);
-                string var_DieuKien = "EXECUTE GetDonHang @DieuKien=11" +
+                string var_strSQL = "EXECUTE GetDonHang @DieuKien=11" +
                                                         ", @MaDonHang='" + ThoatChuoiSQL(var_MaDonHang) +
                                                         "', @MaBan='" + ThoatChuoiSQL(var_MaBan) +
                                                         "',  @NgayDonHang='" + var_NgayDonHang.ToString("yyyy-MM-dd HH:mm:ss") +
                                                         "', @TaiKhoan='" + ThoatChuoiSQL(PublicValue.var_MaDangNhap) +
                                                         "', @MaDV='" + ThoatChuoiSQL(PublicValue.var_MaDonVi) +
                                                         "', @JSONLine=N'" + ThoatChuoiSQL(jsonLine) + "'";
-                ExecuteDB.ExecuteSQLServer(var_DieuKien, null);
+                ExecuteDB.ExecuteSQLServer(var_strSQL, null);
                 Navigation.PopAsync();
                 UserDialogs.Instance.Alert(AppResources.XuLyThanhCong, AppResources.ThongBao, "OK");
             }

@@ -24,35 +24,35 @@ namespace eClinic
             string SQL = "EXECUTE GetChiDinh @DieuKien=2, @MaDV='" + PublicValue.var_MaDonVi + "',  @MaChiDinh='" + (pMaChiDinh ?? "").Replace("'", "''") + "',  @NgonNgu='" + PublicValue.var_NgonNgu + "' ";
             // The query result is read as JSON text listing order lines; a null or malformed
             // result throws before the try block and is not caught here.
-            var item = ExecuteDB.SelectSQLServer(SQL).ToString();
-            List<eClinic.ChiDinh_Model> postList = JsonConvert.DeserializeObject<List<eClinic.ChiDinh_Model>>(item);
+            var json = ExecuteDB.SelectSQLServer(SQL).ToString();
+            List<eClinic.ChiDinh_Model> lstChiDinh = JsonConvert.DeserializeObject<List<eClinic.ChiDinh_Model>>(json);
             // The total is summed on the device from the line amounts, so it always matches the
             // printed lines, while the amount in words is taken as-is from the first row.
-            var topways = postList.Sum(x => x.ThanhTien);
+            var var_TongTien = lstChiDinh.Sum(x => x.ThanhTien);
             HtmlWebViewSource htmlWeb = new HtmlWebViewSource();
             try
             {
-                // Everything that reads postList[0] assumes the query returned at least one row;
+                // Everything that reads lstChiDinh[0] assumes the query returned at least one row;
                 // an empty list throws here and the catch shows the "no details" text instead of a
                 // page.
                 htmlSource = "<meta name='viewport' content='width=device-width,initial-scale=1,maximum-scale=1'/><style>tbody td {" +
                     "font-size: 16px;}.DichVu{border: 1px solid black;" +
                         "border-collapse: collapse;}</style><body>" +
-                        "<p style='text-align: left; width: 14.8cm;'><strong>" + Html(postList[0].TenDV) + "</strong></p>" +
-                        "<p style='text-align: left; width: 14.8cm;'>" + AppResources.DiaChi + ": " + Html(postList[0].DiaChiDV) + "</p>" +
-                        "<p style='text-align: left; width: 14.8cm;'>" + AppResources.SoDienThoai + ": " + Html(postList[0].SoDienThoaiDV) + "</p>" +
+                        "<p style='text-align: left; width: 14.8cm;'><strong>" + Html(lstChiDinh[0].TenDV) + "</strong></p>" +
+                        "<p style='text-align: left; width: 14.8cm;'>" + AppResources.DiaChi + ": " + Html(lstChiDinh[0].DiaChiDV) + "</p>" +
+                        "<p style='text-align: left; width: 14.8cm;'>" + AppResources.SoDienThoai + ": " + Html(lstChiDinh[0].SoDienThoaiDV) + "</p>" +
                         "<p style='text-align: center; width: 14.8cm;'><strong><span style='font-size: 24px;'>PHIẾU CHỈ ĐỊNH</span></strong></p>" +
                         "<table style='line-height: 14px; width: 14.8cm;' border='0'>" +
                         "<tbody>" +
                         "<tr>" +
                         "<td style='width: 24%;'>" +
-                        "<img src='https://chart.googleapis.com/chart?cht=qr&chl=" + Html(Uri.EscapeDataString(postList[0].MaChiDinh?.ToString() ?? "")) + "%20&chs=100x100&chld=L|0' alt=''>" +
+                        "<img src='https://chart.googleapis.com/chart?cht=qr&chl=" + Html(Uri.EscapeDataString(lstChiDinh[0].MaChiDinh?.ToString() ?? "")) + "%20&chs=100x100&chld=L|0' alt=''>" +
                         "</td>" +
-                        "<td style='width: 76%;'><strong>" + AppResources.HoVaTen + ": " + Html((postList[0].TenKH ?? "").ToUpper()) + "</strong> &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; " +
-                        "&nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; <strong>" + AppResources.Tuoi + ": </strong>" + (DateTime.Now.Year - postList[0].NgaySinh.Year).ToString() +
-                        "<p><strong>" + AppResources.DiaChi + ": </strong>" + Html(postList[0].DiaChi) + "</p>" +
-                        "<p><strong>" + AppResources.SoDienThoai + ": </strong>" + Html(postList[0].SoDienThoai) + "</p>" +
-                        "<p><strong>" + AppResources.ChanDoan + ": </strong>" + Html(postList[0].ThongTinChanDoan) + "</strong></p>" +
+                        "<td style='width: 76%;'><strong>" + AppResources.HoVaTen + ": " + Html((lstChiDinh[0].TenKH ?? "").ToUpper()) + "</strong> &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; " +
+                        "&nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; <strong>" + AppResources.Tuoi + ": </strong>" + (DateTime.Now.Year - lstChiDinh[0].NgaySinh.Year).ToString() +
+                        "<p><strong>" + AppResources.DiaChi + ": </strong>" + Html(lstChiDinh[0].DiaChi) + "</p>" +
+                        "<p><strong>" + AppResources.SoDienThoai + ": </strong>" + Html(lstChiDinh[0].SoDienThoai) + "</p>" +
+                        "<p><strong>" + AppResources.ChanDoan + ": </strong>" + Html(lstChiDinh[0].ThongTinChanDoan) + "</strong></p>" +
                         "</td>" +
                         "</tr>" +
                         "</tbody>" +
@@ -73,33 +73,33 @@ namespace eClinic
                         "</tr>";
                 // Lines print in list order; the Stt value is shown as the row number, not
                 // recalculated from the index.
-                for (int i = 0; i < postList.Count; i++)
+                for (int i = 0; i < lstChiDinh.Count; i++)
                 {
                     // Each row's amount is formatted with "#,##0": 1234567 prints as 1,234,567 and
                     // fractions are rounded away.
-                    htmlSource = htmlSource + "<tr><td style='width: 8%;'><div style='text-align: center;'>" + postList[i].Stt.ToString() + "</div>" +
-                        "</td><td style='width: 75%;'>  " + Html(postList[i].TenDichVu) + "</td>" +
+                    htmlSource = htmlSource + "<tr><td style='width: 8%;'><div style='text-align: center;'>" + lstChiDinh[i].Stt.ToString() + "</div>" +
+                        "</td><td style='width: 75%;'>  " + Html(lstChiDinh[i].TenDichVu) + "</td>" +
                         "<td style='width: 17%;'>" +
-                        "<div style='text-align: right;'>" + postList[i].ThanhTien.ToString("#,##0") + "</div></td></tr>";
+                        "<div style='text-align: right;'>" + lstChiDinh[i].ThanhTien.ToString("#,##0") + "</div></td></tr>";
                 }
                 htmlSource = htmlSource + "<tr>" +
                     "<td style='width: 8%;'><br></td>" +
                     "<td style='width: 75%;'><strong><span style='font-size: 18px;'>" + AppResources.TongTien + "</span></strong></td>" +
-                    "<td style='width: 17%;'><div style='text-align: right;'><strong>"+ topways.ToString("#,##0")+"</strong></div></td>" +
+                    "<td style='width: 17%;'><div style='text-align: right;'><strong>"+ var_TongTien.ToString("#,##0")+"</strong></div></td>" +
                     "</tr></tbody></table>";
                 // Day, month and year come from the order date, not today's date.
-                htmlSource = htmlSource + "<p><strong>" + AppResources.BangChu + ": </strong>" + Html(postList[0].ThanhTienBangChu) +
+                htmlSource = htmlSource + "<p><strong>" + AppResources.BangChu + ": </strong>" + Html(lstChiDinh[0].ThanhTienBangChu) +
                     "</p><table style='line-height: 14px; width: 14.8cm;' border='0'>" +
                         "<tbody>" +
                         "<tr>" +
                         "<td style='width: 49.9106%;'><br></td>" +
                         "<td style='width: 49.9105%;'>" +
-                        "<p style='text-align: center;'>" + AppResources.Ngay + " " + postList[0].NgayChiDinh.Day.ToString() + " " + AppResources.Thang + " " + postList[0].NgayChiDinh.Month.ToString() + " " + AppResources.Nam + " " + postList[0].NgayChiDinh.Year.ToString() + "</p>" +
+                        "<p style='text-align: center;'>" + AppResources.Ngay + " " + lstChiDinh[0].NgayChiDinh.Day.ToString() + " " + AppResources.Thang + " " + lstChiDinh[0].NgayChiDinh.Month.ToString() + " " + AppResources.Nam + " " + lstChiDinh[0].NgayChiDinh.Year.ToString() + "</p>" +
                         "<div style='text-align: center;'><span style='font-size: 14px;'>"+ AppResources.BacSiChiDinh +"</span></div>" +
                         "<div data-empty='true' style='text-align: center;'><span style='font-size: 14px;'><br></span></div>" +
                         "<div data-empty='true' style='text-align: center;'><span style='font-size: 14px;'><br></span></div>" +
                         "<div data-empty='true' style='text-align: center;'><span style='font-size: 14px;'><br></span></div>" +
-                        "<div style='text-align: center;'><strong><span style='font-size: 14px;'>"+ Html(postList[0].TenNV) +"</span></strong></div>" +
+                        "<div style='text-align: center;'><strong><span style='font-size: 14px;'>"+ Html(lstChiDinh[0].TenNV) +"</span></strong></div>" +
                         "</td>" +
                         "</tr>" +
                         "<tr><td style='width: 49.9106%;'><br></td>" +

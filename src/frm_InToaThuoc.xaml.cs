@@ -31,10 +31,10 @@ namespace eClinic
 
             // These sums run outside the try block, so a null deserialization result throws here
             // instead of falling back to the message below.
-            double TongTienChuaChietKhauThreHeader = _model.Sum(x => x.ThanhTien);
-            double TongTienGiamGiaThreHeader = _model.Sum(x => x.TienGG);
-            double TongThueThreHeader = _model.Sum(x => x.TienThue);
-            double TongTienPhaiTraThreHeader = _model.Sum(x => x.ThanhTienSauThue);
+            double TongTienChuaChietKhau = _model.Sum(x => x.ThanhTien);
+            double TongTienGiamGia = _model.Sum(x => x.TienGG);
+            double TongThue = _model.Sum(x => x.TienThue);
+            double TongTienPhaiTra = _model.Sum(x => x.ThanhTienSauThue);
 
             HtmlWebViewSource _view = new HtmlWebViewSource();
 

@@ -191,8 +191,8 @@ namespace eClinic
                 if (result)
                 {
                     //Nếu đồng ý xoá thì thực hiện lệnh xoá
-                        string SQLexcute = "EXECUTE GetDonHang @DieuKien=3, @MaDonHang='" + SqlText(var_MaDonHang) + "', @TaiKhoan='" + SqlText(PublicValue.var_MaDangNhap) + "'";
-                    ExecuteDB.ExecuteSQLServer(SQLexcute);
+                        string strSQL = "EXECUTE GetDonHang @DieuKien=3, @MaDonHang='" + SqlText(var_MaDonHang) + "', @TaiKhoan='" + SqlText(PublicValue.var_MaDangNhap) + "'";
+                    ExecuteDB.ExecuteSQLServer(strSQL);
                     Acr.UserDialogs.UserDialogs.Instance.Alert(AppResources.XuLyThanhCong, AppResources.ThongBao, "OK");
                     // Reloading after a delete also clears the selection, so the deleted
                     // prescription cannot be acted on again.
@@ -231,9 +231,9 @@ namespace eClinic
 
             // Start date is sent as a bare date (midnight) and end date as 23:59:59 of its day, so
             // the query covers from the start of the first day to the end of the last day.
-            string SQLexcute = "EXECUTE GetDonHang @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @NgayBD='" + dtpTuNgay.Date.Value.ToString("yyyy-MM-dd") + "',  @NgayKT='" + dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59', @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "' ";
-            string str = ExecuteDB.SelectSQLServer(SQLexcute).ToString();
-            lstSource = Newtonsoft.Json.JsonConvert.DeserializeObject<List<DonHang_Model>>(str);
+            string strSQL = "EXECUTE GetDonHang @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @NgayBD='" + dtpTuNgay.Date.Value.ToString("yyyy-MM-dd") + "',  @NgayKT='" + dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59', @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "' ";
+            string strJSON = ExecuteDB.SelectSQLServer(strSQL).ToString();
+            lstSource = Newtonsoft.Json.JsonConvert.DeserializeObject<List<DonHang_Model>>(strJSON);
             grdView.ItemsSource = lstSource;
         }
 

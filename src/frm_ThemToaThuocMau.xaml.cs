@@ -53,8 +53,8 @@ namespace eClinic
             grdViewHangHoa.TapConfirmed += GrdViewHangHoa_TapConfirmed;
             btnLuu.Text = Droid.AppResources.Luu;
 
-            var t = new ToolbarItem();
-            ToolbarItems.Add(t);
+            var toolbarItemNgay = new ToolbarItem();
+            ToolbarItems.Add(toolbarItemNgay);
             var_DieuKien = pDieuKien;
             // A new template's key is made before LayDuLieu, so its drug list carries no ticks.
             // New template key is the unit code, "_TTM_" and the current time as an OLE
@@ -81,7 +81,7 @@ namespace eClinic
                 lstChanDoan = null;
                 var_NgayTao = DateTime.Now;
             }
-            t.Text = Droid.AppResources.Ngay + ": " + var_NgayTao.ToString("dd/MM/yyyy HH:mm:ss");
+            toolbarItemNgay.Text = Droid.AppResources.Ngay + ": " + var_NgayTao.ToString("dd/MM/yyyy HH:mm:ss");
             cboChiDan.PlaceholderText = Droid.AppResources.ChonChiDan;//Chọn Chỉ Dẫn
             string strSQL = "EXECUTE GetChiDan @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "'";
             string strJSON = ExecuteDB.SelectSQLServer(strSQL, null).ToString();
@@ -167,8 +167,8 @@ namespace eClinic
                 }
                 // Only rows both ticked and with quantity above zero are saved; a ticked row with
                 // quantity 0 is dropped.
-                List<DonHang_Model> xx = lstHangHoa.Where(x => x.Chon == true && x.SoLuong > 0.0).ToList();
-                if(xx.Count == 0)
+                List<DonHang_Model> var_Line = lstHangHoa.Where(x => x.Chon == true && x.SoLuong > 0.0).ToList();
+                if(var_Line.Count == 0)
                     {
                     UserDialogs.Instance.Alert(Droid.AppResources.ChuaChonThuoc, Droid.AppResources.ThongBao, "OK");
                     return;
@@ -180,7 +180,7 @@ namespace eClinic
                 lstChanDoan[0].TuoiKT = (int)edtTuoiKT.Value; ;
 
                 string var_strHeader = JsonConvert.SerializeObject(lstChanDoan);
-                string var_strLine = JsonConvert.SerializeObject(xx);
+                string var_strLine = JsonConvert.SerializeObject(var_Line);
 
                 // Both JSON payloads pass through SqlText and are sent as N'' literals so quotes
                 // are doubled and Unicode drug and diagnosis names survive.

@@ -63,13 +63,13 @@ namespace eClinic
             // buttons. Selection mode only offers tapping a row.
             if (var_DieuKien == 0)
             {
-                ToolbarItem btn1 = new ToolbarItem { Text = "Thêm mới", IconImageSource = (FileImageSource)"ThemMoi_48x.png" };
-                this.ToolbarItems.Add(btn1);
-                btn1.Clicked += BtnThemMoi_Clicked;
-                ToolbarItem btnXem = new ToolbarItem { Text = "Xem chi tiết", IconImageSource = (FileImageSource)"XemChiTiet_48x.png" };
+                ToolbarItem btnThemMoi = new ToolbarItem { Text = "Thêm mới", IconImageSource = "ThemMoi_48x.png" };
+                this.ToolbarItems.Add(btnThemMoi);
+                btnThemMoi.Clicked += BtnThemMoi_Clicked;
+                ToolbarItem btnXem = new ToolbarItem { Text = "Xem chi tiết", IconImageSource = "XemChiTiet_48x.png" };
                 this.ToolbarItems.Add(btnXem);
                 btnXem.Clicked += BtnXem_Clicked;
-                ToolbarItem btnLayDuLieu = new ToolbarItem { Text = "Lấy dữ liệu", IconImageSource = (FileImageSource)"LayDuLieu_48x.png" };
+                ToolbarItem btnLayDuLieu = new ToolbarItem { Text = "Lấy dữ liệu", IconImageSource = "LayDuLieu_48x.png" };
                 this.ToolbarItems.Add(btnLayDuLieu);
                 btnLayDuLieu.Clicked += BtnLayDuLieu_Clicked;
                 btnChinh.IsVisible = true;
@@ -260,7 +260,7 @@ namespace eClinic
         private void CreateStyle()
         {
             //Style Dòng 1
-            var label1 = new Style(typeof(Label))
+            var styleThongTinToaThuocMau = new Style(typeof(Label))
             {
                 Setters = {
                     new Setter {
@@ -284,9 +284,9 @@ namespace eClinic
                     }
                 }
             };
-            Resources.Add("colThongTinToaThuocMau", label1);
+            Resources.Add("colThongTinToaThuocMau", styleThongTinToaThuocMau);
 
-            var label2 = new Style(typeof(Label))
+            var styleThongTinHangHoa = new Style(typeof(Label))
             {
                 Setters = {
                     new Setter {
@@ -307,9 +307,9 @@ namespace eClinic
                     }
                 }
             };
-            Resources.Add("colThongTinHangHoa", label2);
+            Resources.Add("colThongTinHangHoa", styleThongTinHangHoa);
 
-            var label3 = new Style(typeof(Label))
+            var styleGhiChu = new Style(typeof(Label))
             {
                 Setters = {
                     new Setter {
@@ -330,7 +330,7 @@ namespace eClinic
                     }
                 }
             };
-            Resources.Add("colGhiChu", label3);
+            Resources.Add("colGhiChu", styleGhiChu);
         }
         #endregion
     }

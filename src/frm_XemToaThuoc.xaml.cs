@@ -66,9 +66,9 @@ namespace eClinic
 
                 await Navigation.PushAsync(new frm_RaToaThuoc(1));
             }
-            catch (Exception q)
+            catch (Exception ex)
             {
-                await UserDialogs.Instance.AlertAsync(eClinic.Droid.AppResources.Loi + ": " + q.ToString(), eClinic.Droid.AppResources.Loi, "OK");
+                await UserDialogs.Instance.AlertAsync(eClinic.Droid.AppResources.Loi + ": " + ex.ToString(), eClinic.Droid.AppResources.Loi, "OK");
             }
 
         }
