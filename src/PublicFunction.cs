@@ -413,14 +413,14 @@ namespace eClinic
             return JsonConvert.DeserializeObject<List<Lookup_Model>>(output);
         }
 
-        private static string EscapeSql(string pValue)
+        private static string SqlText(string pValue)
         {
             return pValue == null ? "" : pValue.Replace("'", "''");
         }
 
         public static bool LayThongTinDangNhap(string pMaDangNhap, string pMatKhau)
         {
-            var_strSQL = "EXECUTE GetNhanVien @DieuKien=2, @MaNV='" + EscapeSql(pMaDangNhap) + "',  @MatKhau='" + EscapeSql(pMatKhau) + "'";
+            var_strSQL = "EXECUTE GetNhanVien @DieuKien=2, @MaNV='" + SqlText(pMaDangNhap) + "',  @MatKhau='" + SqlText(pMatKhau) + "'";
             string output = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
 
             List<NhanVien_Model> JsonNhanVien = JsonConvert.DeserializeObject<List<NhanVien_Model>>(output);
@@ -448,19 +448,19 @@ namespace eClinic
             {
                 if (pHoatDong == "LuuMatKhau")
                 {
-                    var_strSQL = "SELECT * FROM tbDangNhap WHERE TaiKhoan='" + EscapeSql(pTaiKhoan) + "'";
+                    var_strSQL = "SELECT * FROM tbDangNhap WHERE TaiKhoan='" + SqlText(pTaiKhoan) + "'";
                     Mono.Data.Sqlite.SqliteDataReader kq = ExecuteDB.SelectSQLite(var_strSQL);
                     bool coDong = kq.HasRows;
                     kq.Close();
                     if (coDong)
                     {
-                        var_strSQL = " UPDATE tbDangNhap SET MatKhau='" + EscapeSql(pMatKhau) + "', HoatDong='" + EscapeSql(pHoatDong)
-                            + "',  ThoiGianCapNhat=DATETIME('NOW', 'LOCALTIME') WHERE TaiKhoan='" + EscapeSql(pTaiKhoan) + "'";
+                        var_strSQL = " UPDATE tbDangNhap SET MatKhau='" + SqlText(pMatKhau) + "', HoatDong='" + SqlText(pHoatDong)
+                            + "',  ThoiGianCapNhat=DATETIME('NOW', 'LOCALTIME') WHERE TaiKhoan='" + SqlText(pTaiKhoan) + "'";
                     }
                     else
                     {
                         var_strSQL = "INSERT INTO tbDangNhap(TaiKhoan, MatKhau, HoatDong, ThoiGianCapNhat) "
-                         + " VALUES ('" + EscapeSql(pTaiKhoan) + "', '" + EscapeSql(pMatKhau) + "', '" + EscapeSql(pHoatDong) + "', DATETIME('NOW', 'LOCALTIME'))";
+                         + " VALUES ('" + SqlText(pTaiKhoan) + "', '" + SqlText(pMatKhau) + "', '" + SqlText(pHoatDong) + "', DATETIME('NOW', 'LOCALTIME'))";
                     }
                 }
                 else

@@ -124,7 +124,7 @@ namespace eClinic
         /// Doubles single quotes so a value can sit inside a quoted SQL literal; null becomes an
         /// empty string, e.g. O'Hara becomes O''Hara.
         /// </summary>
-        private static string ChuanHoaSQL(string pGiaTri)
+        private static string SqlText(string pGiaTri)
         {
             return (pGiaTri ?? "").Replace("'", "''");
         }
@@ -133,8 +133,8 @@ namespace eClinic
         {
             if(var_DieuKien == 1)
             {
-                var_strSQL = "EXECUTE GetChanDoan @DieuKien=2, @MaDV='" + ChuanHoaSQL(PublicValue.var_MaDonVi) + "',  @NgonNgu='" + ChuanHoaSQL(PublicValue.var_NgonNgu)
-                    + "', @MaChiDinh='" + ChuanHoaSQL(var_MaChiDinh) + "'";
+                var_strSQL = "EXECUTE GetChanDoan @DieuKien=2, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "',  @NgonNgu='" + SqlText(PublicValue.var_NgonNgu)
+                    + "', @MaChiDinh='" + SqlText(var_MaChiDinh) + "'";
                 strJSON = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
                 // If the result deserializes to null, the Where on the next line throws.
                 lstChanDoan =  JsonConvert.DeserializeObject<List<ChanDoan_Model>>(strJSON);
@@ -142,8 +142,8 @@ namespace eClinic
                 // are kept as the order's diagnoses.
                 lstChanDoan = lstChanDoan.Where(x => x.Chon == true).ToList();
             }
-            var_strSQL = "EXECUTE GetDichVu @DieuKien=2, @MaDV='" + ChuanHoaSQL(PublicValue.var_MaDonVi) + "',  @NgonNgu='" + ChuanHoaSQL(PublicValue.var_NgonNgu)
-                + "', @MaChiDinh='" + ChuanHoaSQL(var_MaChiDinh) + "'";
+            var_strSQL = "EXECUTE GetDichVu @DieuKien=2, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "',  @NgonNgu='" + SqlText(PublicValue.var_NgonNgu)
+                + "', @MaChiDinh='" + SqlText(var_MaChiDinh) + "'";
             strJSON = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
             // The list is the catalogue with Chon already set for this order's services, so saving
             // the ticked rows reflects edits.
@@ -183,10 +183,10 @@ namespace eClinic
                 string var_JSONChanDoan= JsonConvert.SerializeObject(lstChanDoan);
                 // The date uses an invariant-style pattern so the server parses it regardless of
                 // device culture; JSON goes in N'' literals to keep Unicode text.
-                var_strSQL = "EXECUTE GetChiDinh @DieuKien=1, @MaChiDinh='" + ChuanHoaSQL(var_MaChiDinh) + "',  @NgayChiDinh='" + var_NgayChiDinh.ToString("yyyy-MM-dd HH:mm:ss")
-                        + "',  @TaiKhoan='" + ChuanHoaSQL(PublicValue.var_MaDangNhap) + "', @MaDV='" + ChuanHoaSQL(PublicValue.var_MaDonVi)
-                        + "',  @JSONChanDoan=N'" + ChuanHoaSQL(var_JSONChanDoan) + "', @JSONDichVu=N'" + ChuanHoaSQL(var_JSONDichVu)
-                        + "',  @MaKH='" + ChuanHoaSQL(var_MaKH) + "', @MaNV='" + ChuanHoaSQL(var_MaNV) + "'";
+                var_strSQL = "EXECUTE GetChiDinh @DieuKien=1, @MaChiDinh='" + SqlText(var_MaChiDinh) + "',  @NgayChiDinh='" + var_NgayChiDinh.ToString("yyyy-MM-dd HH:mm:ss")
+                        + "',  @TaiKhoan='" + SqlText(PublicValue.var_MaDangNhap) + "', @MaDV='" + SqlText(PublicValue.var_MaDonVi)
+                        + "',  @JSONChanDoan=N'" + SqlText(var_JSONChanDoan) + "', @JSONDichVu=N'" + SqlText(var_JSONDichVu)
+                        + "',  @MaKH='" + SqlText(var_MaKH) + "', @MaNV='" + SqlText(var_MaNV) + "'";
                 ExecuteDB.ExecuteSQLServer(var_strSQL);
                 // Edit returns one page and flags the list and view pages to reload; a new order
                 // returns to the root.

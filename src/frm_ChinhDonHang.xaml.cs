@@ -76,7 +76,7 @@ namespace eClinic
             LayDuLieu();
         }
 
-        static string ThoatChuoiSQL(string pGiaTri)
+        static string SqlText(string pGiaTri)
         {
             return pGiaTri?.Replace("'", "''");
         }
@@ -84,8 +84,8 @@ namespace eClinic
         void LayDuLieu()
         {
             string var_strSQL = "EXECUTE GetDonHang @DieuKien=6" +
-                                                    ", @MaDV='" + ThoatChuoiSQL(PublicValue.var_MaDonVi) +
-                                                    "', @MaDonHang='" + ThoatChuoiSQL(var_MaDonHang) + "'";
+                                                    ", @MaDV='" + SqlText(PublicValue.var_MaDonVi) +
+                                                    "', @MaDonHang='" + SqlText(var_MaDonHang) + "'";
             string var_json = ExecuteDB.SelectSQLServer(var_strSQL, null).ToString();
 
             lstSource = JsonConvert.DeserializeObject<List<DonHang_Model>>(var_json);
@@ -187,12 +187,12 @@ namespace eClinic
 
                 string jsonLine = JsonConvert.SerializeObject(ListLine);
                 string var_strSQL = "EXECUTE GetDonHang @DieuKien=11" +
-                                                        ", @MaDonHang='" + ThoatChuoiSQL(var_MaDonHang) +
-                                                        "', @MaBan='" + ThoatChuoiSQL(var_MaBan) +
+                                                        ", @MaDonHang='" + SqlText(var_MaDonHang) +
+                                                        "', @MaBan='" + SqlText(var_MaBan) +
                                                         "',  @NgayDonHang='" + var_NgayDonHang.ToString("yyyy-MM-dd HH:mm:ss") +
-                                                        "', @TaiKhoan='" + ThoatChuoiSQL(PublicValue.var_MaDangNhap) +
-                                                        "', @MaDV='" + ThoatChuoiSQL(PublicValue.var_MaDonVi) +
-                                                        "', @JSONLine=N'" + ThoatChuoiSQL(jsonLine) + "'";
+                                                        "', @TaiKhoan='" + SqlText(PublicValue.var_MaDangNhap) +
+                                                        "', @MaDV='" + SqlText(PublicValue.var_MaDonVi) +
+                                                        "', @JSONLine=N'" + SqlText(jsonLine) + "'";
                 ExecuteDB.ExecuteSQLServer(var_strSQL, null);
                 Navigation.PopAsync();
                 UserDialogs.Instance.Alert(AppResources.XuLyThanhCong, AppResources.ThongBao, "OK");

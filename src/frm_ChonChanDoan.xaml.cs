@@ -72,7 +72,7 @@ namespace eClinic
             catch { }
         }
 
-        private static string SqlLiteral(object value)
+        private static string SqlText(object value)
         {
             string s = Convert.ToString(value);
             return s == null ? "" : s.Replace("'", "''");
@@ -82,22 +82,22 @@ namespace eClinic
         {
             if (var_DieuKien == 1)
             {
-                var_strSQL = "EXECUTE GetChanDoan @DieuKien=2, @MaDV='" + SqlLiteral(PublicValue.var_MaDonVi)
-                                                                    + "',  @NgonNgu='" + SqlLiteral(PublicValue.var_NgonNgu)
-                                                                    + "', @MaChiDinh='" + SqlLiteral(var_MaChiDinh) + "'";
+                var_strSQL = "EXECUTE GetChanDoan @DieuKien=2, @MaDV='" + SqlText(PublicValue.var_MaDonVi)
+                                                                    + "',  @NgonNgu='" + SqlText(PublicValue.var_NgonNgu)
+                                                                    + "', @MaChiDinh='" + SqlText(var_MaChiDinh) + "'";
                 strJSON = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
             }
             else if (var_DieuKien == 2)
             {
-                var_strSQL = "EXECUTE GetChanDoan @DieuKien=3, @MaDV='" + SqlLiteral(PublicValue.var_MaDonVi)
-                                                                    + "',  @NgonNgu='" + SqlLiteral(PublicValue.var_NgonNgu)
-                                                                    + "', @MaDonHang='" + SqlLiteral(var_MaDonHang) + "'";
+                var_strSQL = "EXECUTE GetChanDoan @DieuKien=3, @MaDV='" + SqlText(PublicValue.var_MaDonVi)
+                                                                    + "',  @NgonNgu='" + SqlText(PublicValue.var_NgonNgu)
+                                                                    + "', @MaDonHang='" + SqlText(var_MaDonHang) + "'";
                 strJSON = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
             }
             else
             {
-                var_strSQL = "EXECUTE GetChanDoan @DieuKien=0, @MaDV='" + SqlLiteral(PublicValue.var_MaDonVi)
-                                                                    + "',  @NgonNgu='" + SqlLiteral(PublicValue.var_NgonNgu) + "'";
+                var_strSQL = "EXECUTE GetChanDoan @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi)
+                                                                    + "',  @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "'";
                 strJSON = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
             }
 

@@ -50,7 +50,7 @@ namespace eClinic
 		{
 			InitializeComponent ();
 			Title = eClinic.Droid.AppResources.DoiMatKhau;
-			var_strSQL = "EXECUTE GetNhanVien @DieuKien=0, @MaDV='" + ChuoiSQL(PublicValue.var_MaDonVi) + "', @MaNV='" + ChuoiSQL(PublicValue.var_MaDangNhap) + "'";
+			var_strSQL = "EXECUTE GetNhanVien @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @MaNV='" + SqlText(PublicValue.var_MaDangNhap) + "'";
 			var_strJSON = ExecuteDB.SelectSQLServer(var_strSQL, null).ToString();
 			var lstGetDM = JsonConvert.DeserializeObject<List<NhanVien_Model>>(var_strJSON);
 			edtMaNV.Text = lstGetDM[0].MaNV;
@@ -86,7 +86,7 @@ namespace eClinic
 					UserDialogs.Instance.AlertAsync(eClinic.Droid.AppResources.LoiMatKhau, eClinic.Droid.AppResources.ThongBao, "OK");
 					return;
 				}
-				var_strSQL = "EXECUTE GetNhanVien @DieuKien=3, @MaDV='" + ChuoiSQL(PublicValue.var_MaDonVi) + "', @MaNV='" + ChuoiSQL(PublicValue.var_MaDangNhap) + "', @MatKhau='" + ChuoiSQL(PublicFunction.GetMd5Hash(edtMatKhauMoi.Text.ToUpper())) + "'";
+				var_strSQL = "EXECUTE GetNhanVien @DieuKien=3, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @MaNV='" + SqlText(PublicValue.var_MaDangNhap) + "', @MatKhau='" + SqlText(PublicFunction.GetMd5Hash(edtMatKhauMoi.Text.ToUpper())) + "'";
 				ExecuteDB.ExecuteSQLServer(var_strSQL, null);
 				PublicFunction.XuLyDangNhapSQLite(PublicValue.var_TenDangNhap, "", "DangXuat");
 				Navigation.PopAsync();
@@ -98,7 +98,7 @@ namespace eClinic
 
 		}
 
-		private static string ChuoiSQL(object value)
+		private static string SqlText(object value)
 		{
 			return Convert.ToString(value).Replace("'", "''");
 		}

@@ -94,13 +94,13 @@ namespace eClinic
         private void LayDuLieu()
         {
             // The list is for the current unit and language only.
-            string strSql = "EXECUTE GetHangHoa @DieuKien=0, @MaDV='" + ChuoiSql(PublicValue.var_MaDonVi) + "',  @NgonNgu='" + ChuoiSql(PublicValue.var_NgonNgu) + "'";
+            string strSql = "EXECUTE GetHangHoa @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "',  @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "'";
             string result = ExecuteDB.SelectSQLServer(strSql, null).ToString();
             lstSource = JsonConvert.DeserializeObject<List<HangHoa_Model>>(result);
             grdView.ItemsSource = lstSource;
         }
         //-------------------
-        static string ChuoiSql(object giaTri)
+        static string SqlText(object giaTri)
         {
             // Null becomes an empty string, and single quotes are doubled so the value stays
             // inside its quoted literal, e.g. O'Brien becomes O''Brien.

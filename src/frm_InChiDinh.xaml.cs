@@ -38,21 +38,21 @@ namespace eClinic
                 htmlSource = "<meta name='viewport' content='width=device-width,initial-scale=1,maximum-scale=1'/><style>tbody td {" +
                     "font-size: 16px;}.DichVu{border: 1px solid black;" +
                         "border-collapse: collapse;}</style><body>" +
-                        "<p style='text-align: left; width: 14.8cm;'><strong>" + Html(lstChiDinh[0].TenDV) + "</strong></p>" +
-                        "<p style='text-align: left; width: 14.8cm;'>" + AppResources.DiaChi + ": " + Html(lstChiDinh[0].DiaChiDV) + "</p>" +
-                        "<p style='text-align: left; width: 14.8cm;'>" + AppResources.SoDienThoai + ": " + Html(lstChiDinh[0].SoDienThoaiDV) + "</p>" +
+                        "<p style='text-align: left; width: 14.8cm;'><strong>" + HtmlText(lstChiDinh[0].TenDV) + "</strong></p>" +
+                        "<p style='text-align: left; width: 14.8cm;'>" + AppResources.DiaChi + ": " + HtmlText(lstChiDinh[0].DiaChiDV) + "</p>" +
+                        "<p style='text-align: left; width: 14.8cm;'>" + AppResources.SoDienThoai + ": " + HtmlText(lstChiDinh[0].SoDienThoaiDV) + "</p>" +
                         "<p style='text-align: center; width: 14.8cm;'><strong><span style='font-size: 24px;'>PHIẾU CHỈ ĐỊNH</span></strong></p>" +
                         "<table style='line-height: 14px; width: 14.8cm;' border='0'>" +
                         "<tbody>" +
                         "<tr>" +
                         "<td style='width: 24%;'>" +
-                        "<img src='https://chart.googleapis.com/chart?cht=qr&chl=" + Html(Uri.EscapeDataString(lstChiDinh[0].MaChiDinh?.ToString() ?? "")) + "%20&chs=100x100&chld=L|0' alt=''>" +
+                        "<img src='https://chart.googleapis.com/chart?cht=qr&chl=" + HtmlText(Uri.EscapeDataString(lstChiDinh[0].MaChiDinh?.ToString() ?? "")) + "%20&chs=100x100&chld=L|0' alt=''>" +
                         "</td>" +
-                        "<td style='width: 76%;'><strong>" + AppResources.HoVaTen + ": " + Html((lstChiDinh[0].TenKH ?? "").ToUpper()) + "</strong> &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; " +
+                        "<td style='width: 76%;'><strong>" + AppResources.HoVaTen + ": " + HtmlText((lstChiDinh[0].TenKH ?? "").ToUpper()) + "</strong> &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; " +
                         "&nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; <strong>" + AppResources.Tuoi + ": </strong>" + (DateTime.Now.Year - lstChiDinh[0].NgaySinh.Year).ToString() +
-                        "<p><strong>" + AppResources.DiaChi + ": </strong>" + Html(lstChiDinh[0].DiaChi) + "</p>" +
-                        "<p><strong>" + AppResources.SoDienThoai + ": </strong>" + Html(lstChiDinh[0].SoDienThoai) + "</p>" +
-                        "<p><strong>" + AppResources.ChanDoan + ": </strong>" + Html(lstChiDinh[0].ThongTinChanDoan) + "</strong></p>" +
+                        "<p><strong>" + AppResources.DiaChi + ": </strong>" + HtmlText(lstChiDinh[0].DiaChi) + "</p>" +
+                        "<p><strong>" + AppResources.SoDienThoai + ": </strong>" + HtmlText(lstChiDinh[0].SoDienThoai) + "</p>" +
+                        "<p><strong>" + AppResources.ChanDoan + ": </strong>" + HtmlText(lstChiDinh[0].ThongTinChanDoan) + "</strong></p>" +
                         "</td>" +
                         "</tr>" +
                         "</tbody>" +
@@ -78,7 +78,7 @@ namespace eClinic
                     // Each row's amount is formatted with "#,##0": 1234567 prints as 1,234,567 and
                     // fractions are rounded away.
                     htmlSource = htmlSource + "<tr><td style='width: 8%;'><div style='text-align: center;'>" + lstChiDinh[i].Stt.ToString() + "</div>" +
-                        "</td><td style='width: 75%;'>  " + Html(lstChiDinh[i].TenDichVu) + "</td>" +
+                        "</td><td style='width: 75%;'>  " + HtmlText(lstChiDinh[i].TenDichVu) + "</td>" +
                         "<td style='width: 17%;'>" +
                         "<div style='text-align: right;'>" + lstChiDinh[i].ThanhTien.ToString("#,##0") + "</div></td></tr>";
                 }
@@ -88,7 +88,7 @@ namespace eClinic
                     "<td style='width: 17%;'><div style='text-align: right;'><strong>"+ var_TongTien.ToString("#,##0")+"</strong></div></td>" +
                     "</tr></tbody></table>";
                 // Day, month and year come from the order date, not today's date.
-                htmlSource = htmlSource + "<p><strong>" + AppResources.BangChu + ": </strong>" + Html(lstChiDinh[0].ThanhTienBangChu) +
+                htmlSource = htmlSource + "<p><strong>" + AppResources.BangChu + ": </strong>" + HtmlText(lstChiDinh[0].ThanhTienBangChu) +
                     "</p><table style='line-height: 14px; width: 14.8cm;' border='0'>" +
                         "<tbody>" +
                         "<tr>" +
@@ -99,7 +99,7 @@ namespace eClinic
                         "<div data-empty='true' style='text-align: center;'><span style='font-size: 14px;'><br></span></div>" +
                         "<div data-empty='true' style='text-align: center;'><span style='font-size: 14px;'><br></span></div>" +
                         "<div data-empty='true' style='text-align: center;'><span style='font-size: 14px;'><br></span></div>" +
-                        "<div style='text-align: center;'><strong><span style='font-size: 14px;'>"+ Html(lstChiDinh[0].TenNV) +"</span></strong></div>" +
+                        "<div style='text-align: center;'><strong><span style='font-size: 14px;'>"+ HtmlText(lstChiDinh[0].TenNV) +"</span></strong></div>" +
                         "</td>" +
                         "</tr>" +
                         "<tr><td style='width: 49.9106%;'><br></td>" +
@@ -140,7 +140,7 @@ namespace eClinic
         /// Every database value passes through HTML encoding so text such as names or addresses
         /// cannot change the page markup; null becomes an empty result.
         /// </summary>
-        private static string Html(object value)
+        private static string HtmlText(object value)
         {
             return WebUtility.HtmlEncode(value?.ToString());
         }

@@ -41,7 +41,7 @@ namespace eClinic
             try
             {
                 // The sheet is laid out at 14.8 cm wide. Every value taken from the database goes
-                // through Html, so markup characters in names or addresses print as text.
+                // through HtmlText, so markup characters in names or addresses print as text.
                 _strHTML = @"<meta name=""viewport"" content=""width=device-width,initial-scale=1,maximum-scale=1""/>" +
                             "<style>tbody td {" +
                                 "font-size: 16px;" +
@@ -51,22 +51,22 @@ namespace eClinic
                                 "}" +
                         "</style>" +
                         "<body>" +
-                            "<p style=\"text-align: left; width: 14.8cm;\"><strong>" + Html(_model[0].TenDV) + "</strong></p>" +
-                            "<p style=\"text-align: left; width: 14.8cm;\">" + Droid.AppResources.DiaChi + ": " + Html(_model[0].DiaChiDV) + "</p>" +
-                            "<p style=\"text-align: left; width: 14.8cm;\">" + Droid.AppResources.SoDienThoai + ": " + Html(_model[0].SoDienThoaiDV) + "</p>" +
+                            "<p style=\"text-align: left; width: 14.8cm;\"><strong>" + HtmlText(_model[0].TenDV) + "</strong></p>" +
+                            "<p style=\"text-align: left; width: 14.8cm;\">" + Droid.AppResources.DiaChi + ": " + HtmlText(_model[0].DiaChiDV) + "</p>" +
+                            "<p style=\"text-align: left; width: 14.8cm;\">" + Droid.AppResources.SoDienThoai + ": " + HtmlText(_model[0].SoDienThoaiDV) + "</p>" +
 
                             "<p style=\"text-align: center; width: 14.8cm;\"><strong><span style=\"font-size: 24px;\">TOA THUỐC</span></strong></p>" +
 
                             "<table style=\"line-height: 14px; width: 14.8cm;\" border=\"0\">" +
                             "<tbody>" +
                             "<tr>" +
-                            "<td style=\"width: 24%;\"><img src=\"https://chart.googleapis.com/chart?cht=qr&chl=" + Html(_model[0].MaDonHang) + "%20&chs=100x100&chld=L|0\" alt=\"\"></td>" +
+                            "<td style=\"width: 24%;\"><img src=\"https://chart.googleapis.com/chart?cht=qr&chl=" + HtmlText(_model[0].MaDonHang) + "%20&chs=100x100&chld=L|0\" alt=\"\"></td>" +
                             "<td style=\"width: 76%;\">" +
-                            "<strong>" + Droid.AppResources.HoVaTen + ": " + Html((_model[0].TenKH ?? "").ToUpper()) + "</strong>" +
+                            "<strong>" + Droid.AppResources.HoVaTen + ": " + HtmlText((_model[0].TenKH ?? "").ToUpper()) + "</strong>" +
                             " &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; <strong>" + Droid.AppResources.Tuoi + ": " + (DateTime.Now.Year - _model[0].NgaySinh.Year).ToString() + "</strong>" +
-                            "<p><strong>" + Droid.AppResources.DiaChi + ": </strong>" + Html(_model[0].DiaChi) + "</p>" +
-                            "<p><strong>" + Droid.AppResources.SoDienThoai + ": </strong>" + Html(_model[0].SoDienThoai) + "</p>" +
-                            "<p><strong>" + Droid.AppResources.ChanDoan + ": </strong>" + Html(_model[0].ThongTinChanDoan) + "</strong></p>" +
+                            "<p><strong>" + Droid.AppResources.DiaChi + ": </strong>" + HtmlText(_model[0].DiaChi) + "</p>" +
+                            "<p><strong>" + Droid.AppResources.SoDienThoai + ": </strong>" + HtmlText(_model[0].SoDienThoai) + "</p>" +
+                            "<p><strong>" + Droid.AppResources.ChanDoan + ": </strong>" + HtmlText(_model[0].ThongTinChanDoan) + "</strong></p>" +
                             "</td>" +
                             "</tr>" +
                             "</tbody>" +
@@ -85,15 +85,15 @@ namespace eClinic
                                 "<div style=\"text-align: center;\">" + _model[i].Stt.ToString() + "</div>" +
                             "</td>" +
                             "<td style=\"width: 80%;\">" +
-                                "<span style=\"font-size: 17px;\"><strong>" + Html(_model[i].ThongTinHangHoa) + "</strong></span>" +
+                                "<span style=\"font-size: 17px;\"><strong>" + HtmlText(_model[i].ThongTinHangHoa) + "</strong></span>" +
                             "</td>" +
                             "<td style=\"width: 12%;\">" +
-                                "<div style=\"text-align: right;\"><span style=\"font-size: 18px;\">" + Html(_model[i].SoLuongVaDvt) + "</span></div>" +
+                                "<div style=\"text-align: right;\"><span style=\"font-size: 18px;\">" + HtmlText(_model[i].SoLuongVaDvt) + "</span></div>" +
                             "</td>" +
                         "</tr>" +
                         "<tr>" +
                             "<td style=\"width: 8%;\"><br></td>" +
-                            "<td style=\"width: 80%;\">" + Html(_model[i].TenChiDan) + "</td>" +
+                            "<td style=\"width: 80%;\">" + HtmlText(_model[i].TenChiDan) + "</td>" +
                             "<td style=\"width: 12%;\"><br></td>" +
                         "</tr>";
                 }
@@ -104,7 +104,7 @@ namespace eClinic
                 // The date line is built from separate day, month and year parts, e.g. 5 March
                 // 2024 prints as "5 tháng 3 năm 2024" after the localized day label. The empty
                 // divs leave room for the doctor's signature above the printed name.
-                _strHTML = _strHTML + "<p>" + Droid.AppResources.LoiDan + ": " + Html(_model[0].LoiDan) + "</p>" +
+                _strHTML = _strHTML + "<p>" + Droid.AppResources.LoiDan + ": " + HtmlText(_model[0].LoiDan) + "</p>" +
 
                 "<table style=\"line-height: 14px; width: 14.8cm;\" border=\"0\">" +
                 "<tbody>" +
@@ -116,7 +116,7 @@ namespace eClinic
                 "<div data-empty=\"true\" style=\"text-align: center;\"><span style=\"font-size: 14px;\"><br></span></div>" +
                 "<div data-empty=\"true\" style=\"text-align: center;\"><span style=\"font-size: 14px;\"><br></span></div>" +
                 "<div data-empty=\"true\" style=\"text-align: center;\"><span style=\"font-size: 14px;\"><br></span></div>" +
-                "<div style=\"text-align: center;\"><strong>" + Html(_model[0].TenNV) + "</strong></div>" +
+                "<div style=\"text-align: center;\"><strong>" + HtmlText(_model[0].TenNV) + "</strong></div>" +
                 "</td>" +
                 "</tr>" +
                 "<tr>" +
@@ -158,7 +158,7 @@ namespace eClinic
             return value == null ? "" : value.ToString().Replace("'", "''");
         }
 
-        private static string Html(object value)
+        private static string HtmlText(object value)
         {
             // HTML-encodes the text form of a value, e.g. "<b>" becomes "&lt;b&gt;". Null becomes
             // an empty string.

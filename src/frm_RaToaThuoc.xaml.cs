@@ -103,7 +103,7 @@ namespace eClinic
 
             cboChiDan.PlaceholderText = eClinic.Droid.AppResources.ChonChiDan;
 
-            var_strSQL = "EXECUTE GetChiDan @DieuKien=0, @MaDV='" + ChuanHoaSQL(PublicValue.var_MaDonVi) + "', @NgonNgu='" + ChuanHoaSQL(PublicValue.var_NgonNgu) + "'";
+            var_strSQL = "EXECUTE GetChiDan @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "'";
             var var_strResult = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
             lstChiDan = JsonConvert.DeserializeObject<List<Lookup_Model>>(var_strResult);
 
@@ -114,7 +114,7 @@ namespace eClinic
 
         }
 
-        private static string ChuanHoaSQL(string pGiaTri)
+        private static string SqlText(string pGiaTri)
         {
             return (pGiaTri ?? "").Replace("'", "''");
         }
@@ -159,13 +159,13 @@ namespace eClinic
         {
             if (var_DieuKien > 0)
             {
-                var_strSQL = "EXECUTE GetChanDoan @DieuKien=3, @MaDV='" + ChuanHoaSQL(PublicValue.var_MaDonVi) + "',  @NgonNgu='" + ChuanHoaSQL(PublicValue.var_NgonNgu) + "', @MaDonHang='" + ChuanHoaSQL(var_MaDonHang) +  "'";
+                var_strSQL = "EXECUTE GetChanDoan @DieuKien=3, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "',  @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "', @MaDonHang='" + SqlText(var_MaDonHang) +  "'";
                 var_strJSON = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
                 lstChanDoan = JsonConvert.DeserializeObject<List<ChanDoan_Model>>(var_strJSON);
                 lstChanDoan = lstChanDoan.Where(x => x.Chon == true).ToList();
             }
 
-            var_strSQL = "EXECUTE GetHangHoa @DieuKien=2, @MaDV='" + ChuanHoaSQL(PublicValue.var_MaDonVi) + "',  @MaDonHang='" + ChuanHoaSQL(var_MaDonHang) + "', @NgonNgu='" + ChuanHoaSQL(PublicValue.var_NgonNgu) + "'";
+            var_strSQL = "EXECUTE GetHangHoa @DieuKien=2, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "',  @MaDonHang='" + SqlText(var_MaDonHang) + "', @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "'";
             var var_strResult = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
             lstHangHoa = JsonConvert.DeserializeObject<List<DonHang_Model>>(var_strResult);
 
@@ -241,8 +241,8 @@ namespace eClinic
                 string var_JSONHeader = JsonConvert.SerializeObject(lstChanDoan);
                 string var_JSONLine = JsonConvert.SerializeObject(var_Line);
 
-                var_strSQL = "EXECUTE GetDonHang @DieuKien=5, @MaDonHang='" + ChuanHoaSQL(var_MaDonHang) + "',  @NgayDonHang='" + var_NgayDonHang.ToString("yyyy-MM-dd HH:mm:ss") +
-                "',  @MaNV='" + ChuanHoaSQL(var_MaNV) + "', @MaKH='" + ChuanHoaSQL(var_MaKH) + "', @TaiKhoan='" + ChuanHoaSQL(PublicValue.var_MaDangNhap) +  "', @MaDV='" + ChuanHoaSQL(PublicValue.var_MaDonVi) + "',  @JSONHeader=N'" + ChuanHoaSQL(var_JSONHeader) + "', @JSONLine=N'" + ChuanHoaSQL(var_JSONLine) + "'";
+                var_strSQL = "EXECUTE GetDonHang @DieuKien=5, @MaDonHang='" + SqlText(var_MaDonHang) + "',  @NgayDonHang='" + var_NgayDonHang.ToString("yyyy-MM-dd HH:mm:ss") +
+                "',  @MaNV='" + SqlText(var_MaNV) + "', @MaKH='" + SqlText(var_MaKH) + "', @TaiKhoan='" + SqlText(PublicValue.var_MaDangNhap) +  "', @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "',  @JSONHeader=N'" + SqlText(var_JSONHeader) + "', @JSONLine=N'" + SqlText(var_JSONLine) + "'";
 
                 ExecuteDB.ExecuteSQLServer(var_strSQL);
 
@@ -286,7 +286,7 @@ namespace eClinic
 
             if (var_MaToaThuocMau != "")
             {
-                var_strSQL = "EXECUTE GetHangHoa @DieuKien=4, @MaDV='" + ChuanHoaSQL(PublicValue.var_MaDonVi) + "',  @MaToaThuocMau='" + ChuanHoaSQL(var_MaToaThuocMau) + "', @NgonNgu='" + ChuanHoaSQL(PublicValue.var_NgonNgu) + "'";
+                var_strSQL = "EXECUTE GetHangHoa @DieuKien=4, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "',  @MaToaThuocMau='" + SqlText(var_MaToaThuocMau) + "', @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "'";
 
                 var var_strResult = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
                 lstHangHoa = JsonConvert.DeserializeObject<List<DonHang_Model>>(var_strResult);

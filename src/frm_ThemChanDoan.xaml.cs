@@ -33,13 +33,13 @@ namespace eClinic
             
             cboNhomBenh.LabelText = AppResources.NhomBenh;
             cboNhomBenh.PlaceholderText = AppResources.ChonNhomBenh;
-            var_strSQL = @"EXECUTE GetThongSo @DieuKien=3, @MaThongSo='MaNhomBenh', @NgonNgu='" + EscapeSqlText(PublicValue.var_NgonNgu) + "'";
+            var_strSQL = @"EXECUTE GetThongSo @DieuKien=3, @MaThongSo='MaNhomBenh', @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "'";
             strJSON = ExecuteDB.SelectSQLServer(var_strSQL, null).ToString();
             lstNhomBenh = JsonConvert.DeserializeObject<List<Lookup_Model>>(strJSON);
             cboNhomBenh.ItemsSource = lstNhomBenh;
 
             cboTrangThai.LabelText = AppResources.TrangThai;
-            var_strSQL = @"EXECUTE GetThongSo @DieuKien=3, @MaThongSo='MaTrangThaiKhoa', @NgonNgu='" + EscapeSqlText(PublicValue.var_NgonNgu) + "'";
+            var_strSQL = @"EXECUTE GetThongSo @DieuKien=3, @MaThongSo='MaTrangThaiKhoa', @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "'";
             strJSON = ExecuteDB.SelectSQLServer(var_strSQL, null).ToString();
             lstTrangThai = JsonConvert.DeserializeObject<List<Lookup_Model>>(strJSON);
             cboTrangThai.ItemsSource = lstTrangThai;
@@ -49,7 +49,7 @@ namespace eClinic
             if (pDieuKien == 1)
             {
                 Title = AppResources.ChinhSua;
-                var_strSQL = @"EXECUTE GetChanDoan @DieuKien=0, @MaDV='" + EscapeSqlText(PublicValue.var_MaDonVi) + "', @MaChanDoan='" + EscapeSqlText(pMaChanDoan) + "'";
+                var_strSQL = @"EXECUTE GetChanDoan @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @MaChanDoan='" + SqlText(pMaChanDoan) + "'";
                 strJSON = ExecuteDB.SelectSQLServer(var_strSQL, null).ToString();
                 List<ChanDoan_Model> lst = JsonConvert.DeserializeObject<List<ChanDoan_Model>>(strJSON);
 
@@ -80,7 +80,7 @@ namespace eClinic
         /// Doubles single quotes so the value stays inside its SQL string literal; null becomes an
         /// empty literal. Every caller that splices text into a statement goes through this.
         /// </summary>
-        private static string EscapeSqlText(object value)
+        private static string SqlText(object value)
         {
             return (Convert.ToString(value) ?? "").Replace("'", "''");
         }
@@ -118,7 +118,7 @@ namespace eClinic
                 // The model is sent as one JSON string in an N'' literal so non-ASCII names
                 // survive. It is escaped after serialization because JSON text can itself hold
                 // quotes.
-                var_strSQL = @"EXECUTE GetChanDoan @DieuKien=1, @JSON=N'" + EscapeSqlText(strJSON) + "',  @MaDV='" + EscapeSqlText(PublicValue.var_MaDonVi) + "'";
+                var_strSQL = @"EXECUTE GetChanDoan @DieuKien=1, @JSON=N'" + SqlText(strJSON) + "',  @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "'";
                 ExecuteDB.ExecuteSQLServer(var_strSQL, null);
 
                 // Tells the list page to reload when it reappears, since this page is popped

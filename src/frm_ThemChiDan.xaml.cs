@@ -49,14 +49,14 @@ namespace eClinic
             cboTrangThai.PlaceholderText = eClinic.Droid.AppResources.ChonTrangThai;
             btnLuu.Text = eClinic.Droid.AppResources.Luu;
 
-            var_strSQL = "EXECUTE GetThongSo @DieuKien=3, @MaThongSo='MaTrangThaiKhoa', @NgonNgu='" + ChuanHoaSQL(PublicValue.var_NgonNgu) + "'";
+            var_strSQL = "EXECUTE GetThongSo @DieuKien=3, @MaThongSo='MaTrangThaiKhoa', @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "'";
             strJSON = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
             lstTrangThai = JsonConvert.DeserializeObject<List<Lookup_Model>>(strJSON);
             cboTrangThai.ItemsSource = lstTrangThai;
             var_DieuKien = pDieuKien;
             if (pDieuKien == 1)
             {
-                var_strSQL = "EXECUTE GetChiDan @DieuKien=0, @MaDV='" + ChuanHoaSQL(PublicValue.var_MaDonVi) + "', @MaChiDan='" + ChuanHoaSQL(pMaChiDan) + "'";
+                var_strSQL = "EXECUTE GetChiDan @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @MaChiDan='" + SqlText(pMaChiDan) + "'";
                 strJSON = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
                 var lstChiDan = JsonConvert.DeserializeObject<List<ChiDan_Model>>(strJSON);
                 edtMaChiDan.Text = lstChiDan[0].MaChiDan;
@@ -72,7 +72,7 @@ namespace eClinic
             }
         }
 
-        private static string ChuanHoaSQL(string pGiaTri)
+        private static string SqlText(string pGiaTri)
         {
             return pGiaTri?.Replace("'", "''");
         }
@@ -95,7 +95,7 @@ namespace eClinic
                 chiDan.Khoa = cboTrangThai.SelectedValue.ToString() != "0";
                 var strJSON = JsonConvert.SerializeObject(chiDan);
 
-                var_strSQL = "EXECUTE GetChiDan @DieuKien=1, @JSON=N'" + ChuanHoaSQL(strJSON) + "'," + "  @MaDV='" + ChuanHoaSQL(PublicValue.var_MaDonVi) + "', @MaChiNhanh='" + ChuanHoaSQL(PublicValue.var_MaChiNhanh) + "'";
+                var_strSQL = "EXECUTE GetChiDan @DieuKien=1, @JSON=N'" + SqlText(strJSON) + "'," + "  @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @MaChiNhanh='" + SqlText(PublicValue.var_MaChiNhanh) + "'";
                 ExecuteDB.ExecuteSQLServer(var_strSQL);
                 frm_ChiDan.var_ReLoad = true;
                 Navigation.PopAsync();

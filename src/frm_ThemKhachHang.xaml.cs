@@ -68,7 +68,7 @@ namespace eClinic
             btnLuu.Text = Droid.AppResources.Luu;
 
             // Lấy dữ liệu Giới tính
-            var_strSQL = @"EXECUTE GetThongSo @DieuKien=3, @MaThongSo='MaGioiTinh', @NgonNgu='" + ChuoiSQL(PublicValue.var_NgonNgu) + "'";
+            var_strSQL = @"EXECUTE GetThongSo @DieuKien=3, @MaThongSo='MaGioiTinh', @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "'";
             // The lookup lists are fetched synchronously in the constructor, so the page does not
             // show until both queries return.
             string lstrJson = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
@@ -76,7 +76,7 @@ namespace eClinic
             cboGioiTinh.ItemsSource = lstGioiTinh;
 
             // Lấy dữ liệu Trạng thái
-            var_strSQL = @"EXECUTE GetThongSo @DieuKien=3, @MaThongSo='MaTrangThaiKhoa', @NgonNgu='" + ChuoiSQL(PublicValue.var_NgonNgu) + "'";
+            var_strSQL = @"EXECUTE GetThongSo @DieuKien=3, @MaThongSo='MaTrangThaiKhoa', @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "'";
             lstrJson = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
             lstTrangThai = JsonConvert.DeserializeObject<List<Lookup_Model>>(lstrJson);
             cboTrangThai.ItemsSource = lstTrangThai;
@@ -86,7 +86,7 @@ namespace eClinic
             if (pDieuKien == 1)
             {
                 // Lấy thông tin sau đó gán dữ liệu vào các control.
-                var_strSQL = @"EXECUTE GetKhachHang @DieuKien=0, @MaDV='" + ChuoiSQL(PublicValue.var_MaDonVi) + "', @MaKH='" + ChuoiSQL(pMaKH) + "'";
+                var_strSQL = @"EXECUTE GetKhachHang @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @MaKH='" + SqlText(pMaKH) + "'";
                 lstrJson = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
                 // Assumes the procedure returns at least one row for this code. An empty list
                 // throws on lst[0], and nothing here catches it.
@@ -159,7 +159,7 @@ namespace eClinic
             catch { }
         }
 
-        private static string ChuoiSQL(object value)
+        private static string SqlText(object value)
         {
             // Doubles every single quote so the value can sit inside a T-SQL '...' literal, e.g.
             // O'Hara becomes O''Hara. A null value becomes an empty string rather than throwing.
@@ -253,10 +253,10 @@ namespace eClinic
                 // Lưu dữ liệu
                 string lstrJson = JsonConvert.SerializeObject(item);
                 // The JSON is passed as an N'...' Unicode literal so Vietnamese characters in
-                // names and addresses survive. Its quotes are doubled by ChuoiSQL like every other
+                // names and addresses survive. Its quotes are doubled by SqlText like every other
                 // value.
-                var_strSQL = @"EXECUTE GetKhachHang @DieuKien=1, @JSON=N'" + ChuoiSQL(lstrJson) + "', " +
-                             " @MaDV='" + ChuoiSQL(PublicValue.var_MaDonVi) + "', @MaChiNhanh='" + ChuoiSQL(PublicValue.var_MaChiNhanh) + "'";
+                var_strSQL = @"EXECUTE GetKhachHang @DieuKien=1, @JSON=N'" + SqlText(lstrJson) + "', " +
+                             " @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @MaChiNhanh='" + SqlText(PublicValue.var_MaChiNhanh) + "'";
                 ExecuteDB.ExecuteSQLServer(var_strSQL);                
 
                 // Load lại dữ liệu

@@ -168,7 +168,7 @@ namespace eClinic
             {
                 // DieuKien 3 is the delete branch. The login account is passed along with the
                 // template code.
-                string var_strSQLXoa = "EXECUTE GetToaThuocMau @DieuKien = 3, @MaToaThuocMau = '" + ChuoiSQL(var_MaToaThuocMau) + "', @TaiKhoan='" + ChuoiSQL(PublicValue.var_MaDangNhap) + "'";
+                string var_strSQLXoa = "EXECUTE GetToaThuocMau @DieuKien = 3, @MaToaThuocMau = '" + SqlText(var_MaToaThuocMau) + "', @TaiKhoan='" + SqlText(PublicValue.var_MaDangNhap) + "'";
                 ExecuteDB.ExecuteSQLServer(var_strSQLXoa, null);
                 UserDialogs.Instance.Alert(eClinic.Droid.AppResources.XuLyThanhCong, eClinic.Droid.AppResources.ThongBao, "OK");
                 // Reloading also clears the selected code, so the deleted row can't be edited or
@@ -181,7 +181,7 @@ namespace eClinic
         /// Doubles every single quote so the value stays inside its quoted SQL literal, e.g.
         /// O'Brien becomes O''Brien. A null input becomes an empty string.
         /// </summary>
-        private static string ChuoiSQL(object pGiaTri)
+        private static string SqlText(object pGiaTri)
         {
             return Convert.ToString(pGiaTri).Replace("'", "''");
         }
@@ -192,13 +192,13 @@ namespace eClinic
             var_MaToaThuocMau = "";
             if (var_DieuKien == 0)
             {
-                var_strSQL = "EXECUTE GetToaThuocMau @DieuKien=0, @MaDV='" + ChuoiSQL(PublicValue.var_MaDonVi) + "', @NgonNgu='" + ChuoiSQL(PublicValue.var_NgonNgu) + "' ";
+                var_strSQL = "EXECUTE GetToaThuocMau @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "' ";
             }
             else
             {
                 // DieuKien 6 returns only templates matching the diagnosis and the starting age.
                 // The age is an int, so it is appended without quotes.
-                var_strSQL = "EXECUTE GetToaThuocMau @DieuKien=6, @MaDV='" + ChuoiSQL(PublicValue.var_MaDonVi) + "',  @NgonNgu='" + ChuoiSQL(PublicValue.var_NgonNgu) + "', @MaChanDoan='" + ChuoiSQL(var_MaChanDoan) + "', @TuoiBD=" + var_Tuoi;
+                var_strSQL = "EXECUTE GetToaThuocMau @DieuKien=6, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "',  @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "', @MaChanDoan='" + SqlText(var_MaChanDoan) + "', @TuoiBD=" + var_Tuoi;
             }
             var_strJSON = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
             lstSource = JsonConvert.DeserializeObject<List<ToaThuocMau_Model>>(var_strJSON);

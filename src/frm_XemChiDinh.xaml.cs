@@ -80,9 +80,9 @@ namespace eClinic {
         /// Every header label reads lstSource[0]; an empty or null result leaves them as they were.
         /// </summary>
         private void LayDuLieu() {
-            // Each value passes through ChuoiSql before it is placed inside the quoted SQL
+            // Each value passes through SqlText before it is placed inside the quoted SQL
             // literals.
-            string query = "EXECUTE GetChiDinh @DieuKien=2, @MaDV='" + ChuoiSql(PublicValue.var_MaDonVi) + "',  @MaChiDinh='" + ChuoiSql(var_MaChiDinh) + "',  @NgonNgu='" + ChuoiSql(PublicValue.var_NgonNgu) + "' ";
+            string query = "EXECUTE GetChiDinh @DieuKien=2, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "',  @MaChiDinh='" + SqlText(var_MaChiDinh) + "',  @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "' ";
             var data = ExecuteDB.SelectSQLServer(query, null).ToString();
             lstSource = JsonConvert.DeserializeObject<List<ChiDinh_Model>>(data);
             grdView.ItemsSource = lstSource;
@@ -102,7 +102,7 @@ namespace eClinic {
             lblTenNV.Text = eClinic.Droid.AppResources.BacSiChiDinh + ": " + lstSource[0].TenNV;
         }
 
-        private static string ChuoiSql(object value) {
+        private static string SqlText(object value) {
             // Doubles single quotes so a value ends inside its literal, e.g. O'Ha becomes O''Ha;
             // null becomes an empty string.
             return (Convert.ToString(value) ?? "").Replace("'", "''");
