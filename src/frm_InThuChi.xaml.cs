@@ -16,15 +16,15 @@ namespace eClinic
 
 			InitializeComponent ();
 
-            string pLoaiChungTu = "";
+            string var_LoaiChungTu = "";
             // Any type other than THU, in any letter case, is printed as a payment voucher.
             if (pLoai.ToUpper() == "THU")
             {
-                pLoaiChungTu = eClinic.Droid.AppResources.PhieuThu;
+                var_LoaiChungTu = eClinic.Droid.AppResources.PhieuThu;
             }
             else
             {
-                pLoaiChungTu = eClinic.Droid.AppResources.PhieuChi;
+                var_LoaiChungTu = eClinic.Droid.AppResources.PhieuChi;
             }
 
             this.Title = eClinic.Droid.AppResources.InPhieu;
@@ -32,25 +32,25 @@ namespace eClinic
             
             string sHTML = "";
 
-            string pSQL;
+            string var_strSQL;
 
             // Every value is spliced into the statement text, so each must pass through SqlText to
             // double its single quotes; a name like O'Brien becomes O''Brien and stays inside the
             // literal.
-            pSQL = "EXECUTE GetThuChi @DieuKien=2, @SoChungTu='" + SqlText(pSoChungTu) + "',  @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @TaiKhoan='" + SqlText(PublicValue.var_MaDangNhap) + "'";
+            var_strSQL = "EXECUTE GetThuChi @DieuKien=2, @SoChungTu='" + SqlText(pSoChungTu) + "',  @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', @TaiKhoan='" + SqlText(PublicValue.var_MaDangNhap) + "'";
 
-            string sJson =  ExecuteDB.SelectSQLServer(pSQL, null).ToString();
-            var obj = JsonConvert.DeserializeObject<List<ThuChi_Model>>(sJson);
-            // An empty result set leaves obj with no rows; the markup below then fails inside the
+            string sJson =  ExecuteDB.SelectSQLServer(var_strSQL, null).ToString();
+            var lstThuChi = JsonConvert.DeserializeObject<List<ThuChi_Model>>(sJson);
+            // An empty result set leaves lstThuChi with no rows; the markup below then fails inside the
             // try block and the no-details message is printed. The total is the sum over all line
             // items, e.g. rows of 50,000 and 120,000 give 170,000.
-            double SoTien = obj.Sum(x => x.SoTien);
+            double SoTien = lstThuChi.Sum(x => x.SoTien);
             // Header, customer, amount-in-words and signature fields are all read from the first
             // row; the query is expected to repeat them on every line-item row.
-            string SoTienBangChu = obj.Count > 0 ? obj[0].SoTienBangChu : "";
-            HtmlWebViewSource HTMLString = new HtmlWebViewSource();
+            string SoTienBangChu = lstThuChi.Count > 0 ? lstThuChi[0].SoTienBangChu : "";
+            HtmlWebViewSource htmlSource = new HtmlWebViewSource();
 
-            IPrintService print;
+            IPrintService printService;
             // A failure while building the markup, such as a null customer name hitting ToUpper,
             // shows the no-details message instead of a partial page, and printing still goes
             // ahead.
@@ -64,21 +64,21 @@ namespace eClinic
                         "{border: 1px solid black;" +
                         "border-collapse: collapse;}" +
                     "</style>" +
-                    "<body><p style='text-align: left; width: 14.8cm;'><strong>" + HtmlText(obj[0].TenDV) + "</strong></p>" +
-                    "<p style='text-align: left; width: 14.8cm;'>" + eClinic.Droid.AppResources.DiaChi + ": " + HtmlText(obj[0].DiaChiDV) + "</p>" +
-                    "<p style='text-align: left; width: 14.8cm;'>" + eClinic.Droid.AppResources.SoDienThoai + ": " + HtmlText(obj[0].SoDienThoaiDV) + "</p>" +
+                    "<body><p style='text-align: left; width: 14.8cm;'><strong>" + HtmlText(lstThuChi[0].TenDV) + "</strong></p>" +
+                    "<p style='text-align: left; width: 14.8cm;'>" + eClinic.Droid.AppResources.DiaChi + ": " + HtmlText(lstThuChi[0].DiaChiDV) + "</p>" +
+                    "<p style='text-align: left; width: 14.8cm;'>" + eClinic.Droid.AppResources.SoDienThoai + ": " + HtmlText(lstThuChi[0].SoDienThoaiDV) + "</p>" +
 
-                    "<p style='text-align: center; width: 14.8cm;'><strong><span style='font-size: 24px;'>" + pLoaiChungTu.ToUpper() + "</span></strong></p>" +
+                    "<p style='text-align: center; width: 14.8cm;'><strong><span style='font-size: 24px;'>" + var_LoaiChungTu.ToUpper() + "</span></strong></p>" +
                     "<table style='line-height: 14px; width: 14.8cm;' border='0'><tbody>" +
                     "<tr>" +
-                    "<td style='width: 24%;'><img src='https://chart.googleapis.com/chart?cht=qr&chl="+ HtmlText(Uri.EscapeDataString(obj[0].SoChungTu ?? "")) + "%20&chs=100x100&chld=L|0' alt=''></td>" +
-                    "<td style='width: 76%;'><strong>" + eClinic.Droid.AppResources.HoVaTen + ": " + HtmlText((obj[0].TenKH ?? "").ToUpper()) + "</strong>" +
+                    "<td style='width: 24%;'><img src='https://chart.googleapis.com/chart?cht=qr&chl="+ HtmlText(Uri.EscapeDataString(lstThuChi[0].SoChungTu ?? "")) + "%20&chs=100x100&chld=L|0' alt=''></td>" +
+                    "<td style='width: 76%;'><strong>" + eClinic.Droid.AppResources.HoVaTen + ": " + HtmlText((lstThuChi[0].TenKH ?? "").ToUpper()) + "</strong>" +
                     " &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; &nbsp; " +
-                    "<strong>" + eClinic.Droid.AppResources.Tuoi + ": " + (DateTime.Now.Year - obj[0].NgaySinh.Year).ToString() + "</strong>" +
-                    "<p><strong>"+ eClinic.Droid.AppResources.DiaChi + ": </strong>" + HtmlText(obj[0].DiaChi) + "</p>" +
+                    "<strong>" + eClinic.Droid.AppResources.Tuoi + ": " + (DateTime.Now.Year - lstThuChi[0].NgaySinh.Year).ToString() + "</strong>" +
+                    "<p><strong>"+ eClinic.Droid.AppResources.DiaChi + ": </strong>" + HtmlText(lstThuChi[0].DiaChi) + "</p>" +
                     "<p><strong>";
 
-                sHTML = sHTML + eClinic.Droid.AppResources.SoDienThoai + ": </strong>" + HtmlText(obj[0].SoDienThoai) + "</p>" +
+                sHTML = sHTML + eClinic.Droid.AppResources.SoDienThoai + ": </strong>" + HtmlText(lstThuChi[0].SoDienThoai) + "</p>" +
                 "</td>" +
                 "</tr>" +
                 "</tbody></table>" +
@@ -92,12 +92,12 @@ namespace eClinic
 
                 // One table row per result row, in the order returned; amounts use #,##0, so
                 // 1234567 prints as 1,234,567 with no decimals.
-                for (int i = 0; i < obj.Count; i++)
+                for (int i = 0; i < lstThuChi.Count; i++)
                 {
                     sHTML = sHTML + "<tr>" +
-                        "<td style='width: 8%;'><div style='text-align: center;'>" + obj[i].Stt.ToString() + "</div></td>" +
-                        "<td style='width: 75%;'>  " + HtmlText(obj[i].TenLoaiThuChi) + "</td>" +
-                        "<td style='width: 17%;'><div style='text-align: right;'>" + obj[i].SoTien.ToString("#,##0") + "</div></td>" +
+                        "<td style='width: 8%;'><div style='text-align: center;'>" + lstThuChi[i].Stt.ToString() + "</div></td>" +
+                        "<td style='width: 75%;'>  " + HtmlText(lstThuChi[i].TenLoaiThuChi) + "</td>" +
+                        "<td style='width: 17%;'><div style='text-align: right;'>" + lstThuChi[i].SoTien.ToString("#,##0") + "</div></td>" +
                         "</tr>";
                 }
 
@@ -108,7 +108,7 @@ namespace eClinic
                     "</tr></tbody></table>";
 
                 sHTML = sHTML +
-                    "<p><strong>"+ eClinic.Droid.AppResources.BangChu + ": </strong>" + HtmlText(obj[0].SoTienBangChu) + "</p>" +
+                    "<p><strong>"+ eClinic.Droid.AppResources.BangChu + ": </strong>" + HtmlText(lstThuChi[0].SoTienBangChu) + "</p>" +
                     "<table style='line-height: 5px; width: 14.8cm;' border='0'>" +
                     "<tbody>" +
                     "<tr><td style='width: 49.9105%; vertical-align: top;'><p style='text-align: center;'><span style='font-size: 16px;'>&nbsp;</span></p>" +
@@ -116,14 +116,14 @@ namespace eClinic
                     "<p style='text-align: center;'><br></p>" +
                     "<p style='text-align: center;'><br></p>" +
                     "<p style='text-align: center;'><br></p>" +
-                    "<p style='text-align: center;'>" + HtmlText(obj[0].TenKH) + "</p>" +
+                    "<p style='text-align: center;'>" + HtmlText(lstThuChi[0].TenKH) + "</p>" +
                     "</td>" +
-                    "<td style='width: 49.9105%;'><p style='text-align: center;'>"+ eClinic.Droid.AppResources.Ngay + " " + obj[0].NgayChungTu.Day.ToString() + " tháng " + obj[0].NgayChungTu.Month.ToString() + " năm " + obj[0].NgayChungTu.Year.ToString() + "</p>" +
+                    "<td style='width: 49.9105%;'><p style='text-align: center;'>"+ eClinic.Droid.AppResources.Ngay + " " + lstThuChi[0].NgayChungTu.Day.ToString() + " tháng " + lstThuChi[0].NgayChungTu.Month.ToString() + " năm " + lstThuChi[0].NgayChungTu.Year.ToString() + "</p>" +
                     "<p style='text-align: center;'>" + eClinic.Droid.AppResources.NhanVienThuTien + "</p>" +
                     "<p style='text-align: center;'><br></p>" +
                     "<p style='text-align: center;'><br></p>" +
                     "<p style='text-align: center;'><br></p>" +
-                    "<p style='text-align: center;'><span style='font-size: 16px;'>" + HtmlText(obj[0].TenNV) + "</span></p>" +
+                    "<p style='text-align: center;'><span style='font-size: 16px;'>" + HtmlText(lstThuChi[0].TenNV) + "</span></p>" +
                     "</td>" +
                     "</tr>" +
                     "<tr>" +
@@ -134,18 +134,18 @@ namespace eClinic
                     "<br>" +
                     "</td>" +
                     "</tr></tbody></table><h3 style='text-align: right; width: 14.8cm;'><br></h3></body></html>";
-                HTMLString.Html = sHTML;
+                htmlSource.Html = sHTML;
             }
             catch
             {
-                HTMLString.Html = eClinic.Droid.AppResources.ChuaCoThongTinChiTiet;
+                htmlSource.Html = eClinic.Droid.AppResources.ChuaCoThongTinChiTiet;
             }
 
             // Resets the width to the XAML value before the page is handed to the print service.
             WView.WidthRequest = 260;
-            WView.Source = HTMLString;
-            print = DependencyService.Get<IPrintService>();
-            print.Print(WView);
+            WView.Source = htmlSource;
+            printService = DependencyService.Get<IPrintService>();
+            printService.Print(WView);
         }
 
         /// <summary>

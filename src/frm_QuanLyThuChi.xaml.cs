@@ -139,12 +139,12 @@ namespace eClinic
                 return;
             }
 
-            var result = await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync(AppResources.BanMuonXoaDuLieuDangChon + ": " + var_TenKH + "?", AppResources.XacNhan, AppResources.DongY, AppResources.Huy);
+            bool var_Confirm = await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync(AppResources.BanMuonXoaDuLieuDangChon + ": " + var_TenKH + "?", AppResources.XacNhan, AppResources.DongY, AppResources.Huy);
 
-            if (result)
+            if (var_Confirm)
             {
-                string SQLServer = @"EXECUTE GetThuChi @DieuKien=3, @MaDonHang='" + SqlText(var_SoChungTu) + "', @TaiKhoan='" + SqlText(PublicValue.var_MaDangNhap) + "'";
-                string var_Loi = ExecuteDB.ExecuteSQLServer(SQLServer);
+                string var_strSQL = @"EXECUTE GetThuChi @DieuKien=3, @MaDonHang='" + SqlText(var_SoChungTu) + "', @TaiKhoan='" + SqlText(PublicValue.var_MaDangNhap) + "'";
+                string var_Loi = ExecuteDB.ExecuteSQLServer(var_strSQL);
 
                 Acr.UserDialogs.UserDialogs.Instance.Alert(var_Loi == "" ? AppResources.XuLyThanhCong : var_Loi, AppResources.ThongBao);
                 LayDuLieu();
@@ -208,11 +208,11 @@ namespace eClinic
             if (!dtpTuNgay.Date.HasValue || !dtpDenNgay.Date.HasValue) return;
             // The old row may be gone from the new list, so the selection is cleared.
             var_SoChungTu = "";
-            string var_SQLServer = @"EXECUTE GetThuChi @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', "
+            string var_strSQL = @"EXECUTE GetThuChi @DieuKien=0, @MaDV='" + SqlText(PublicValue.var_MaDonVi) + "', "
                          + " @NgayBD = '" + this.dtpTuNgay.Date.Value.ToString("yyyy-MM-dd") + "', "
                          + " @NgayKT='" + this.dtpDenNgay.Date.Value.ToString("yyyy-MM-dd") + " 23:59:59', "
                          + " @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "'";
-            string JsonResult = ExecuteDB.SelectSQLServer(var_SQLServer).ToString();
+            string JsonResult = ExecuteDB.SelectSQLServer(var_strSQL).ToString();
             lstSource = JsonConvert.DeserializeObject<List<ThuChi_Model>>(JsonResult);
             grdView.ItemsSource = lstSource;
         }

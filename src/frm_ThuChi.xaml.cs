@@ -97,10 +97,10 @@ namespace eClinic
                 cboLoaiThuChi.SelectedValue = lst[0].MaLoaiThuChi;
                 var_MaKH = lst[0].MaKH;
                 var_TenKH = lst[0].TenKH;
-                edtSoTien.Value = ((decimal)lst[0].SoTien);
+                edtSoTien.Value = (decimal)lst[0].SoTien;
                 edtGhiChu.Text = lst[0].GhiChu;
                 cboHinhThucThanhToan.SelectedValue = lst[0].MaHinhThucThanhToan;
-                cboTrangThai.SelectedValue = (lst[0].Khoa ? "1" : "0");
+                cboTrangThai.SelectedValue = lst[0].Khoa ? "1" : "0";
             }
             else
             {
@@ -200,18 +200,18 @@ namespace eClinic
                     return;
                 }
 
-                ThuChi_Model it = new ThuChi_Model();
-                it.SoChungTu = edtSoChungTu.Text;
-                it.MaLoaiChungTu = cboLoaiChungTu.SelectedValue.ToString();
-                it.MaLoaiThuChi = cboLoaiThuChi.SelectedValue.ToString();
-                it.MaKH = var_MaKH;
-                it.TenKH = var_TenKH;
-                it.SoTien = (double)((decimal)edtSoTien.Value);
-                it.MaHinhThucThanhToan = cboHinhThucThanhToan.SelectedValue.ToString();
-                it.GhiChu = edtGhiChu.Text;
+                ThuChi_Model thuChi = new ThuChi_Model();
+                thuChi.SoChungTu = edtSoChungTu.Text;
+                thuChi.MaLoaiChungTu = cboLoaiChungTu.SelectedValue.ToString();
+                thuChi.MaLoaiThuChi = cboLoaiThuChi.SelectedValue.ToString();
+                thuChi.MaKH = var_MaKH;
+                thuChi.TenKH = var_TenKH;
+                thuChi.SoTien = (double)((decimal)edtSoTien.Value);
+                thuChi.MaHinhThucThanhToan = cboHinhThucThanhToan.SelectedValue.ToString();
+                thuChi.GhiChu = edtGhiChu.Text;
                 // Any status value other than "0" is stored as locked.
-                it.Khoa = (cboTrangThai.SelectedValue.ToString() == "0" ? false : true);
-                string var_JSONHeader = JsonConvert.SerializeObject(it);
+                thuChi.Khoa = cboTrangThai.SelectedValue.ToString() != "0";
+                string var_JSONHeader = JsonConvert.SerializeObject(thuChi);
                 // Every value is spliced into the command text; SqlText doubles single quotes so a
                 // quote inside the JSON, note or codes cannot end the literal. The N prefix keeps
                 // Unicode text in the JSON header intact.

@@ -48,13 +48,13 @@ namespace eClinic
             this.ToolbarItems.Add(ChinhSua);
             ChinhSua.Clicked += BtnChinhSua_Clicked;
 
-            ToolbarItem InToaThuoc = new ToolbarItem
+            ToolbarItem InThuChi = new ToolbarItem
             {
                 Text = "In toa thuốc",
                 IconImageSource = "In_48x.png"
             };
-            this.ToolbarItems.Add(InToaThuoc);
-            InToaThuoc.Clicked += BtnIn_Clicked;
+            this.ToolbarItems.Add(InThuChi);
+            InThuChi.Clicked += BtnIn_Clicked;
             // Loads the voucher before the first OnAppearing; var_ReLoad is false by then, so it
             // is not loaded twice.
             LayDuLieu();
@@ -99,8 +99,8 @@ namespace eClinic
         {
             string sql = "EXECUTE GetThuChi @DieuKien=2, @MaDV='" + SqlText(var_MaDonVi) + "',  @SoChungTu='" + SqlText(var_SoChungTu) + "',  @NgonNgu='" + SqlText(PublicValue.var_NgonNgu) + "' ";
             // The result is read as JSON text and mapped onto ThuChi_Model by property name.
-            string temp = SelectSQLServer(sql, null).ToString();
-            lstSource = JsonConvert.DeserializeObject<List<ThuChi_Model>>(temp);
+            string strJSON = SelectSQLServer(sql, null).ToString();
+            lstSource = JsonConvert.DeserializeObject<List<ThuChi_Model>>(strJSON);
             // The grid is bound before the empty check, so an empty or null result clears it too.
             grdView.ItemsSource = lstSource;
             if (lstSource == null || lstSource.Count == 0)
