@@ -39,7 +39,7 @@ namespace eClinic
             lblHuongDan.Text = eClinic.Droid.AppResources.HuongDan;
             lblQuenMatKhau.Text = eClinic.Droid.AppResources.QuenMatKhau;
             lblDangKy.Text = eClinic.Droid.AppResources.DangKy;
-            chkLuuThongTinDanhNhap.Label = eClinic.Droid.AppResources.LuuThongTinDangNhap;
+            chkLuuThongTinDangNhap.Label = eClinic.Droid.AppResources.LuuThongTinDangNhap;
             tapIcon.Tapped += TapIcon_Tapped;
         }
 
@@ -227,7 +227,7 @@ namespace eClinic
 
                 if (PublicFunction.LayThongTinDangNhap(userName, pass))
                 {
-                    if (chkLuuThongTinDanhNhap.IsChecked == true)
+                    if (chkLuuThongTinDangNhap.IsChecked == true)
                     {
                         PublicFunction.XuLyDangNhapSQLite(userName, pass, "LuuMatKhau");
                     }

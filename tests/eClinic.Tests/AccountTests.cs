@@ -27,7 +27,7 @@ namespace eClinic.Tests
         {
             app.Find<TextEdit>("edtMaDangNhap").Text = login;
             app.Find<PasswordEdit>("edtMatKhau").Text = password;
-            app.Find<CheckEdit>("chkLuuThongTinDanhNhap").IsChecked = remember;
+            app.Find<CheckEdit>("chkLuuThongTinDangNhap").IsChecked = remember;
             app.Find<SimpleButton>("btnDangNhap").SendClicked();
         }
 
