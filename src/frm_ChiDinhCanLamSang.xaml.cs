@@ -33,8 +33,8 @@ namespace eClinic
             sbrTimKiemDichVu.Placeholder = eClinic.Droid.AppResources.NhapThongTinCanTim;
 
             CreateStyle();
-            ToolbarItem _Ngay = new ToolbarItem();
-            this.ToolbarItems.Add(_Ngay);
+            ToolbarItem toolbarItemNgay = new ToolbarItem();
+            this.ToolbarItems.Add(toolbarItemNgay);
             sbrTimKiemDichVu.TextChanged += (sender, e) =>
             {
                 // Upper-casing both sides makes the search case-insensitive; blank text restores
@@ -84,7 +84,7 @@ namespace eClinic
             }    
             // In edit mode this shows the date already held in var_NgayChiDinh, not the current
             // time.
-            _Ngay.Text = eClinic.Droid.AppResources.Ngay + ": " + var_NgayChiDinh.ToString("dd/MM/yyyy HH:mm:ss");
+            toolbarItemNgay.Text = eClinic.Droid.AppResources.Ngay + ": " + var_NgayChiDinh.ToString("dd/MM/yyyy HH:mm:ss");
 
             LayDuLieu();
         }

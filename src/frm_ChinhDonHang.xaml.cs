@@ -153,8 +153,6 @@ namespace eClinic
 
         void TinhThanhTien(int pDieuKien, double pSoLuong, double pSoLuongCu)
         {
-            double SoLuong = pSoLuong;
-            double SoLuongCu = pSoLuongCu;
             double dblThanhTien = pSoLuong * (double)grdView.GetCellValue(var_DongHienTai, "GiaBan");
 
             switch (pDieuKien)
@@ -164,17 +162,17 @@ namespace eClinic
                     grdView.SetCellValue(var_DongHienTai, "ThanhTien", 0);
                     grdView.SetCellValue(var_DongHienTai, "Chon", false);
 
-                    if (SoLuong < 0)
+                    if (pSoLuong < 0)
                         UserDialogs.Instance.AlertAsync(AppResources.SoLuongKhongHopLe, AppResources.ThongBao, "OK");
                     break;
                 case 1:
-                    grdView.SetCellValue(var_DongHienTai, "SoLuong", SoLuong);
+                    grdView.SetCellValue(var_DongHienTai, "SoLuong", pSoLuong);
                     grdView.SetCellValue(var_DongHienTai, "ThanhTien", dblThanhTien);
                     if ((double)grdView.GetCellValue(var_DongHienTai, "GiaBan") > 0)
                         grdView.SetCellValue(var_DongHienTai, "Chon", true);
                     break;
                 case 2:
-                    grdView.SetCellValue(var_DongHienTai, "SoLuong", SoLuongCu);
+                    grdView.SetCellValue(var_DongHienTai, "SoLuong", pSoLuongCu);
                     break;
             }
         }
