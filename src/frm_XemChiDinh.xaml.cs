@@ -122,7 +122,7 @@ namespace eClinic {
 
         private void CreateStyle() {
             // Font size scales with var_FontSizeUnit; with a unit of 1.5 the header is 30.
-            var lblSTT = new Style(typeof(Label)) {
+            var styleStt = new Style(typeof(Label)) {
                 Setters = {
                 new Setter { Property = Label.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 20) },
                 new Setter { Property = Label.TextColorProperty, Value = Color.Black },
@@ -130,9 +130,9 @@ namespace eClinic {
                 new Setter { Property = Label.TextProperty, Value = eClinic.Droid.AppResources.STT },
                 }
             };
-            Resources.Add("colStt", lblSTT);
+            Resources.Add("colStt", styleStt);
 
-            var lblDichVu = new Style(typeof(Label)) {
+            var styleTenDichVu = new Style(typeof(Label)) {
                 Setters = {
                 new Setter { Property = Label.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 20) },
                 new Setter { Property = Label.TextColorProperty, Value = Color.Black },
@@ -140,9 +140,9 @@ namespace eClinic {
                 new Setter { Property = Label.TextProperty, Value = eClinic.Droid.AppResources.DichVu },
                 }
             };
-            Resources.Add("colTenDichVu", lblDichVu);
+            Resources.Add("colTenDichVu", styleTenDichVu);
 
-            var lblThanhTien = new Style(typeof(Label)) {
+            var styleThanhTien = new Style(typeof(Label)) {
                 Setters = {
                 new Setter { Property = Label.FontSizeProperty, Value = Convert.ToInt32(PublicValue.var_FontSizeUnit * 18) },
                 new Setter { Property = Label.TextColorProperty, Value = Color.Black },
@@ -150,7 +150,7 @@ namespace eClinic {
                 new Setter { Property = Label.TextProperty, Value = eClinic.Droid.AppResources.ChiPhi },
                 }
             };
-            Resources.Add("colThanhTien", lblThanhTien);
+            Resources.Add("colThanhTien", styleThanhTien);
         }
     }
 }
