@@ -121,6 +121,7 @@ namespace eClinic.Tests
             app.Find<SimpleButton>("btnLuu").SendClicked();
             Assert.Contains("Mật Khẩu Mới Không Được Rỗng", app.Text);
             app.Find<PasswordEdit>("edtMatKhauMoi").Text = "moi123";
+            Assert.True(app.Find<PasswordEdit>("edtMatKhau").IsEnabled);
             app.Find<PasswordEdit>("edtMatKhau").Text = "sai";
             app.Find<SimpleButton>("btnLuu").SendClicked();
             Assert.Contains("Lỗi Mật Khẩu", app.Text);
